@@ -1,0 +1,49 @@
+using System;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using MobileClient.ViewModels;
+using MobileClient.Helpers;
+using MobileClient.Messages;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileClient.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class EditCircle : ContentPage
+	{
+		string m_appID;
+
+		public EditCircle(string appID)
+		{
+			InitializeComponent();
+
+			m_appID = appID;
+
+			((EditCircleViewModel)BindingContext).AppID = m_appID;
+
+			MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.CircleSettingsChanged.ToString(), OnCircleUpdated);
+		}
+
+		private void OnCircleUpdated(VVMessages obj)
+		{
+			// Removes the loading popup pushed by OnSave before the page closes.
+			PopupNavigation.PopAsync(true);
+			Navigation.PopModalAsync();
+		}
+
+		public void OnSave(object sender, EventArgs args)
+		{
+			PopupPage popup = new LoadingPopupPage();
+
+			Navigation.PushPopupAsync(popup);
+		}
+
+		public void OnBack(object sender, EventArgs args)
+		{
+			Navigation.PopModalAsync();
+		}
+	}
+}

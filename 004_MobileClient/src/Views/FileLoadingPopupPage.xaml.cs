@@ -1,0 +1,60 @@
+using System;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileClient.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FileLoadingPopupPage : Rg.Plugins.Popup.Pages.PopupPage
+    {
+        /// <summary>
+        /// Created and completed only in OnAppearing, so PopupLoadingTask is null until the popup
+        /// has first appeared.
+        /// </summary>
+        TaskCompletionSource<bool> fileloadingAppearedTaskCompletionSource;
+        bool cancelled;
+
+        public Task PopupLoadingTask { get { return fileloadingAppearedTaskCompletionSource.Task; } }
+        public bool IsCancelled { get { return cancelled;  } set { cancelled = value; } }
+
+        private void Cancel_Clicked(object sender, EventArgs e)
+        {
+            // Only sets a flag; FilesPage polls it and does the actual cancelling.
+            IsCancelled = true;
+        }
+
+        public void SetProgressText(string text)
+        {
+            ProgressText.Text = text;
+        }
+
+        public void SetProgressTypeText(string text)
+        {
+            ProgressTextType.Text = text;
+        }
+
+        /// <summary>
+        /// async void, so the 250 ms animation is not awaited and a newer call can start before the
+        /// last one ends.
+        /// </summary>
+        public async void SetProgress(double progress)
+        {
+            await Progress.ProgressTo(progress, 250, Easing.Linear);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            fileloadingAppearedTaskCompletionSource = new TaskCompletionSource<bool>();
+            // Completed at once, so awaiting PopupLoadingTask just marks that OnAppearing has run.
+            fileloadingAppearedTaskCompletionSource.SetResult(true);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+        }
+    }
+}
