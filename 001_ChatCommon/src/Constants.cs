@@ -58,7 +58,8 @@ namespace Chat.Common
         public const string FetchTerminationIndicator = "-";
 
         // Server Parameters
-        public const string BaseUri = "https://messaging-server.example";
+        // A setting: the host points it at the server it uses.
+        public static string BaseUri { get; set; } = "https://messaging-server.example";
 
         // Notification Hub Parameters
         public const string NotificationHubName = "YOUR_NOTIFICATION_HUB_NAME";

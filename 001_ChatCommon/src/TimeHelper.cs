@@ -30,7 +30,7 @@ namespace Chat.Common
             return FromDateTime(new DateTime(DateTime.MaxValue.Ticks - long.Parse(ticks)));
         }
 
-        public static DateTime ToDateTime(string dateTime)
+        public static DateTime ToDateTime(this string dateTime)
         {
             // RoundtripKind keeps the Kind encoded in an "O" string, so UTC and local values
             // survive a round trip.

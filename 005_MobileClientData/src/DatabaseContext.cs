@@ -32,7 +32,7 @@ namespace MobileClient.Data
         #region Properties
 
         /// <summary>
-        /// Used only on macOS to locate the database file, so it must be set before the first
+        /// Locates the database file on macOS and Linux, so it must be set before the first
         /// context is configured there.
         /// </summary>
         public static string Directory { get; set; }
@@ -64,6 +64,17 @@ namespace MobileClient.Data
         public static DatabaseContext Create()
         {
             return new DatabaseContext();
+        }
+
+        /// <summary>
+        /// Creates the database file and its schema when they do not exist yet.
+        /// </summary>
+        public static async Task InitializeAsync()
+        {
+            using (var db = new DatabaseContext())
+            {
+                await db.Database.EnsureCreatedAsync().ConfigureAwait(false);
+            }
         }
 
         /// <summary>
@@ -327,7 +338,7 @@ namespace MobileClient.Data
             }
             else
             {
-                databasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DatabaseName);
+                databasePath = Path.Combine(Directory ?? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DatabaseName);
             }
 
             optionsBuilder.UseSqlite("Filename=" + databasePath);

@@ -132,7 +132,7 @@ namespace MobileClient.Messaging
             // Selects the key entry addressed to this account. When there is none,
             // KeyNotFoundException is caught below and the message is kept as not meant for this
             // key instead of failing.
-            var key = message.GetKey(_username);
+            var key = message.GetKey(_username) ?? throw new KeyNotFoundException();
             try
             {
                 var messageKey = Crypto.DecryptKey(key.EncryptedKey, keyEncryptionKey);
@@ -354,7 +354,7 @@ namespace MobileClient.Messaging
             // The continuation keys let the server resume each list from where the previous fetch
             // stopped.
             var uri =
-                $"https://api.example/chat/fetch?d={_deviceId}&n={_username}&k={_key}&mck={messageContinuationKey}&rck={receiptContinuationKey}";
+                $"{Constants.BaseUri}/chat/fetch?d={_deviceId}&n={_username}&k={_key}&mck={messageContinuationKey}&rck={receiptContinuationKey}";
 
             using (var client = CreateClient())
             using (var stream = await client.GetAsStreamAsync(uri, cancellationToken).ConfigureAwait(false))
@@ -370,7 +370,7 @@ namespace MobileClient.Messaging
         {
             using (var client = CreateClient())
             {
-                var uri = $"https://api.example/chat/typing?to={to}&room={room}&n={_username}";
+                var uri = $"{Constants.BaseUri}/chat/typing?to={to}&room={room}&n={_username}";
                 await client.GetAsync(uri, CancellationToken.None);
             }
         }
@@ -381,7 +381,7 @@ namespace MobileClient.Messaging
             {
                 var state = block ? "block" : "unblock";
                 var uri =
-                    $"https://api.example/chat/{state}?bn={username}&d={_deviceId}&n={_username}&k={_key}";
+                    $"{Constants.BaseUri}/chat/{state}?bn={username}&d={_deviceId}&n={_username}&k={_key}";
                 await client.GetAsync(uri, CancellationToken.None);
             }
         }
@@ -390,7 +390,7 @@ namespace MobileClient.Messaging
         {
             using (var client = CreateClient())
             {
-                var uri = $"https://api.example/reg/delete?d={_deviceId}&n={_username}&k={_key}";
+                var uri = $"{Constants.BaseUri}/reg/delete?d={_deviceId}&n={_username}&k={_key}";
                 await client.GetAsync(uri, CancellationToken.None);
             }
         }
@@ -554,7 +554,7 @@ namespace MobileClient.Messaging
             var messageString = MessageSerializer.Serialize(chatMessage);
             var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(messageString));
 
-            var uri = $"https://api.example/chat/send?d={_deviceId}&k={_key}";
+            var uri = $"{Constants.BaseUri}/chat/send?d={_deviceId}&k={_key}";
             using (var client = CreateClient())
             {
                 await client.PostAsync(uri, memoryStream, "application/json", CancellationToken.None)
@@ -583,7 +583,7 @@ namespace MobileClient.Messaging
         private async Task<Uri> GetUploadUriAsync()
         {
             var uploadUri =
-                $"https://api.example/chat/upload?d={_deviceId}&n={_username}&k={_key}";
+                $"{Constants.BaseUri}/chat/upload?d={_deviceId}&n={_username}&k={_key}";
             using (var client = CreateClient())
             {
                 var response = await client.GetAsStringAsync(uploadUri, CancellationToken.None).ConfigureAwait(false);
@@ -703,7 +703,7 @@ namespace MobileClient.Messaging
             try
             {
                 var uri =
-                    $"https://api.example/chat/ack?id={id}&d={_deviceId}&n={_username}&k={_key}";
+                    $"{Constants.BaseUri}/chat/ack?id={id}&d={_deviceId}&n={_username}&k={_key}";
 
                 using (var client = CreateClient())
                 {
@@ -741,7 +741,7 @@ namespace MobileClient.Messaging
         private async Task SendReceiptAsync(string from, string serverId)
         {
             var uri =
-                $"https://api.example/chat/receipt?to={from}&id={serverId}&d={_deviceId}&n={_username}&k={_key}";
+                $"{Constants.BaseUri}/chat/receipt?to={from}&id={serverId}&d={_deviceId}&n={_username}&k={_key}";
 
             using (var client = CreateClient())
             {

@@ -29,7 +29,7 @@ namespace MobileClient.Messaging
             // shared between calls.
             using (var client = CreateClient())
             {
-                var jsonString = await client.GetAsStringAsync("https://app-backend.example/reg/puzzle", cancellationToken)
+                var jsonString = await client.GetAsStringAsync(Constants.BaseUri + "/reg/puzzle", cancellationToken)
                     .ConfigureAwait(false);
 
                 return JsonConvert.DeserializeObject<Puzzle>(jsonString);
@@ -47,7 +47,7 @@ namespace MobileClient.Messaging
             var publicKey = Utilities.ToBase64Url(publicMessageKey);
 
             // Query values are inserted as given, without escaping.
-            var url = $"https://app-backend.example/reg/register?d={deviceId}&n={username}&pk={publicKey}&sn={serviceName}&sid={serviceId}";
+            var url = $"{Constants.BaseUri}/reg/register?d={deviceId}&n={username}&pk={publicKey}&sn={serviceName}&sid={serviceId}";
 
             var bytes = Encoding.UTF8.GetBytes(jsonString);
             var content = new MemoryStream(bytes);
@@ -69,7 +69,7 @@ namespace MobileClient.Messaging
         {
             using (var client = CreateClient())
             {
-                var url = $"https://app-backend.example/chat/pk?n={username}";
+                var url = $"{Constants.BaseUri}/chat/pk?n={username}";
                 var s = await client.GetAsStringAsync(url);
 
                 return Utilities.DecodeBase64Url(s);

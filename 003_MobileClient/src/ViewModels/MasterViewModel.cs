@@ -152,7 +152,7 @@ namespace MobileClient.ViewModels
 		/// <returns></returns>
 		public Task ImportKeyAsync(Uri uri)
 		{
-			Crypto.GetKeyInfo(uri, out string keyType, out string recipient, out string passKey, out byte[] keyMaterial);
+			Crypto.GetKeyInfo(uri, out string keyType, out string recipient, out string passKey, out byte[] keyMaterial, Validation.UsernameMinLength, Validation.UsernameMaxLength);
 
 			// First throws when no account matches the recipient in the key uri.
 			return Accounts.First(accountViewModel => accountViewModel.Name == recipient).ImportKeyAsync(keyType, passKey, keyMaterial);
@@ -404,7 +404,7 @@ namespace MobileClient.ViewModels
 			if (_hub == null)
 			{
 				_hub = new HubConnectionBuilder()
-					.WithUrl("https://chat.example/chathub", options =>
+					.WithUrl(Constants.BaseUri + "/chathub", options =>
 					{
 						options.AccessTokenProvider = GetTokenAsync;
 					})
@@ -429,7 +429,7 @@ namespace MobileClient.ViewModels
 
 		private Task<string> GetTokenAsync()
 		{
-			var tokenUrl = "https://chat.example/chat/token?id=" + Id;
+			var tokenUrl = Constants.BaseUri + "/chat/token?id=" + Id;
 			return _httpClient.GetAsStringAsync(tokenUrl);
 		}
 

@@ -1,0 +1,9 @@
+namespace Chat.Messaging
+{
+    public interface IChatPhoto
+    {
+        byte[] EncryptedName { get; }
+
+        string BlobId { get; }
+    }
+}
