@@ -407,9 +407,9 @@ namespace MobileClient.Data
             // column types receive the DateTime itself.
             if (dataRow.ParentTable.Columns[columnName].DataType == DataType.Text)
             {
-                // The format uses the current culture's calendar and separators only for the
-                // digits, and keeps no time-zone or Kind information.
-                dataRow[columnName] = value == null ? (string)null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
+                // The format uses the invariant culture's calendar and separators, and keeps no
+                // time-zone or Kind information.
+                dataRow[columnName] = value == null ? (string)null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
