@@ -132,9 +132,9 @@ namespace MobileClient.Messaging
             // Selects the key entry addressed to this account. When there is none,
             // KeyNotFoundException is caught below and the message is kept as not meant for this
             // key instead of failing.
-            var key = message.GetKey(_username) ?? throw new KeyNotFoundException();
             try
             {
+                var key = message.GetKey(_username) ?? throw new KeyNotFoundException();
                 var messageKey = Crypto.DecryptKey(key.EncryptedKey, keyEncryptionKey);
                 await ProcessEncryptedMessageAsync(message, messageModel, messageKey).ConfigureAwait(false);
 
