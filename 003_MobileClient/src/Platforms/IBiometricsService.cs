@@ -5,7 +5,7 @@ namespace MobileClient.Platforms
     /// <summary>
     /// None is last, so default(AuthenticationType) is FaceId, not None.
     /// </summary>
-    public enum AuthenticationType { FaceId, TouchId, PassCode, None }
+    public enum AuthenticationType { FaceId, TouchId, Fingerprint, PassCode, None }
 
     /// <summary>
     /// Platform biometric sign-in; check the type before prompting.

@@ -11,7 +11,6 @@ using MobileClient.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Page = Xamarin.Forms.Page;
@@ -90,7 +89,7 @@ namespace MobileClient.Views
             
             switch (e.Reason)
             {
-                case DecryptionFailedEventArgs.FailureReason.DecryptionFailure:
+                case DecryptionFailedReason.InvalidKey:
                 {
                     var result = await DisplayAlert(title: "Decryption failed",
                         message: $"Decryption failed on one or more messages from {e.From}.  Do you want to remove the (probably incorrect) key from your account?",
@@ -123,7 +122,7 @@ namespace MobileClient.Views
                 {
                     await DisplayAlert(title: "Key not found",
                         message: $"Decryption failed on one or more messages from {e.From} because no key was found.",
-                        accept: "OK");
+                        cancel: "OK");
                     
                     break;
                 }
@@ -135,9 +134,9 @@ namespace MobileClient.Views
             if (!(BindingContext is AccountViewModel accountViewModel)) 
                 return;
             
-            // A new, unsaved room marked as modified. Setting it as selected triggers navigation
+            // A new, unsaved room marked as pending. Setting it as selected triggers navigation
             // through the PropertyChanged handler.
-            var roomViewModel = accountViewModel.CreateRoomViewModel(roomModel: null, viewModel: null, isModified: true);
+            var roomViewModel = accountViewModel.CreateRoomViewModel(pending: true);
             await SelectRoomAsync(roomViewModel);
         }
 

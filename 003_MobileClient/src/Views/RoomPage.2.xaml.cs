@@ -1,7 +1,6 @@
 using MobileClient.Controls;
 using MobileClient.Converters;
 using MobileClient.Data.Models;
-using MobileClient.Extensions;
 using MobileClient.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
@@ -47,26 +46,7 @@ namespace MobileClient.Views
             TapGestureRecognizer headerTapGestureRecognizer = new TapGestureRecognizer();
             headerTapGestureRecognizer.Tapped += HeaderOnTapped;
             TitleViewUsers.GestureRecognizers.Add(headerTapGestureRecognizer);
-            BindableLayout.SetItemTemplate(TitleViewUsers, new DataTemplate(() =>
-            {
-                ContentView cv = new ContentView();
-                cv.BindingContextChanged += (sender, args) =>
-                {
-                    if (!(cv.BindingContext is User user))
-                        return;
-                    cv.Content = new PersonaHexagon
-                    {
-                        ImageBackgroundColor = Color.LightGray,
-                        ImageSource = user.ImageSource(),
-                        HideInspectionImage = true,
-                        Inspection = user.Inspection,
-                        HeightRequest = 22,
-                        WidthRequest = 22,
-                        Margin = new Thickness(0, 0, 4, 0)
-                    };
-                };
-                return cv;
-            }));
+            BindableLayout.SetItemTemplate(TitleViewUsers, CreateUserTemplate());
             scrollView.Content = TitleViewUsers;
             NavigationPage.SetTitleView(this, scrollView);
 
@@ -85,19 +65,7 @@ namespace MobileClient.Views
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
                 ScaleY = -1d,
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    ContentPresenter cp = new ContentPresenter();
-                    cp.SetBinding(BindingContextProperty, new Binding { Path = "." });
-                    Grid grid = new Grid { ColumnSpacing = 0, ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(360, GridUnitType.Absolute) } } };
-                    grid.Children.Add(cp);
-                    return new StackLayout
-                    {
-                        Spacing = 0,
-                        Padding = new Thickness(2, 0, 2, 1),
-                        Children = { grid }
-                    };
-                })
+                ItemTemplate = new DataTemplate(LoadMessageGroupTemplate)
             };
             Grid.SetRow(ListView, messagesRow);
             ListView.SetBinding(SfListView.ItemsSourceProperty, new Binding(nameof(RoomViewModel.Messages), BindingMode.OneWay));
@@ -121,20 +89,7 @@ namespace MobileClient.Views
             TokenizingEntry.EntryAdded += ToEntryOnEntryAdded;
             TokenizingEntry.SetBinding(TokenizingEntry.AutoSuggestFilterProperty, nameof(RoomViewModel.ContactsFilter));
             TokenizingEntry.SetDynamicResource(BackgroundColorProperty, "BarBackground2");
-            TokenizingEntry.SetValue(TokenizingEntry.ItemTemplateProperty, new DataTemplate(() =>
-            {
-                ContentPresenter cp = new ContentPresenter();
-                cp.SetBinding(BindingContextProperty, new Binding { Path = "." });
-
-                Grid grid = new Grid { ColumnSpacing = 0, ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(360, GridUnitType.Absolute) } } };
-                grid.Children.Add(cp);
-                return new StackLayout
-                {
-                    Spacing = 0,
-                    Padding = 2,
-                    Children = { grid }
-                };
-            }));
+            TokenizingEntry.SetValue(TokenizingEntry.ItemTemplateProperty, new DataTemplate(LoadUserEntryTemplate));
 
             Expander expander = new Expander
             {
@@ -145,7 +100,7 @@ namespace MobileClient.Views
                     Text = "\uF4AD",
                     FontSize = 28,
                     Padding = new Thickness(12, 0),
-                    FontFamily = (string) Application.Current.Resources["FontAwesomeSolidStyle"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeSolidStyle"],
                     ScaleY = -1
                 }
             };

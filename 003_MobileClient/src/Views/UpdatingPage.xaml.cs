@@ -1,10 +1,7 @@
-using Chat.Extensions;
 using Chat.Messaging;
 using Chat.Puzzles;
 
 using MobileClient.Messaging;
-using MobileClient.Tools;
-using MobileClient.Settings;
 using MobileClient.Data;
 
 using Xamarin.Forms;

@@ -1,0 +1,658 @@
+// The phone stand-in: hosts a Xamarin.Forms app without a phone, shows its screen as text and
+// takes typed commands (tap, type, pick, long-press, back, sleep, resume, link, answer, quit).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone
+{
+    public class Phone
+    {
+        private readonly MainLoop _loop = new MainLoop();
+        private readonly PhonePlatform _platform;
+        private readonly List<object> _dialogs = new List<object>();
+        private readonly List<string> _log = new List<string>();
+        private Application _app;
+        private Page _shownPage;
+
+        public Phone(string dataFolder)
+        {
+            DataFolder = Path.GetFullPath(dataFolder);
+            Directory.CreateDirectory(DataFolder);
+            _platform = new PhonePlatform(_loop);
+            _platform.UriOpened += (sender, uri) => Log("opened " + uri);
+            _loop.Error += (sender, e) => Log("error: " + e.Message);
+            _loop.Invoke(() =>
+            {
+                Device.PlatformServices = _platform;
+                Device.Info = new PhonePlatform.PhoneDeviceInfo();
+                DependencyService.RegisterSingleton<ISystemResourcesProvider>(_platform);
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => _dialogs.Add(args));
+                MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => _dialogs.Add(args));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => _dialogs.Add(args));
+            });
+        }
+
+        public string DataFolder { get; }
+
+        public bool HasQuit { get; private set; }
+
+        public MainLoop MainLoop => _loop;
+
+        /// <summary>
+        /// Lines the phone itself shows outside the app: shared links, clipboard, errors.
+        /// </summary>
+        public void Log(string line)
+        {
+            lock (_log)
+            {
+                _log.Add(line);
+            }
+        }
+
+        /// <summary>
+        /// A chooser the phone itself shows (a gallery, a share sheet); null when cancelled.
+        /// </summary>
+        public System.Threading.Tasks.Task<string> ChooseAsync(string title, IEnumerable<string> options)
+        {
+            var sheet = new ActionSheetArguments(title, "Cancel", null, options);
+            _loop.Enqueue(() => _dialogs.Add(sheet));
+            return sheet.Result.Task.ContinueWith(task => task.Result == "Cancel" ? null : task.Result);
+        }
+
+        public void Start(Func<Application> createApp)
+        {
+            _loop.Invoke(() =>
+            {
+                _app = createApp();
+                _app.SendStart();
+            });
+            _loop.Settle(TimeSpan.FromSeconds(5));
+        }
+
+        /// <summary>
+        /// Runs one typed command and returns the screen afterwards.
+        /// </summary>
+        public string Execute(string command)
+        {
+            var parts = Split(command);
+            if (parts.Count == 0)
+            {
+                return Screen();
+            }
+
+            var verb = parts[0].ToLowerInvariant();
+            var args = parts.Skip(1).ToList();
+            try
+            {
+                if (verb == "wait")
+                {
+                    var seconds = args.Count > 1 && int.TryParse(args[1], out var s) ? s : 30;
+                    if (!WaitFor(args.FirstOrDefault() ?? string.Empty, TimeSpan.FromSeconds(seconds)))
+                    {
+                        Log("not shown: " + args.FirstOrDefault());
+                    }
+
+                    return Screen();
+                }
+
+                _loop.Invoke(() => Run(verb, args));
+            }
+            catch (Exception e)
+            {
+                Log("error: " + e.Message);
+            }
+
+            _loop.Settle(TimeSpan.FromSeconds(3));
+            return Screen();
+        }
+
+        public bool WaitFor(string text, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (DateTime.UtcNow < end)
+            {
+                if (Screen().Contains(text, StringComparison.Ordinal))
+                {
+                    return true;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            return false;
+        }
+
+        public string Screen()
+        {
+            return _loop.Invoke(() =>
+            {
+                var text = new StringBuilder();
+                var page = TopPage();
+                ShowPage(page);
+                if (page != null)
+                {
+                    text.AppendLine($"== {page.GetType().Name}: {TitleOf(page)}");
+                    foreach (var item in ToolbarItems(page))
+                    {
+                        text.AppendLine($"  [toolbar] \"{item.Text}\"");
+                    }
+
+                    foreach (var (element, depth) in Visible(page, 1))
+                    {
+                        var line = Describe(element);
+                        if (line != null)
+                        {
+                            text.Append(' ', depth * 2).AppendLine(line);
+                        }
+                    }
+                }
+
+                foreach (var dialog in _dialogs)
+                {
+                    text.AppendLine(DescribeDialog(dialog));
+                }
+
+                lock (_log)
+                {
+                    foreach (var line in _log)
+                    {
+                        text.AppendLine("(phone) " + line);
+                    }
+
+                    _log.Clear();
+                }
+
+                return text.ToString();
+            });
+        }
+
+        private void Run(string verb, List<string> args)
+        {
+            switch (verb)
+            {
+                case "tap":
+                    Tap(Find(args[0]));
+                    break;
+                case "type":
+                    SetText(Find(args[0]), string.Join(" ", args.Skip(1)));
+                    break;
+                case "enter":
+                    ((IEntryController)Find(args[0])).SendCompleted();
+                    break;
+                case "pick":
+                    Pick(Find(args[0]), args[1]);
+                    break;
+                case "longpress":
+                    LongPress(Find(args[0]));
+                    break;
+                case "back":
+                    Back();
+                    break;
+                case "tab":
+                    var tabs = (MultiPage<Page>)TopPage().Parent;
+                    tabs.CurrentPage = tabs.Children.First(child => child.Title == args[0]);
+                    break;
+                case "menu":
+                    if (_app.MainPage is FlyoutPage flyoutPage)
+                    {
+                        flyoutPage.IsPresented = !flyoutPage.IsPresented;
+                    }
+
+                    break;
+                case "answer":
+                    Answer(args.Count == 0 ? null : string.Join(" ", args));
+                    break;
+                case "sleep":
+                    _app.SendSleep();
+                    break;
+                case "resume":
+                    _app.SendResume();
+                    break;
+                case "link":
+                    _app.SendOnAppLinkRequestReceived(new Uri(args[0]));
+                    break;
+                case "quit":
+                    _app.SendSleep();
+                    HasQuit = true;
+                    break;
+                case "show":
+                    break;
+                default:
+                    throw new ArgumentException("unknown command " + verb);
+            }
+        }
+
+        private Page TopPage()
+        {
+            if (_app?.MainPage == null)
+            {
+                return null;
+            }
+
+            var page = _app.MainPage.Navigation.ModalStack.LastOrDefault() ?? _app.MainPage;
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage navigationPage when navigationPage.CurrentPage != null:
+                        page = navigationPage.CurrentPage;
+                        break;
+                    case FlyoutPage flyoutPage:
+                        page = flyoutPage.IsPresented ? flyoutPage.Flyout : flyoutPage.Detail;
+                        break;
+                    case MultiPage<Page> multiPage when multiPage.CurrentPage != null:
+                        page = multiPage.CurrentPage;
+                        break;
+                    default:
+                        return page;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tells a page that it is shown, and the page it replaced that it is gone, as a phone does.
+        /// </summary>
+        private void ShowPage(Page page)
+        {
+            if (page == _shownPage)
+            {
+                return;
+            }
+
+            _shownPage?.SendDisappearing();
+            _shownPage = page;
+            page?.SendAppearing();
+        }
+
+        private static string TitleOf(Page page)
+        {
+            var title = page.Title;
+            foreach (var titleView in TitleViews(page))
+            {
+                title += " " + string.Join(" ", Visible(titleView, 0).Select(pair => Describe(pair.Item1)).Where(line => line != null));
+            }
+
+            if (page.Parent is MultiPage<Page> multiPage)
+            {
+                title += "  tabs: " + string.Join(" ", multiPage.Children.Select(child => child == page ? $"[{child.Title}]" : child.Title));
+            }
+
+            return title;
+        }
+
+        /// <summary>
+        /// The navigation bar's views of the page and the pages that hold it.
+        /// </summary>
+        private static IEnumerable<View> TitleViews(Page page)
+        {
+            for (Element element = page; element is Page current; element = element.Parent)
+            {
+                if (NavigationPage.GetTitleView(current) is View titleView)
+                {
+                    yield return titleView;
+                }
+            }
+        }
+
+        private static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            for (Element element = page; element is Page current; element = element.Parent)
+            {
+                foreach (var item in current.ToolbarItems)
+                {
+                    yield return item;
+                }
+            }
+        }
+
+        private static IEnumerable<(Element, int)> Visible(Element element, int depth)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                yield break;
+            }
+
+            yield return (element, depth);
+            IEnumerable<Element> children = element is ListView listView
+                ? listView.TemplatedItems.Cast<Cell>().Select(cell => cell is ViewCell viewCell ? (Element)viewCell.View : cell)
+                : ((IElementController)element).LogicalChildren;
+            var childDepth = element is Layout || element is ContentView || element is ScrollView || element is Page ? depth : depth + 1;
+            foreach (var child in children.Where(child => child != null).ToList())
+            {
+                if (child is Page)
+                {
+                    continue;
+                }
+
+                foreach (var pair in Visible(child, child is ViewCell || element is ListView ? depth + 1 : childDepth))
+                {
+                    yield return pair;
+                }
+            }
+        }
+
+        private static string Describe(Element element)
+        {
+            var name = NameOf(element);
+            var tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? "*" : string.Empty;
+            string text;
+            switch (element)
+            {
+                case Button button:
+                    return $"[{button.Text}]{tappable}{name}";
+                case Label label:
+                    text = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrEmpty(text) && name == string.Empty ? null : $"\"{text}\"{tappable}{name}";
+                case Entry entry:
+                    return $"<entry \"{entry.Text}\" ({entry.Placeholder})>{name}";
+                case Editor editor:
+                    return $"<editor \"{editor.Text}\" ({editor.Placeholder})>{name}";
+                case Switch toggle:
+                    return $"<switch {(toggle.IsToggled ? "on" : "off")}>{name}";
+                case ProgressBar progressBar:
+                    return $"<progress {progressBar.Progress:P0}>{name}";
+                case ActivityIndicator indicator:
+                    return indicator.IsRunning ? $"<busy>{name}" : null;
+                case Image image:
+                    return $"<image {DescribeSource(image.Source)}>{tappable}{name}";
+                case ListView listView:
+                    return $"<list {listView.TemplatedItems.Count} items>{name}";
+                default:
+                    return name != string.Empty || tappable != string.Empty ? $"<{element.GetType().Name}>{tappable}{name}" : null;
+            }
+        }
+
+        private static string DescribeSource(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file:
+                    return Path.GetFileName(file.File);
+                case UriImageSource uri:
+                    return uri.Uri?.ToString();
+                case null:
+                    return "none";
+                default:
+                    return source.GetType().Name;
+            }
+        }
+
+        private static string DescribeDialog(object dialog)
+        {
+            switch (dialog)
+            {
+                case AlertArguments alert:
+                    return $"!! alert \"{alert.Title}\": \"{alert.Message}\" [{alert.Accept}] [{alert.Cancel}]";
+                case PromptArguments prompt:
+                    return $"!! prompt \"{prompt.Title}\": \"{prompt.Message}\" [{prompt.Accept}] [{prompt.Cancel}]";
+                case ActionSheetArguments sheet:
+                    return $"!! choose \"{sheet.Title}\": {string.Join(" ", sheet.Buttons.Select(b => $"[{b}]"))} [{sheet.Destruction}] [{sheet.Cancel}]";
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The name an element has in the page or control that holds it (its x:Name field).
+        /// </summary>
+        private static string NameOf(Element element)
+        {
+            for (var holder = element.Parent; holder != null; holder = holder.Parent)
+            {
+                var type = holder.GetType();
+                if (type.Assembly == typeof(Element).Assembly)
+                {
+                    continue;
+                }
+
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.Name.StartsWith("_") && ReferenceEquals(field.GetValue(holder), element))
+                    {
+                        return " #" + field.Name;
+                    }
+                }
+            }
+
+            return string.Empty;
+        }
+
+        private Element Find(string target)
+        {
+            var page = TopPage();
+            var elements = Visible(page, 0).Select(pair => pair.Item1).ToList();
+            foreach (var titleView in TitleViews(page))
+            {
+                elements.AddRange(Visible(titleView, 0).Select(pair => pair.Item1));
+            }
+
+            var toolbarItem = ToolbarItems(page).FirstOrDefault(item => item.Text == target);
+            return toolbarItem
+                ?? elements.FirstOrDefault(element => NameOf(element) == " #" + target.TrimStart('#'))
+                ?? elements.FirstOrDefault(element => TextOf(element) == target)
+                ?? elements.FirstOrDefault(element => TextOf(element)?.Contains(target, StringComparison.OrdinalIgnoreCase) == true)
+                ?? throw new ArgumentException("nothing shown as " + target);
+        }
+
+        private static string TextOf(Element element)
+        {
+            switch (element)
+            {
+                case Button button:
+                    return button.Text;
+                case Label label:
+                    return label.FormattedText?.ToString() ?? label.Text;
+                case Entry entry:
+                    return entry.Placeholder;
+                case Editor editor:
+                    return editor.Placeholder;
+                default:
+                    return null;
+            }
+        }
+
+        private void Tap(Element element)
+        {
+            switch (element)
+            {
+                case MenuItem menuItem:
+                    ((IMenuItemController)menuItem).Activate();
+                    return;
+                case Button button:
+                    ((IButtonController)button).SendPressed();
+                    ((IButtonController)button).SendReleased();
+                    ((IButtonController)button).SendClicked();
+                    return;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return;
+            }
+
+            for (var current = element; current != null; current = current.Parent)
+            {
+                if (current is View view)
+                {
+                    var recognizer = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                    if (recognizer != null)
+                    {
+                        recognizer.SendTapped(view);
+                        return;
+                    }
+                }
+
+                if (current.Parent is ListView listView && current is Cell cell)
+                {
+                    listView.NotifyRowTapped(listView.TemplatedItems.IndexOf(cell), cell);
+                    return;
+                }
+
+                if (current is View cellView && current.Parent is ViewCell viewCell && viewCell.Parent is ListView cellList)
+                {
+                    cellList.NotifyRowTapped(cellList.TemplatedItems.IndexOf(viewCell), viewCell);
+                    return;
+                }
+            }
+
+            throw new ArgumentException("nothing to tap there");
+        }
+
+        private static void SetText(Element element, string text)
+        {
+            switch (element)
+            {
+                case Entry entry:
+                    entry.Text = text;
+                    break;
+                case Editor editor:
+                    editor.Text = text;
+                    break;
+                default:
+                    throw new ArgumentException("not a text field");
+            }
+        }
+
+        private void Pick(Element list, string item)
+        {
+            var index = int.Parse(item);
+            if (list is ListView listView)
+            {
+                var cell = listView.TemplatedItems[index];
+                listView.NotifyRowTapped(index, cell);
+                return;
+            }
+
+            // Other lists (the list stand-ins) lay their items out with a BindableLayout.
+            var items = Visible(list, 0).Select(pair => pair.Item1).OfType<Layout<View>>().First(layout => BindableLayout.GetItemsSource(layout) != null);
+            Tap(items.Children[index]);
+        }
+
+        /// <summary>
+        /// A long press is reported by the platform half of an effect; an effect attached to the
+        /// element or one of its parents that offers SendLongPressed gets it.
+        /// </summary>
+        private static void LongPress(Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+            {
+                foreach (var effect in current.Effects)
+                {
+                    if (TryInvoke(effect, "SendLongPressed", current))
+                    {
+                        return;
+                    }
+                }
+            }
+
+            throw new ArgumentException("nothing to long-press there");
+        }
+
+        private static bool TryInvoke(object target, string methodName, object argument)
+        {
+            var method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == 1
+                && m.GetParameters()[0].ParameterType.IsInstanceOfType(argument));
+            if (method == null)
+            {
+                return false;
+            }
+
+            method.Invoke(target, new[] { argument });
+            return true;
+        }
+
+        private void Back()
+        {
+            if (_dialogs.Count > 0)
+            {
+                Answer(null);
+                return;
+            }
+
+            var navigation = _app.MainPage.Navigation;
+            if (navigation.ModalStack.Count > 0)
+            {
+                var modal = navigation.ModalStack.Last();
+                if (!modal.SendBackButtonPressed())
+                {
+                    navigation.PopModalAsync();
+                }
+
+                return;
+            }
+
+            if (_app.MainPage is FlyoutPage flyoutPage && flyoutPage.IsPresented)
+            {
+                flyoutPage.IsPresented = false;
+                return;
+            }
+
+            _app.MainPage.SendBackButtonPressed();
+        }
+
+        /// <summary>
+        /// Answers the oldest open dialog: an alert with its accept text (anything else cancels), a
+        /// prompt with the text typed (none cancels), an action sheet with the button chosen.
+        /// </summary>
+        private void Answer(string answer)
+        {
+            if (_dialogs.Count == 0)
+            {
+                throw new ArgumentException("no dialog is open");
+            }
+
+            var dialog = _dialogs[0];
+            _dialogs.RemoveAt(0);
+            switch (dialog)
+            {
+                case AlertArguments alert:
+                    alert.SetResult(answer != null && answer == alert.Accept);
+                    break;
+                case PromptArguments prompt:
+                    prompt.SetResult(answer == prompt.Cancel ? null : answer);
+                    break;
+                case ActionSheetArguments sheet:
+                    sheet.SetResult(answer ?? sheet.Cancel);
+                    break;
+            }
+        }
+
+        private static List<string> Split(string command)
+        {
+            var parts = new List<string>();
+            var current = new StringBuilder();
+            var quoted = false;
+            foreach (var c in command.Trim())
+            {
+                if (c == '"')
+                {
+                    quoted = !quoted;
+                }
+                else if (c == ' ' && !quoted)
+                {
+                    if (current.Length > 0)
+                    {
+                        parts.Add(current.ToString());
+                        current.Clear();
+                    }
+                }
+                else
+                {
+                    current.Append(c);
+                }
+            }
+
+            if (current.Length > 0)
+            {
+                parts.Add(current.ToString());
+            }
+
+            return parts;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+// The phone stand-in's start: dotnet run --project stubs/Phone -- chat --data alice --server http://127.0.0.1:5080
+using System;
+using System.Linq;
+
+namespace Phone
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string Option(string name, string fallback)
+            {
+                var index = Array.IndexOf(args, "--" + name);
+                return index >= 0 && index + 1 < args.Length ? args[index + 1] : fallback;
+            }
+
+            var app = args.FirstOrDefault() ?? "chat";
+            if (app != "chat")
+            {
+                Console.Error.WriteLine("usage: Phone chat --data FOLDER --server URL");
+                return 2;
+            }
+
+            var phone = ChatPhone.Start(Option("data", "phone"), Option("server", "http://127.0.0.1:5080"));
+            Console.WriteLine("commands: tap X | type X TEXT | enter X | pick LIST N | longpress X | tab TITLE | menu | back | answer [TEXT] | wait TEXT [SECONDS] | sleep | resume | link URL | show | quit");
+            Console.Write(phone.Screen());
+            while (!phone.HasQuit)
+            {
+                Console.Write("> ");
+                var line = Console.ReadLine();
+                if (line == null)
+                {
+                    phone.Execute("quit");
+                    break;
+                }
+
+                Console.Write(phone.Execute(line));
+            }
+
+            return 0;
+        }
+    }
+}
