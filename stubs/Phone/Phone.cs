@@ -102,7 +102,11 @@ namespace Phone
                     return Screen();
                 }
 
-                _loop.Invoke(() => Run(verb, args));
+                _loop.Invoke(() =>
+                {
+                    Run(verb, args);
+                    EnablePages();
+                });
             }
             catch (Exception e)
             {
@@ -134,6 +138,7 @@ namespace Phone
             return _loop.Invoke(() =>
             {
                 var text = new StringBuilder();
+                EnablePages();
                 var page = TopPage();
                 ShowPage(page);
                 if (page != null)
@@ -252,6 +257,30 @@ namespace Phone
                         break;
                     default:
                         return page;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A page that a phone has put on screen is platform enabled; only then do its alerts,
+        /// prompts and action sheets reach the phone.
+        /// </summary>
+        private void EnablePages()
+        {
+            if (_app?.MainPage == null)
+            {
+                return;
+            }
+
+            var pages = new Stack<Page>(_app.MainPage.Navigation.ModalStack.Append(_app.MainPage));
+            while (pages.Count > 0)
+            {
+                var page = pages.Pop();
+                page.IsPlatformEnabled = true;
+
+                foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
+                {
+                    pages.Push(child);
                 }
             }
         }
