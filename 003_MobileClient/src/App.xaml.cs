@@ -25,6 +25,7 @@ namespace MobileClient
 			DatabaseContext.Directory = FileSystem.AppDataDirectory;
 			LocalCache.Directory = Path.Combine(FileSystem.AppDataDirectory, Constants.SharedInboxFolderName);
 			DependencyService.RegisterSingleton<ILoadingPageService>(new LoadingPageService());
+			DependencyService.RegisterSingleton<IQrCodeGenerator>(new QrCodeGenerator());
 			PlatformDispatcher.UniversalLinkOpened += (sender, args) => OnAppLinkRequestReceived(args.Uri);
 
 			MasterViewModel = new MasterViewModel();

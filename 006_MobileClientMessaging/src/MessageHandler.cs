@@ -99,7 +99,7 @@ namespace MobileClient.Messaging
 
             // Reactions are not stored as messages; they update the referenced message and the
             // caller receives null.
-            if (message.Reaction != null)
+            if (message.ReferenceId != null)
             {
                 await ProcessReactionAsync(db, message, roomId, originated: false).ConfigureAwait(false);
 

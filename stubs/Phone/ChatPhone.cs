@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MobileClient.Platforms;
 using MobileClient.Platforms.Media;
+using SkiaSharp;
 using Xamarin.Forms;
 
 namespace Phone
@@ -26,6 +27,7 @@ namespace Phone
                 DependencyService.RegisterSingleton<IShare>(new ShareSheet(phone));
                 DependencyService.RegisterSingleton<IMediaService>(new Gallery(phone));
                 DependencyService.RegisterSingleton<IKeyboardHelper>(new Keyboard());
+                DependencyService.RegisterSingleton<IImageService>(new ImageService());
             });
             phone.Start(() => new MobileClient.App());
             return phone;
@@ -106,6 +108,17 @@ namespace Phone
             }
 
             public Task<MediaFile> TakePhotoAsync() => Task.FromResult<MediaFile>(null);
+        }
+
+        private class ImageService : IImageService
+        {
+            public Task<byte[]> ResizeImageAsync(byte[] image, float maxWidth, float maxHeight) => Task.Run(() =>
+            {
+                using var bitmap = SKBitmap.Decode(image);
+                var scale = Math.Min(1, Math.Min(maxWidth / bitmap.Width, maxHeight / bitmap.Height));
+                using var resized = bitmap.Resize(new SKImageInfo((int)(bitmap.Width * scale), (int)(bitmap.Height * scale)), new SKSamplingOptions(SKFilterMode.Linear));
+                return resized.Encode(SKEncodedImageFormat.Png, 100).ToArray();
+            });
         }
 
         private class Keyboard : IKeyboardHelper

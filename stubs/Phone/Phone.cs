@@ -5,8 +5,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -14,6 +17,7 @@ namespace Phone
 {
     public class Phone
     {
+        private static readonly ConditionalWeakTable<StreamImageSource, string> LoadedImages = new ConditionalWeakTable<StreamImageSource, string>();
         private readonly MainLoop _loop = new MainLoop();
         private readonly PhonePlatform _platform;
         private readonly List<object> _dialogs = new List<object>();
@@ -149,13 +153,21 @@ namespace Phone
                         text.AppendLine($"  [toolbar] \"{item.Text}\"");
                     }
 
-                    foreach (var (element, depth) in Visible(page, 1))
+                    var shown = Visible(page, 1).ToList();
+                    foreach (var (element, depth) in shown)
                     {
                         var line = Describe(element);
                         if (line != null)
                         {
                             text.Append(' ', depth * 2).AppendLine(line);
                         }
+                    }
+
+                    // A list stand-in that offers SendItemAppearing is told of each of its rows the
+                    // screen has shown, as a phone's list is told of the rows scrolled into view.
+                    foreach (var (element, _) in shown.Where(pair => pair.Item1.Parent is Layout rows && BindableLayout.GetItemsSource(rows) != null))
+                    {
+                        TryInvoke(element.Parent.Parent, "SendItemAppearing", element);
                     }
                 }
 
@@ -286,7 +298,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Tells a page that it is shown, and the page it replaced that it is gone, as a phone does.
+        /// Tells a page and the pages that hold it that they are shown, and those of the page it
+        /// replaced that are no longer shown that they are gone, as a phone does.
         /// </summary>
         private void ShowPage(Page page)
         {
@@ -295,9 +308,25 @@ namespace Phone
                 return;
             }
 
-            _shownPage?.SendDisappearing();
+            var shown = PagesHolding(page).ToList();
+            foreach (var gone in PagesHolding(_shownPage).Except(shown))
+            {
+                gone.SendDisappearing();
+            }
+
             _shownPage = page;
-            page?.SendAppearing();
+            foreach (var holder in Enumerable.Reverse(shown))
+            {
+                holder.SendAppearing();
+            }
+        }
+
+        private static IEnumerable<Page> PagesHolding(Page page)
+        {
+            for (Element element = page; element is Page current; element = element.Parent)
+            {
+                yield return current;
+            }
         }
 
         private static string TitleOf(Page page)
@@ -352,6 +381,12 @@ namespace Phone
             IEnumerable<Element> children = element is ListView listView
                 ? listView.TemplatedItems.Cast<Cell>().Select(cell => cell is ViewCell viewCell ? (Element)viewCell.View : cell)
                 : ((IElementController)element).LogicalChildren;
+            if (element is SwipeView swipeView)
+            {
+                // The screen shows a row's swipe actions after it, so they are tapped without a swipe.
+                children = children.Concat(swipeView.LeftItems.Concat(swipeView.RightItems).OfType<Element>());
+            }
+
             var childDepth = element is Layout || element is ContentView || element is ScrollView || element is Page ? depth : depth + 1;
             foreach (var child in children.Where(child => child != null).ToList())
             {
@@ -404,6 +439,14 @@ namespace Phone
             {
                 case FileImageSource file:
                     return Path.GetFileName(file.File);
+                case StreamImageSource stream:
+                    if (!LoadedImages.TryGetValue(stream, out var size))
+                    {
+                        LoadedImages.Add(stream, size = "loading");
+                        _ = LoadAsync(stream);
+                    }
+
+                    return size;
                 case UriImageSource uri:
                     return uri.Uri?.ToString();
                 case null:
@@ -411,6 +454,28 @@ namespace Phone
                 default:
                     return source.GetType().Name;
             }
+        }
+
+        /// <summary>
+        /// A phone decodes a picture when it shows it; the screen then gives its size in pixels.
+        /// </summary>
+        private static async Task LoadAsync(StreamImageSource source)
+        {
+            string size;
+            try
+            {
+                using (var stream = await source.Stream(CancellationToken.None))
+                {
+                    var info = SKBitmap.DecodeBounds(stream);
+                    size = info.Width == 0 ? "unreadable" : $"{info.Width}x{info.Height}";
+                }
+            }
+            catch (Exception e)
+            {
+                size = "unreadable: " + e.Message;
+            }
+
+            LoadedImages.AddOrUpdate(source, size);
         }
 
         private static string DescribeDialog(object dialog)
@@ -482,6 +547,8 @@ namespace Phone
                     return entry.Placeholder;
                 case Editor editor:
                     return editor.Placeholder;
+                case Image image:
+                    return DescribeSource(image.Source);
                 default:
                     return null;
             }
@@ -564,7 +631,7 @@ namespace Phone
 
         /// <summary>
         /// A long press is reported by the platform half of an effect; an effect attached to the
-        /// element or one of its parents that offers SendLongPressed gets it.
+        /// element or one of its parents that offers OnLongPressed gets it.
         /// </summary>
         private static void LongPress(Element element)
         {
@@ -572,7 +639,7 @@ namespace Phone
             {
                 foreach (var effect in current.Effects)
                 {
-                    if (TryInvoke(effect, "SendLongPressed", current))
+                    if (TryInvoke(effect, "OnLongPressed", current))
                     {
                         return;
                     }

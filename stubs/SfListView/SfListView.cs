@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion SfListView (not served): items laid out by a BindableLayout, the right swipe through a SwipeView.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Xamarin.Forms;
 
 namespace Syncfusion.ListView.XForms
@@ -11,6 +12,7 @@ namespace Syncfusion.ListView.XForms
             propertyChanged: (bindable, oldValue, newValue) => BindableLayout.SetItemsSource(((SfListView)bindable)._items, (IEnumerable)newValue));
 
         readonly StackLayout _items = new StackLayout { Spacing = 0 };
+        readonly HashSet<View> _appeared = new HashSet<View>();
 
         public SfListView()
         {
@@ -42,7 +44,7 @@ namespace Syncfusion.ListView.XForms
 
         public event EventHandler<ItemAppearingEventArgs> ItemAppearing;
 
-        // Every item is laid out at once here, so each one appears as soon as its view gets its item.
+        // Every item is laid out at once here; an item appears when the phone first shows its view.
         View CreateItemView()
         {
             var view = (View)ItemTemplate.CreateContent();
@@ -52,8 +54,13 @@ namespace Syncfusion.ListView.XForms
             var tap = new TapGestureRecognizer();
             tap.Tapped += (sender, e) => ItemTapped?.Invoke(this, new ItemTappedEventArgs(view.BindingContext));
             view.GestureRecognizers.Add(tap);
-            view.BindingContextChanged += (sender, e) => ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(view.BindingContext));
             return view;
+        }
+
+        public void SendItemAppearing(View view)
+        {
+            if (_appeared.Add(view))
+                ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(view.BindingContext));
         }
     }
 

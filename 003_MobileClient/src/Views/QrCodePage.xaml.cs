@@ -33,7 +33,6 @@ namespace MobileClient.Views
 
         private async Task<Stream> GetQrCodeStreamAsync(CancellationToken arg)
         {
-            // With no platform implementation registered this is null, and the call below throws.
             var gen = DependencyService.Get<IQrCodeGenerator>();
 
             // Pixel size asked of the generator; the XAML Scale of 1.5 enlarges the image further

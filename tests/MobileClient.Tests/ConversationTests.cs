@@ -1,0 +1,230 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using SkiaSharp;
+using Xunit;
+
+namespace MobileClient.Tests
+{
+    /// <summary>
+    /// Contacts, conversations, sending and receiving, on two phones (alice and bobby) and the
+    /// server. Icon-font buttons are tapped by their glyph.
+    /// </summary>
+    public class ConversationTests
+    {
+        const string SendGlyph = "\uf0aa";
+        const string PickPhotoGlyph = "\uf03e";
+        const string DeliveredGlyph = "\uf111";
+        const string TypingGlyph = "\uf4ad";
+        const string CopyGlyph = "\uf0c5";
+        const string DeleteGlyph = "\uf2ed";
+
+        [Fact]
+        public async Task AddContact()
+        {
+            var (alice, _) = await StartTwoPhonesAsync();
+            alice.Do("tab Contacts");
+            alice.Do("tap Add User");
+            alice.Do("answer nobody");
+            Assert.Contains("!! alert \"User not found\"", alice.WaitFor("!! alert"));
+            alice.Do("answer OK");
+
+            alice.Do("tap Add User");
+            alice.Do("answer bobby");
+            Assert.Contains("\"bobby\"", alice.WaitFor("\"bobby\""));
+        }
+
+        [Fact]
+        public async Task NewConversationIsCreatedOnFirstSend()
+        {
+            var (alice, _) = await StartTwoPhonesAsync();
+            OpenNewConversationWithBobby(alice);
+            Assert.Contains("#TitleViewUsers \"bobby\"", alice.Screen);
+            alice.Do("back");
+            Assert.DoesNotContain("\"bobby\"", alice.Screen);
+
+            OpenNewConversationWithBobby(alice);
+            alice.Do("type MessageEntry hello");
+            alice.Do("tap " + SendGlyph);
+            alice.WaitFor("\"hello\"");
+            alice.Do("back");
+            Assert.Contains("\"bobby\"", alice.WaitFor("\"hello\""));
+        }
+
+        [Fact]
+        public async Task SentTextIsDeliveredAndDecrypted()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "hello bobby");
+
+            OpenRoomWithAlice(bobby);
+            Assert.Contains("\"hello bobby\"", bobby.WaitFor("\"hello bobby\""));
+
+            // The mark has the same glyph before sending as after delivery; its alert tells them apart.
+            string alert = null;
+            SpinWait.SpinUntil(() =>
+            {
+                alice.Do("tap " + DeliveredGlyph);
+                alert = alice.WaitFor("!! alert");
+                alice.Do("answer OK");
+                return alert.Contains("\"Delivered");
+            }, TimeSpan.FromSeconds(30));
+            Assert.Contains("\"Delivered\nEncryption: Encrypted\"", alert);
+        }
+
+        [Fact]
+        public async Task PhotosAreSentAndReceived()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            var pictures = Path.Combine(alice.DataFolder, "Pictures");
+            SavePicture(pictures, "wide.png", 1600, 1200, SKColors.Red);
+            SavePicture(pictures, "small.png", 300, 200, SKColors.Blue);
+
+            OpenNewConversationWithBobby(alice);
+            foreach (var picture in new[] { "wide.png", "small.png" })
+            {
+                alice.Do("tap " + PickPhotoGlyph);
+                alice.Do("answer " + picture);
+            }
+
+            alice.WaitFor("<image 1600x1200>");
+            alice.WaitFor("<image 300x200>");
+            alice.Do("tap " + SendGlyph);
+            alice.WaitFor("<image 800x600>");
+            alice.WaitFor("<image 300x200>");
+
+            bobby.WaitFor("\"2 images\"");
+            OpenRoomWithAlice(bobby);
+            bobby.WaitFor("<image 800x600>");
+            bobby.WaitFor("<image 300x200>");
+        }
+
+        [Fact]
+        public async Task MessageArrivesByPushInOpenRoom()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "first");
+            OpenRoomWithAlice(bobby);
+            bobby.WaitFor("\"first\"");
+
+            alice.Do("type MessageEntry second");
+            alice.Do("tap " + SendGlyph);
+            Assert.Contains("\"second\"", bobby.WaitFor("\"second\""));
+        }
+
+        [Fact]
+        public async Task TypingIsShownOnTheOtherPhone()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "hello");
+            OpenRoomWithAlice(bobby);
+            bobby.WaitFor("\"hello\"");
+            Assert.DoesNotContain(TypingGlyph, alice.Screen);
+
+            bobby.Do("type MessageEntry h");
+            alice.WaitFor(TypingGlyph);
+        }
+
+        [Fact]
+        public async Task ReactThenTakeTheReactionBack()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "hello");
+            OpenRoomWithAlice(bobby);
+            bobby.WaitFor("\"hello\"");
+
+            bobby.Do("longpress hello");
+            bobby.Do("tap 👍");
+            alice.WaitFor("\"👍\"");
+
+            bobby.Do("longpress hello");
+            bobby.Do("tap 👍");
+            WaitUntilGone(bobby, "👍");
+            WaitUntilGone(alice, "👍");
+            Assert.DoesNotContain("!! alert", alice.Screen);
+        }
+
+        [Fact]
+        public async Task CopyThenDeleteMessage()
+        {
+            var (alice, _) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "hello bobby");
+
+            alice.Do("longpress hello bobby");
+            Assert.Contains("(phone) clipboard: hello bobby", alice.Do("tap " + CopyGlyph));
+            Assert.Equal("hello bobby", File.ReadAllText(Path.Combine(alice.DataFolder, "clipboard.txt")));
+
+            alice.Do("longpress hello bobby");
+            alice.Do("tap " + DeleteGlyph);
+            WaitUntilGone(alice, "hello bobby");
+        }
+
+        /// <summary>
+        /// The server and two phones, each with a registered account.
+        /// </summary>
+        static async Task<(PhoneHost, PhoneHost)> StartTwoPhonesAsync()
+        {
+            var server = await PhoneHost.StartServerAsync();
+            return (Register(new PhoneHost("alice", server), "alice"), Register(new PhoneHost("bobby", server), "bobby"));
+        }
+
+        static PhoneHost Register(PhoneHost phone, string name)
+        {
+            phone.WaitFor("#RegisterButton");
+            phone.Do("type UsernameEntry " + name);
+            phone.Do("tap Register");
+            phone.WaitFor("tabs: [Chat]");
+            return phone;
+        }
+
+        /// <summary>
+        /// Adds bobby as alice's contact if needed, then opens a new conversation and picks him.
+        /// </summary>
+        static void OpenNewConversationWithBobby(PhoneHost alice)
+        {
+            if (!alice.Do("tab Contacts").Contains("\"bobby\""))
+            {
+                alice.Do("tap Add User");
+                alice.Do("answer bobby");
+                alice.WaitFor("\"bobby\"");
+            }
+
+            alice.Do("tab Chat");
+            alice.Do("tap AddRoomButton");
+            alice.Do("type Entry bob");
+            alice.Do("tap bobby");
+        }
+
+        /// <summary>
+        /// Alice sends the text in a new conversation with bobby.
+        /// </summary>
+        static void SendFromAlice(PhoneHost alice, string text)
+        {
+            OpenNewConversationWithBobby(alice);
+            alice.Do("type MessageEntry " + text);
+            alice.Do("tap " + SendGlyph);
+            alice.WaitFor($"\"{text}\"");
+        }
+
+        static void OpenRoomWithAlice(PhoneHost bobby)
+        {
+            bobby.WaitFor("\"alice\"");
+            bobby.Do("tap alice");
+        }
+
+        static void WaitUntilGone(PhoneHost phone, string text)
+        {
+            SpinWait.SpinUntil(() => !phone.Screen.Contains(text), TimeSpan.FromSeconds(10));
+            Assert.DoesNotContain(text, phone.Screen);
+        }
+
+        static void SavePicture(string folder, string name, int width, int height, SKColor color)
+        {
+            using var bitmap = new SKBitmap(width, height);
+            bitmap.Erase(color);
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, name), bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        }
+    }
+}
