@@ -50,6 +50,7 @@ namespace MobileClient.Tests
             alice.WaitFor("\"hello\"");
             alice.Do("back");
             Assert.Contains("\"bobby\"", alice.WaitFor("\"hello\""));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(alice.Do("tab Contacts"), "\"bobby\""));
         }
 
         [Fact]
@@ -101,7 +102,7 @@ namespace MobileClient.Tests
         }
 
         [Fact]
-        public async Task MessageArrivesByPushInOpenRoom()
+        public async Task MessagesArriveByPushAndCountAsUnreadOutsideTheRoom()
         {
             var (alice, bobby) = await StartTwoPhonesAsync();
             SendFromAlice(alice, "first");
@@ -111,6 +112,12 @@ namespace MobileClient.Tests
             alice.Do("type MessageEntry second");
             alice.Do("tap " + SendGlyph);
             Assert.Contains("\"second\"", bobby.WaitFor("\"second\""));
+
+            bobby.Do("back");
+            alice.Do("type MessageEntry third");
+            alice.Do("tap " + SendGlyph);
+            bobby.WaitFor("\"third\"");
+            Assert.Contains("\"unreadCount\":\"1\"", File.ReadAllText(Path.Combine(bobby.DataFolder, "preferences.json")));
         }
 
         [Fact]

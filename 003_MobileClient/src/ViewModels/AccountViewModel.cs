@@ -405,7 +405,7 @@ public class AccountViewModel : ViewModelBase
             else
                 sendingRoom.Update(room.Id, room.Name, room.UnreadMessageCount);
 
-            foreach (var userViewModel in sendingRoom.Users.Except(Users).ToList())
+            foreach (var userViewModel in sendingRoom.Users.Where(roomUser => Users.All(user => user.Name != roomUser.Name)).ToList())
             {
                 this.Users.Add(userViewModel);
                 // First throws if the stored room has no user with this name. Only users not yet
