@@ -173,16 +173,7 @@ namespace MobileClient.Tests
         static async Task<(PhoneHost, PhoneHost)> StartTwoPhonesAsync()
         {
             var server = await PhoneHost.StartServerAsync();
-            return (Register(new PhoneHost("alice", server), "alice"), Register(new PhoneHost("bobby", server), "bobby"));
-        }
-
-        static PhoneHost Register(PhoneHost phone, string name)
-        {
-            phone.WaitFor("#RegisterButton");
-            phone.Do("type UsernameEntry " + name);
-            phone.Do("tap Register");
-            phone.WaitFor("tabs: [Chat]");
-            return phone;
+            return (new PhoneHost("alice", server).Register("alice"), new PhoneHost("bobby", server).Register("bobby"));
         }
 
         /// <summary>

@@ -23,23 +23,13 @@ namespace MobileClient.Tests
         static async Task<(string Server, PhoneHost Alice, PhoneHost Bobby)> StartAsync()
         {
             var server = await PhoneHost.StartServerAsync();
-            var alice = Register("alice", server);
-            var bobby = Register("bobby", server);
+            var alice = new PhoneHost("alice", server).Register("alice");
+            var bobby = new PhoneHost("bobby", server).Register("bobby");
             alice.Do("tab Contacts");
             alice.Do("tap Add");
             alice.Do("answer bobby");
             alice.WaitFor("\"bobby\"");
             return (server, alice, bobby);
-        }
-
-        static PhoneHost Register(string name, string server)
-        {
-            var phone = new PhoneHost(name, server);
-            phone.WaitFor("#RegisterButton");
-            phone.Do("type UsernameEntry " + name);
-            phone.Do("tap Register");
-            phone.WaitFor("tabs: [Chat]");
-            return phone;
         }
 
         /// <summary>

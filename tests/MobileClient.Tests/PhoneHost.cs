@@ -40,6 +40,18 @@ namespace MobileClient.Tests
         }
 
         /// <summary>
+        /// Registers the account from the accounts screen and waits for its conversations.
+        /// </summary>
+        public PhoneHost Register(string name)
+        {
+            WaitFor("#RegisterButton");
+            Do("type UsernameEntry " + name);
+            Do("tap Register");
+            WaitFor("tabs: [Chat]");
+            return this;
+        }
+
+        /// <summary>
         /// The chat server stand-in on a free port of this machine, with an easy puzzle.
         /// </summary>
         public static async Task<string> StartServerAsync()
