@@ -141,11 +141,11 @@ namespace MobileClient.Tests
             OpenRoomWithAlice(bobby);
             bobby.WaitFor("\"hello\"");
 
-            bobby.Do("longpress hello");
+            LongPress(bobby, "hello");
             bobby.Do("tap 👍");
             alice.WaitFor("\"👍\"");
 
-            bobby.Do("longpress hello");
+            LongPress(bobby, "hello");
             bobby.Do("tap 👍");
             WaitUntilGone(bobby, "👍");
             WaitUntilGone(alice, "👍");
@@ -158,11 +158,11 @@ namespace MobileClient.Tests
             var (alice, _) = await StartTwoPhonesAsync();
             SendFromAlice(alice, "hello bobby");
 
-            alice.Do("longpress hello bobby");
+            LongPress(alice, "hello bobby");
             Assert.Contains("(phone) clipboard: hello bobby", alice.Do("tap " + CopyGlyph));
             Assert.Equal("hello bobby", File.ReadAllText(Path.Combine(alice.DataFolder, "clipboard.txt")));
 
-            alice.Do("longpress hello bobby");
+            LongPress(alice, "hello bobby");
             alice.Do("tap " + DeleteGlyph);
             WaitUntilGone(alice, "hello bobby");
         }
@@ -209,6 +209,15 @@ namespace MobileClient.Tests
         {
             bobby.WaitFor("\"alice\"");
             bobby.Do("tap alice");
+        }
+
+        /// <summary>
+        /// The message popup opens a moment after the press.
+        /// </summary>
+        static void LongPress(PhoneHost phone, string message)
+        {
+            phone.Do("longpress " + message);
+            phone.WaitFor("== BubblePopup");
         }
 
         static void WaitUntilGone(PhoneHost phone, string text)

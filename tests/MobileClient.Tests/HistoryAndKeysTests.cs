@@ -55,10 +55,16 @@ namespace MobileClient.Tests
             bobby.WaitFor("\"before\"");
             bobby.Do("tab Contacts");
             bobby.Do("tap " + UserInfoButton);
-            Assert.Contains("\"Unblock\"", bobby.Do("tap Block"));
+            bobby.Do("tap Block");
+            bobby.WaitFor("\"Unblock\"");
 
-            Send(alice, "bobby", "blocked");
+            alice.Do("tap bobby");
+            alice.Do("type MessageEntry blocked");
+            alice.Do("tap " + SendButton);
+            alice.WaitFor(SentToServer);
+            alice.Do("back");
             bobby.Do("tap Unblock");
+            bobby.WaitFor("\"Block\"");
             Send(alice, "bobby", "after");
             bobby.Do("back");
             bobby.Do("tab Chat");

@@ -5,6 +5,9 @@ using System.Runtime.Loader;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 
+// Two phones and a server per test keep both cores busy: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MobileClient.Tests
 {
     /// <summary>
@@ -68,6 +71,10 @@ namespace MobileClient.Tests
 
             protected override Assembly Load(AssemblyName assemblyName)
             {
+                // SkiaSharp's native library calls back into the one managed copy that registered
+                // with it, so all phones share that copy.
+                if (assemblyName.Name == "SkiaSharp")
+                    return null;
                 var path = Path.Combine(AppContext.BaseDirectory, assemblyName.Name + ".dll");
                 return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
             }
