@@ -561,6 +561,11 @@ namespace MobileClient.Android.Activities
                 dialog.SetMessage(Core.Resources.CoreResources.passwordorusernamewrong);
                 dialog.Show();
             }
+            else
+            {
+                ApplicationManager.ApplicationList.StartApplicationCommand.Execute(currentApplication);
+                Finish();
+            }
         }
     }
 

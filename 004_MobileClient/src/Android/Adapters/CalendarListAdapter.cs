@@ -5,9 +5,7 @@ using Android.Views;
 using Android.Widget;
 using MobileClient.Core;
 using MobileClient.Core.Controllers;
-using MobileClient.Core.Controls;
 using MobileClient.Core.ViewModels;
-using Color = MobileClient.Core.Color;
 
 namespace MobileClient.Android.Adapters
 {

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 
-using MobileClient.Core.Abstract;
 using MobileClient.Core.Fields;
 using MobileClient.Data;
 using MobileClient.Data.Observable;

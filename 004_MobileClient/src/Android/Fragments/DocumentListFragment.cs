@@ -3,8 +3,6 @@ using Android.Widget;
 using Android.Views;
 using MobileClient.Core;
 using MobileClient.Core.Controllers;
-using MobileClient.Android.Interfaces;
-using MobileClient.Android.Views;
 using Android.Content;
 using System.Collections.Generic;
 using System.Linq;

@@ -460,7 +460,7 @@ namespace MobileClient.Android.Fragments
 
 		protected override BaseAdapter GetAdapter(IList<object> items)
 		{
-			return new ListAdapter(this.Controller, items, this.Activity);
+			return new ListAdapter((ListController)(object)this.Controller, items, this.Activity);
 		}
 	}
 

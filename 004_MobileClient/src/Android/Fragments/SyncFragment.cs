@@ -6,7 +6,6 @@ using MobileClient.Core.Controllers;
 using MobileClient.Core;
 using MobileClient.Core.Resources;
 using Android.Views;
-using MobileClient.Data.Query;
 using System.ComponentModel;
 using Android.Widget;
 

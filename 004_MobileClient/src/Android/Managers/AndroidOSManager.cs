@@ -34,9 +34,9 @@ namespace MobileClient.Android.Managers
 	{
 		public override string GetBasePath()
 		{
-			// On Xamarin.Android the Personal folder maps to the app's private internal files
-			// directory.
-			return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+			// The app's private internal files directory, where Xamarin.Android's Personal folder
+			// pointed (since .NET 8 Personal is $HOME/Documents).
+			return AndroidApplication.ApplicationInstance.FilesDir.AbsolutePath;
 		}
 
 		public override string GetAppPath(MCApplication application, ApplicationPath path)

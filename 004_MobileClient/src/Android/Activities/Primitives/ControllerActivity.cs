@@ -3,7 +3,6 @@ using Android.App;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Views;
-using MobileClient.Android.Adapters.Primitives;
 using MobileClient.Android.Managers;
 using MobileClient.Core;
 using MobileClient.Core.Controllers;

@@ -4,7 +4,7 @@ using MobileClient.Android.Dialogs;
 using MobileClient.Core.Controllers.Abstract;
 using Fragment = Android.Support.V4.App.Fragment;
 
-namespace MobileClient.Android.Managers.Actions
+namespace MobileClient.Android.Managers
 {
 	/// <summary>
 	/// Action handler for a screen shown inside a dialog.

@@ -4,7 +4,7 @@ using MobileClient.Android.Activities.Primitives;
 using MobileClient.Core.Controllers.Abstract;
 using Fragment = Android.Support.V4.App.Fragment;
 
-namespace MobileClient.Android.Managers.Actions
+namespace MobileClient.Android.Managers
 {
 	/// <summary>
 	/// Action handler tied to a fragment hosted by an activity.

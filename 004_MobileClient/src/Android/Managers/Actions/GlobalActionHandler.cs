@@ -4,7 +4,7 @@ using Android.App;
 using MobileClient.Android.Activities;
 using MobileClient.Core.Controllers;
 
-namespace MobileClient.Android.Managers.Actions
+namespace MobileClient.Android.Managers
 {
 	/// <summary>
 	/// Handler for app-wide navigation; it resets the main activity's fragment stack.

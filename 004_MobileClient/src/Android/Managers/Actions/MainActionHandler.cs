@@ -4,7 +4,7 @@ using MobileClient.Android.Fragments.Primitives;
 using MobileClient.Core.Controllers.Abstract;
 using Fragment = Android.Support.V4.App.Fragment;
 
-namespace MobileClient.Android.Managers.Actions
+namespace MobileClient.Android.Managers
 {
 	/// <summary>
 	/// Action handler for the main activity; fragments open in its popup area.
