@@ -1,5 +1,4 @@
 using System;
-using MobileClient.Helpers;
 using MobileClient.Messages;
 using MobileClient.ViewModels;
 using Rg.Plugins.Popup.Extensions;

@@ -3,7 +3,6 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using MobileClient.ViewModels;
-using MobileClient.Helpers;
 using MobileClient.Messages;
 
 using Xamarin.Forms;

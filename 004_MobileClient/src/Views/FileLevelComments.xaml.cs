@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ShellNet;
 using MessagesPCL;
 using ImageCircle.Forms.Plugin.Abstractions;
 using ImageCircle.Forms.Plugin;

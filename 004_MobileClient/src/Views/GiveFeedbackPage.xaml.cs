@@ -1,4 +1,3 @@
-using MobileClient.Common;
 using MobileClient.Messages;
 using MobileClient.ViewModels;
 using PAClientShared;

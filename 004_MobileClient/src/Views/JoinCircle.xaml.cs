@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using PAClientShared;
 using MobileClient.Messages;
 using MobileClient.ViewModels;
-using MobileClient.Common;
 using Rg.Plugins.Popup.Pages;
 using MobileClient.Model;
 

@@ -7,7 +7,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
 using MobileClient.Messages;
-using MobileClient.Resx;
 using MobileClient.ViewModels;
 
 namespace MobileClient.Views

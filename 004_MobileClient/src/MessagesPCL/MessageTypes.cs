@@ -1,0 +1,16 @@
+namespace MessagesPCL
+{
+    /// <summary>
+    /// Message types as the ints that chat entries carry: callers both cast them to int and
+    /// compare them with an int, so they are constants, not an enum.
+    /// </summary>
+    public static class MessageTypes
+    {
+        public const int TextMessage = 100;
+        public const int ImagMessageBase64Encoded = 101;
+
+        // A file-level text comment and a file-level image.
+        public const int OPTION_A = TextMessage;
+        public const int OPTION_D = ImagMessageBase64Encoded;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MessagesPCL
+{
+    public enum PlatformCapability
+    {
+        NONE = 0,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MobileClient
+{
+    /// <summary>
+    /// The type of App.CurrentView.
+    /// </summary>
+    public class TopicView
+    {
+    }
+}

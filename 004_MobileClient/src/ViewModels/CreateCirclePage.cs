@@ -1,0 +1,16 @@
+namespace MobileClient.ViewModels
+{
+    /// <summary>
+    /// The panels of the create-circle wizard, sent as Int1 of CircleWizardPageAppearing;
+    /// CreateCircle.OnAppearing sends 5, the circle type panel.
+    /// </summary>
+    public enum CreateCirclePage
+    {
+        PremiumCircleNameDescriptionPanel = 0,
+        TrialCircleNameDescriptionPanel = 1,
+        CirclePremiumCodePanel = 2,
+        RequestNewAccountVisible = 3,
+        NewRegistration = 4,
+        CircleType = 5,
+    }
+}
