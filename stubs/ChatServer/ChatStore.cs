@@ -1,9 +1,11 @@
-// Stand-in for the chat server's storage: accounts, message and receipt queues, photo blobs and hub tokens, in memory.
+// Stand-in for the chat server's storage: accounts, message and receipt queues, photo blobs, hub tokens,
+// and the devices' push registrations with what was pushed to each push token, in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Channels;
 using Chat.Common;
 using Chat.Messaging;
 using Chat.Puzzles;
@@ -88,6 +90,8 @@ namespace ChatServer
         private readonly Dictionary<string, Puzzle> _puzzles = new Dictionary<string, Puzzle>();
         private readonly Dictionary<string, string> _deviceIdsByToken = new Dictionary<string, string>();
         private readonly Dictionary<string, byte[]> _blobs = new Dictionary<string, byte[]>();
+        private readonly Dictionary<string, (string Service, string Token)> _pushRegistrations = new Dictionary<string, (string, string)>();
+        private readonly Dictionary<string, Channel<AndroidNotificationPayload>> _pushes = new Dictionary<string, Channel<AndroidNotificationPayload>>();
 
         /// <summary>
         /// Leading zero bits asked of each new puzzle.
@@ -298,6 +302,59 @@ namespace ChatServer
             {
                 return _blobs.GetValueOrDefault(id);
             }
+        }
+
+        public void SetPushRegistration(string deviceId, string service, string token)
+        {
+            lock (_lock)
+            {
+                _pushRegistrations[deviceId] = (service, token);
+            }
+        }
+
+        public (string Service, string Token) GetPushRegistration(string deviceId)
+        {
+            lock (_lock)
+            {
+                return _pushRegistrations.GetValueOrDefault(deviceId);
+            }
+        }
+
+        /// <summary>
+        /// Pushes the payload to the device's token when it is registered with the Android push
+        /// service, the one push service this stand-in stands in for.
+        /// </summary>
+        public void Push(string deviceId, AndroidNotificationPayload payload)
+        {
+            lock (_lock)
+            {
+                if (_pushRegistrations.TryGetValue(deviceId, out var registration) && registration.Service == Constants.AndroidNotificationServiceName)
+                {
+                    payload.Token = registration.Token;
+                    Pushes(registration.Token).Writer.TryWrite(payload);
+                }
+            }
+        }
+
+        /// <summary>
+        /// What was pushed to the token and not yet received.
+        /// </summary>
+        public ChannelReader<AndroidNotificationPayload> GetPushes(string token)
+        {
+            lock (_lock)
+            {
+                return Pushes(token).Reader;
+            }
+        }
+
+        private Channel<AndroidNotificationPayload> Pushes(string token)
+        {
+            if (!_pushes.TryGetValue(token, out var pushes))
+            {
+                _pushes.Add(token, pushes = Channel.CreateUnbounded<AndroidNotificationPayload>());
+            }
+
+            return pushes;
         }
 
         private static string NewKey()

@@ -1,7 +1,9 @@
 // Stand-in for the chat server: registration, message and receipt queues, photo blobs and the SignalR hub, in memory.
+// It also stands in for the push service: what it pushes to a device's token waits at /push/poll for the phone.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Chat.Common;
 using Chat.Messaging;
@@ -94,6 +96,46 @@ namespace ChatServer
                 return Results.Ok();
             });
 
+            app.MapGet("/reg/update", (string d, string sn, string sid) =>
+            {
+                try
+                {
+                    Validation.ValidateDeviceId(d);
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException)
+                {
+                    return Results.Text(e.Message, statusCode: StatusCodes.Status400BadRequest);
+                }
+
+                store.SetPushRegistration(d, sn, sid);
+                return Results.Ok();
+            });
+
+            // The phone holding the token waits here (up to 20 seconds) for what was pushed to it.
+            app.MapGet("/push/poll", async (string token, CancellationToken aborted) =>
+            {
+                var pushes = store.GetPushes(token);
+                using (var wait = CancellationTokenSource.CreateLinkedTokenSource(aborted, app.Lifetime.ApplicationStopping))
+                {
+                    wait.CancelAfter(TimeSpan.FromSeconds(20));
+                    try
+                    {
+                        await pushes.WaitToReadAsync(wait.Token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
+                }
+
+                var received = new List<AndroidNotificationPayload>();
+                while (pushes.TryRead(out var payload))
+                {
+                    received.Add(payload);
+                }
+
+                return Json(received);
+            });
+
             app.MapGet("/chat/pk", (string n) =>
             {
                 var account = store.FindByName(n);
@@ -123,6 +165,7 @@ namespace ChatServer
                 {
                     await hub.Clients.Group(recipient.DeviceId)
                         .SendAsync(Constants.SignalRMessageMethodName, recipient.Name, message);
+                    store.Push(recipient.DeviceId, GetPayload(recipient.Name, message));
                 }
 
                 return Results.Ok();
@@ -148,6 +191,10 @@ namespace ChatServer
                     var receipts = new ReceiptCollection { Receipts = new List<Receipt> { receipt }, HasMoreReceipts = false };
                     await hub.Clients.Group(sender.DeviceId)
                         .SendAsync(Constants.SignalRReceiptsMethodName, sender.Name, receipts);
+                    store.Push(sender.DeviceId, new AndroidNotificationPayload
+                    {
+                        Data = new AndroidNotificationPayloadData { Id = receipt.Id, SentOn = receipt.SentOn, To = sender.Name, Type = "receipt" },
+                    });
                 }
 
                 return Results.Ok();
@@ -212,6 +259,32 @@ namespace ChatServer
 
             store.Block(account, name, block);
             return Results.Ok();
+        }
+
+        /// <summary>
+        /// The push of a message: the server cannot read it, so the notification names only the sender.
+        /// </summary>
+        private static AndroidNotificationPayload GetPayload(string to, ChatMessage message)
+        {
+            return new AndroidNotificationPayload
+            {
+                Notification = new AndroidNotificationPayloadNotification { Title = message.From, Body = message.Reaction == null ? "New message" : "New reaction" },
+                Data = new AndroidNotificationPayloadData
+                {
+                    Id = message.Id,
+                    ReferenceId = message.ReferenceId,
+                    SentOn = message.SentOn,
+                    From = message.From,
+                    To = to,
+                    Recipients = string.Join(",", message.To),
+                    RoomId = message.RoomId,
+                    Type = "message",
+                    Reaction = message.Reaction,
+                    EncryptedMessage = message.EncryptedMessage,
+                    EncryptedPhotos = message.EncryptedPhotos,
+                    Keys = message.Keys,
+                },
+            };
         }
 
         private static string GetBlobUri(HttpRequest request, string id)

@@ -1,12 +1,21 @@
-// Part of the phone stand-in: the phone services the chat app looks up, and its start.
+// Part of the phone stand-in: the phone services the chat app looks up, its start, its network switch, and
+// the phone's push side (token, pushes from the chat server stand-in, which stands in for the push service).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Chat.Common;
+using Chat.Messaging;
+using MobileClient;
+using MobileClient.Data;
 using MobileClient.Platforms;
 using MobileClient.Platforms.Media;
+using Newtonsoft.Json;
 using SkiaSharp;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Phone
@@ -16,9 +25,10 @@ namespace Phone
         public static Phone Start(string dataFolder, string server)
         {
             var phone = new Phone(dataFolder);
-            Chat.Common.Constants.BaseUri = server;
-            Xamarin.Essentials.FileSystem.AppDataDirectory = phone.DataFolder;
-            Xamarin.Essentials.Share.Requested += request => phone.Log("shared file " + request.File.FullPath);
+            Constants.BaseUri = server;
+            FileSystem.AppDataDirectory = phone.DataFolder;
+            Share.Requested += request => phone.Log("shared file " + request.File.FullPath);
+            phone.NetworkChanged += online => Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
             phone.MainLoop.Invoke(() =>
             {
                 DependencyService.RegisterSingleton<IBackgroundTaskRunner>(new BackgroundTaskRunner());
@@ -30,7 +40,79 @@ namespace Phone
                 DependencyService.RegisterSingleton<IImageService>(new ImageService());
             });
             phone.Start(() => new MobileClient.App());
+
+            // The phone's head hands the started app this device's push token, one per data folder.
+            var tokenFile = Path.Combine(phone.DataFolder, "push-token.txt");
+            if (!File.Exists(tokenFile))
+            {
+                File.WriteAllText(tokenFile, Guid.NewGuid().ToString("N"));
+            }
+
+            var token = File.ReadAllText(tokenFile);
+            phone.MainLoop.Invoke(() => PlatformDispatcher.TriggerNotificationTokenUpdated(Constants.AndroidNotificationServiceName, token));
+            _ = ReceivePushesAsync(phone, server, token);
             return phone;
+        }
+
+        /// <summary>
+        /// The phone waits at the push route for what was pushed to its token. A
+        /// message pushed while the app sleeps is written to the app's inbox and shown as a
+        /// notification; the app in front gets its messages by its hub.
+        /// </summary>
+        private static async Task ReceivePushesAsync(Phone phone, string server, string token)
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromMinutes(1) };
+            while (!phone.HasQuit)
+            {
+                try
+                {
+                    // What arrives while the phone is offline is handed over once it is online again.
+                    var json = await client.GetStringAsync($"{server}/push/poll?token={token}");
+                    while (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                    {
+                        await Task.Delay(500);
+                    }
+
+                    foreach (var payload in JsonConvert.DeserializeObject<List<AndroidNotificationPayload>>(json))
+                    {
+                        if (phone.IsAsleep && payload.Data.Type == "message")
+                        {
+                            var publicKey = await client.GetStringAsync($"{server}/chat/pk?n={payload.Data.From}");
+                            Notify(phone, payload, Utilities.DecodeBase64Url(publicKey));
+                        }
+                    }
+                }
+                catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
+                {
+                    await Task.Delay(1000);
+                }
+            }
+        }
+
+        private static void Notify(Phone phone, AndroidNotificationPayload payload, byte[] publicKey)
+        {
+            var data = payload.Data;
+            var message = new ChatMessage
+            {
+                Id = data.Id,
+                ReferenceId = data.ReferenceId,
+                SentOn = data.SentOn,
+                From = data.From,
+                To = data.Recipients.Split(',').ToList(),
+                RoomId = data.RoomId,
+                EncryptedMessage = data.EncryptedMessage,
+                Reaction = data.Reaction,
+                EncryptedPhotos = data.EncryptedPhotosValue == string.Empty ? new List<ChatPhoto>() : AndroidNotificationPayloadData.DeserializePhotos(data.EncryptedPhotosValue),
+                Keys = data.KeysValue == string.Empty ? new List<KeyInfo>() : AndroidNotificationPayloadData.DeserializeKeys(data.KeysValue),
+            };
+            var notification = new Notification(data.To, message, publicKey);
+            Directory.CreateDirectory(LocalCache.Directory);
+            File.WriteAllText(Path.Combine(LocalCache.Directory, data.Id + ".json"), MessageSerializer.Serialize(notification));
+
+            // The badge is the shared unread count, counted up for each notification until the app sets it again.
+            var badge = int.Parse(Preferences.Get(Constants.SharedUnreadCountKey, "0")) + 1;
+            Preferences.Set(Constants.SharedUnreadCountKey, badge.ToString());
+            phone.Notify($"{payload.Notification.Title}: {payload.Notification.Body} (badge {badge})", () => PlatformDispatcher.TriggerNotificationTapped(notification));
         }
 
         private class BackgroundTaskRunner : IBackgroundTaskRunner

@@ -11,6 +11,7 @@ namespace Phone
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly Thread _thread;
         private long _lastActivity;
+        private int _operations;
 
         public MainLoop()
         {
@@ -25,6 +26,17 @@ namespace Phone
         public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+
+        /// <summary>
+        /// An async void method started on the main thread (an event handler) is counted until it ends.
+        /// </summary>
+        public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref _operations);
+            Interlocked.Exchange(ref _lastActivity, Environment.TickCount64);
+        }
 
         public void Enqueue(Action action)
         {
@@ -61,14 +73,16 @@ namespace Phone
         });
 
         /// <summary>
-        /// Waits until no work has come to the main thread for a short while, or the limit passes.
+        /// Waits until no work has come to the main thread for a short while and the handlers
+        /// started on it have ended (or stop says not to wait for them), or the limit passes.
         /// </summary>
-        public void Settle(TimeSpan limit)
+        public void Settle(TimeSpan limit, Func<bool> stop = null)
         {
             var end = Environment.TickCount64 + (long)limit.TotalMilliseconds;
             while (Environment.TickCount64 < end)
             {
-                if (_queue.Count == 0 && Environment.TickCount64 - Interlocked.Read(ref _lastActivity) > 250)
+                if (_queue.Count == 0 && (Volatile.Read(ref _operations) == 0 || stop?.Invoke() == true)
+                    && Environment.TickCount64 - Interlocked.Read(ref _lastActivity) > 250)
                 {
                     return;
                 }

@@ -1,5 +1,6 @@
 // The phone stand-in: hosts a Xamarin.Forms app without a phone, shows its screen as text and
-// takes typed commands (tap, type, pick, long-press, back, sleep, resume, link, answer, quit).
+// takes typed commands (tap, type, pick, long-press, back, sleep, resume, link, answer, quit), and
+// stands in for the phone's notifications and network switch.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,8 +8,11 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -22,6 +26,7 @@ namespace Phone
         private readonly PhonePlatform _platform;
         private readonly List<object> _dialogs = new List<object>();
         private readonly List<string> _log = new List<string>();
+        private readonly List<(string Text, Action Tapped)> _notifications = new List<(string, Action)>();
         private Application _app;
         private Page _shownPage;
 
@@ -32,6 +37,7 @@ namespace Phone
             _platform = new PhonePlatform(_loop);
             _platform.UriOpened += (sender, uri) => Log("opened " + uri);
             _loop.Error += (sender, e) => Log("error: " + e.Message);
+            Plugin.Media.CrossMedia.Gallery = ChoosePictureAsync;
             _loop.Invoke(() =>
             {
                 Device.PlatformServices = _platform;
@@ -49,6 +55,13 @@ namespace Phone
 
         public MainLoop MainLoop => _loop;
 
+        public bool IsAsleep { get; private set; }
+
+        /// <summary>
+        /// Raised on the main thread by the offline (false) and online (true) commands.
+        /// </summary>
+        public event Action<bool> NetworkChanged;
+
         /// <summary>
         /// Lines the phone itself shows outside the app: shared links, clipboard, errors.
         /// </summary>
@@ -57,6 +70,18 @@ namespace Phone
             lock (_log)
             {
                 _log.Add(line);
+            }
+        }
+
+        /// <summary>
+        /// A notification the phone shows until it is tapped; a tap brings the app to the front and
+        /// runs tapped on the main thread.
+        /// </summary>
+        public void Notify(string text, Action tapped)
+        {
+            lock (_notifications)
+            {
+                _notifications.Add((text, tapped));
             }
         }
 
@@ -70,6 +95,17 @@ namespace Phone
             return sheet.Result.Task.ContinueWith(task => task.Result == "Cancel" ? null : task.Result);
         }
 
+        /// <summary>
+        /// The phone's gallery: the pictures are the files in Pictures/ under the data folder; gives
+        /// the path of the one chosen, or null.
+        /// </summary>
+        public async Task<string> ChoosePictureAsync()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(DataFolder, "Pictures")).FullName;
+            var chosen = await ChooseAsync("Pictures", Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name));
+            return chosen == null ? null : Path.Combine(folder, chosen);
+        }
+
         public void Start(Func<Application> createApp)
         {
             _loop.Invoke(() =>
@@ -81,7 +117,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Runs one typed command and returns the screen afterwards.
+        /// Runs one typed command and returns the screen afterwards, once the main thread has run
+        /// what the command started (but for handlers that wait on an open dialog).
         /// </summary>
         public string Execute(string command)
         {
@@ -92,32 +129,46 @@ namespace Phone
             }
 
             var verb = parts[0].ToLowerInvariant();
-            var args = parts.Skip(1).ToList();
+            var args = parts.Skip(1).Select(Unprintable).ToList();
             try
             {
                 if (verb == "wait")
                 {
-                    var seconds = args.Count > 1 && int.TryParse(args[1], out var s) ? s : 30;
-                    if (!WaitFor(args.FirstOrDefault() ?? string.Empty, TimeSpan.FromSeconds(seconds)))
+                    // The text is matched as typed, quotes included; a last number is the seconds.
+                    var wait = Regex.Match(command.Trim().Substring(4).Trim(), @"^(.*?)(?:\s+(\d+))?$");
+                    var seconds = wait.Groups[2].Success ? int.Parse(wait.Groups[2].Value) : 30;
+                    if (!WaitFor(wait.Groups[1].Value, TimeSpan.FromSeconds(seconds)))
                     {
-                        Log("not shown: " + args.FirstOrDefault());
+                        Log("not shown: " + wait.Groups[1].Value);
                     }
 
                     return Screen();
                 }
 
-                _loop.Invoke(() =>
+                if (verb == "tap" && args.Count == 2 && args[0] == "notification")
                 {
-                    Run(verb, args);
-                    EnablePages();
-                });
+                    TapNotification(int.Parse(args[1]));
+                }
+                else
+                {
+                    _loop.Invoke(() =>
+                    {
+                        Run(verb, args);
+                        EnablePages();
+                    });
+                }
             }
             catch (Exception e)
             {
                 Log("error: " + e.Message);
             }
 
-            _loop.Settle(TimeSpan.FromSeconds(3));
+            Settle();
+            if (_loop.Invoke(() => ShowPage(TopPage())))
+            {
+                Settle();
+            }
+
             return Screen();
         }
 
@@ -126,7 +177,7 @@ namespace Phone
             var end = DateTime.UtcNow + timeout;
             while (DateTime.UtcNow < end)
             {
-                if (Screen().Contains(text, StringComparison.Ordinal))
+                if (Screen().Contains(Printable(text), StringComparison.Ordinal))
                 {
                     return true;
                 }
@@ -150,16 +201,17 @@ namespace Phone
                     text.AppendLine($"== {page.GetType().Name}: {TitleOf(page)}");
                     foreach (var item in ToolbarItems(page))
                     {
-                        text.AppendLine($"  [toolbar] \"{item.Text}\"");
+                        text.AppendLine($"  [toolbar] \"{ToolbarText(item)}\"");
                     }
 
-                    var shown = Visible(page, 1).ToList();
+                    // The popups shown over the page follow it, the top one last.
+                    var shown = Visible(page, 1).Concat(PopupNavigation.PopupStack.SelectMany(popup => Visible(popup, 1))).ToList();
                     foreach (var (element, depth) in shown)
                     {
-                        var line = Describe(element);
+                        var line = element is PopupPage popup ? $"== popup {popup.GetType().Name}: {popup.Title}" : Describe(element);
                         if (line != null)
                         {
-                            text.Append(' ', depth * 2).AppendLine(line);
+                            text.Append(' ', element is PopupPage ? 0 : depth * 2).Append(line).AppendLine(element is VisualElement { IsEnabled: false } ? " (disabled)" : string.Empty);
                         }
                     }
 
@@ -176,6 +228,14 @@ namespace Phone
                     text.AppendLine(DescribeDialog(dialog));
                 }
 
+                lock (_notifications)
+                {
+                    for (var i = 0; i < _notifications.Count; i++)
+                    {
+                        text.AppendLine($"(phone) notification {i + 1}: {_notifications[i].Text}");
+                    }
+                }
+
                 lock (_log)
                 {
                     foreach (var line in _log)
@@ -186,7 +246,7 @@ namespace Phone
                     _log.Clear();
                 }
 
-                return text.ToString();
+                return Printable(text.ToString());
             });
         }
 
@@ -228,9 +288,15 @@ namespace Phone
                     break;
                 case "sleep":
                     _app.SendSleep();
+                    IsAsleep = true;
                     break;
                 case "resume":
                     _app.SendResume();
+                    IsAsleep = false;
+                    break;
+                case "offline":
+                case "online":
+                    NetworkChanged?.Invoke(verb == "online");
                     break;
                 case "link":
                     _app.SendOnAppLinkRequestReceived(new Uri(args[0]));
@@ -284,7 +350,7 @@ namespace Phone
                 return;
             }
 
-            var pages = new Stack<Page>(_app.MainPage.Navigation.ModalStack.Append(_app.MainPage));
+            var pages = new Stack<Page>(_app.MainPage.Navigation.ModalStack.Append(_app.MainPage).Concat(PopupNavigation.PopupStack));
             while (pages.Count > 0)
             {
                 var page = pages.Pop();
@@ -301,11 +367,11 @@ namespace Phone
         /// Tells a page and the pages that hold it that they are shown, and those of the page it
         /// replaced that are no longer shown that they are gone, as a phone does.
         /// </summary>
-        private void ShowPage(Page page)
+        private bool ShowPage(Page page)
         {
             if (page == _shownPage)
             {
-                return;
+                return false;
             }
 
             var shown = PagesHolding(page).ToList();
@@ -319,6 +385,8 @@ namespace Phone
             {
                 holder.SendAppearing();
             }
+
+            return true;
         }
 
         private static IEnumerable<Page> PagesHolding(Page page)
@@ -428,6 +496,11 @@ namespace Phone
                     return $"<image {DescribeSource(image.Source)}>{tappable}{name}";
                 case ListView listView:
                     return $"<list {listView.TemplatedItems.Count} items>{name}";
+                case WebView webView:
+                    return $"<web {(webView.Source as UrlWebViewSource)?.Url}>{name}";
+                case VisualElement box when (box is BoxView || box is Frame { Content: null }) && name == string.Empty && tappable == string.Empty && box.BackgroundColor != Color.Default:
+                    // An unnamed box or empty frame tells something by its colour, such as an unread dot.
+                    return "<dot>";
                 default:
                     return name != string.Empty || tappable != string.Empty ? $"<{element.GetType().Name}>{tappable}{name}" : null;
             }
@@ -518,22 +591,36 @@ namespace Phone
             return string.Empty;
         }
 
+        /// <summary>
+        /// The element shown as target; "target#N" is the Nth of them, counted from the top.
+        /// </summary>
         private Element Find(string target)
         {
-            var page = TopPage();
+            var page = (Page)PopupNavigation.PopupStack.LastOrDefault() ?? TopPage();
             var elements = Visible(page, 0).Select(pair => pair.Item1).ToList();
             foreach (var titleView in TitleViews(page))
             {
                 elements.AddRange(Visible(titleView, 0).Select(pair => pair.Item1));
             }
 
-            var toolbarItem = ToolbarItems(page).FirstOrDefault(item => item.Text == target);
-            return toolbarItem
-                ?? elements.FirstOrDefault(element => NameOf(element) == " #" + target.TrimStart('#'))
-                ?? elements.FirstOrDefault(element => TextOf(element) == target)
-                ?? elements.FirstOrDefault(element => TextOf(element)?.Contains(target, StringComparison.OrdinalIgnoreCase) == true)
+            var nth = Regex.Match(target, @"^(.+)#(\d+)$");
+            var shownAs = nth.Success ? nth.Groups[1].Value : target;
+            var found = new[]
+                {
+                    ToolbarItems(page).Where(item => ToolbarText(item) == shownAs).Cast<Element>(),
+                    elements.Where(element => NameOf(element) == " #" + shownAs.TrimStart('#')),
+                    elements.Where(element => TextOf(element) == shownAs),
+                    elements.Where(element => TextOf(element)?.Contains(shownAs, StringComparison.OrdinalIgnoreCase) == true),
+                }
+                .FirstOrDefault(matches => matches.Any());
+            return found?.ElementAtOrDefault(nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0)
                 ?? throw new ArgumentException("nothing shown as " + target);
         }
+
+        /// <summary>
+        /// A toolbar item shows its text, or else its icon's file name.
+        /// </summary>
+        private static string ToolbarText(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text;
 
         private static string TextOf(Element element)
         {
@@ -670,6 +757,18 @@ namespace Phone
                 return;
             }
 
+            // The top popup closes first, unless it keeps itself open.
+            var popup = PopupNavigation.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                if (!popup.SendBackButtonPressed())
+                {
+                    PopupNavigation.PopAsync();
+                }
+
+                return;
+            }
+
             var navigation = _app.MainPage.Navigation;
             if (navigation.ModalStack.Count > 0)
             {
@@ -717,6 +816,41 @@ namespace Phone
                     break;
             }
         }
+
+        /// <summary>
+        /// Waits until the main thread is idle and the app's handlers started on it have finished,
+        /// but not for those that wait on an open dialog.
+        /// </summary>
+        private void Settle() => _loop.Settle(TimeSpan.FromSeconds(30), () => _dialogs.Count > 0);
+
+        /// <summary>
+        /// A tapped notification brings a sleeping app to the front first.
+        /// </summary>
+        private void TapNotification(int number)
+        {
+            Action tapped;
+            lock (_notifications)
+            {
+                tapped = _notifications[number - 1].Tapped;
+                _notifications.RemoveAt(number - 1);
+            }
+
+            if (IsAsleep)
+            {
+                _loop.Invoke(() => Run("resume", null));
+                Settle();
+            }
+
+            _loop.Invoke(tapped);
+        }
+
+        /// <summary>
+        /// A terminal shows icon-font characters (private use) as blanks, so the screen gives their
+        /// codes in braces, as {f0aa}, and commands take that form.
+        /// </summary>
+        private static string Printable(string text) => Regex.Replace(text, "[\ue000-\uf8ff]", match => $"{{{(int)match.Value[0]:x4}}}");
+
+        private static string Unprintable(string text) => Regex.Replace(text, "\\{([ef][0-9a-f]{3})\\}", match => ((char)Convert.ToInt32(match.Groups[1].Value, 16)).ToString(), RegexOptions.IgnoreCase);
 
         private static List<string> Split(string command)
         {

@@ -1,4 +1,5 @@
 // The phone stand-in's start: dotnet run --project stubs/Phone -- chat --data alice --server http://127.0.0.1:5080
+// (records: the Android records app, with --server http://127.0.0.1:5090)
 using System;
 using System.Linq;
 
@@ -15,14 +16,19 @@ namespace Phone
             }
 
             var app = args.FirstOrDefault() ?? "chat";
+            if (app == "records")
+            {
+                return AndroidPhone.Run("MobileClient.Android", Option("data", "phone"), Option("server", "http://127.0.0.1:5090"));
+            }
+
             if (app != "chat")
             {
-                Console.Error.WriteLine("usage: Phone chat --data FOLDER --server URL");
+                Console.Error.WriteLine("usage: Phone chat|records --data FOLDER --server URL");
                 return 2;
             }
 
             var phone = ChatPhone.Start(Option("data", "phone"), Option("server", "http://127.0.0.1:5080"));
-            Console.WriteLine("commands: tap X | type X TEXT | enter X | pick LIST N | longpress X | tab TITLE | menu | back | answer [TEXT] | wait TEXT [SECONDS] | sleep | resume | link URL | show | quit");
+            Console.WriteLine("commands: tap X | type X TEXT | enter X | pick LIST N | longpress X | tab TITLE | menu | back | answer [TEXT] | wait TEXT [SECONDS] | sleep | resume | link URL | offline | online | tap notification N | show | quit  (X#2: the second shown as X; {f0aa}: an icon character)");
             Console.Write(phone.Screen());
             while (!phone.HasQuit)
             {

@@ -1,19 +1,29 @@
-// Stand-in for Xamarin.Essentials Connectivity: this machine is taken as online, so the change event is never raised.
+// Stand-in for Xamarin.Essentials Connectivity: the phone stand-in sets NetworkAccess (its offline and
+// online commands), which raises the change event; this machine's network itself is not cut.
 using System;
 
 namespace Xamarin.Essentials
 {
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        static NetworkAccess _networkAccess = NetworkAccess.Internet;
 
-#pragma warning disable CS0067
+        public static NetworkAccess NetworkAccess
+        {
+            get => _networkAccess;
+            set
+            {
+                _networkAccess = value;
+                ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs());
+            }
+        }
+
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-#pragma warning restore CS0067
     }
 
     public enum NetworkAccess
     {
+        None,
         Internet,
     }
 

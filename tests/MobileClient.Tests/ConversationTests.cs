@@ -9,16 +9,16 @@ namespace MobileClient.Tests
 {
     /// <summary>
     /// Contacts, conversations, sending and receiving, on two phones (alice and bobby) and the
-    /// server. Icon-font buttons are tapped by their glyph.
+    /// server. Icon-font buttons are tapped by their code, as the screen shows them.
     /// </summary>
     public class ConversationTests
     {
-        const string SendGlyph = "\uf0aa";
-        const string PickPhotoGlyph = "\uf03e";
-        const string DeliveredGlyph = "\uf111";
-        const string TypingGlyph = "\uf4ad";
-        const string CopyGlyph = "\uf0c5";
-        const string DeleteGlyph = "\uf2ed";
+        const string SendGlyph = "{f0aa}";
+        const string PickPhotoGlyph = "{f03e}";
+        const string DeliveredGlyph = "{f111}";
+        const string TypingGlyph = "{f4ad}";
+        const string CopyGlyph = "{f0c5}";
+        const string DeleteGlyph = "{f2ed}";
 
         [Fact]
         public async Task AddContact()
@@ -165,6 +165,69 @@ namespace MobileClient.Tests
             LongPress(alice, "hello bobby");
             alice.Do("tap " + DeleteGlyph);
             WaitUntilGone(alice, "hello bobby");
+
+            // A message of two photos copies its first.
+            var pictures = Path.Combine(alice.DataFolder, "Pictures");
+            SavePicture(pictures, "a.png", 30, 20, SKColors.Red);
+            SavePicture(pictures, "b.png", 10, 10, SKColors.Blue);
+            foreach (var picture in new[] { "a.png", "b.png" })
+            {
+                alice.Do("tap " + PickPhotoGlyph);
+                alice.Do("answer " + picture);
+            }
+
+            alice.Do("tap " + SendGlyph);
+            alice.WaitFor("<image 30x20>");
+            LongPress(alice, "30x20");
+            Assert.Contains("(phone) clipboard: image of", alice.Do("tap " + CopyGlyph));
+        }
+
+        [Fact]
+        public async Task PushTokenIsRegisteredUnderTheDeviceId()
+        {
+            var (server, store) = await PhoneHost.StartServerWithStoreAsync();
+            var phone = new PhoneHost("alice", server);
+            var deviceId = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, "securestorage.json"))).RootElement.GetProperty("DeviceId").GetString();
+            var token = File.ReadAllText(Path.Combine(phone.DataFolder, "push-token.txt"));
+            SpinWait.SpinUntil(() => store.GetPushRegistration(deviceId).Token != null, TimeSpan.FromSeconds(10));
+            Assert.Equal((Chat.Common.Constants.AndroidNotificationServiceName, token), store.GetPushRegistration(deviceId));
+        }
+
+        [Fact]
+        public async Task MessageToASleepingPhoneIsNotifiedAndOpensItsRoomWhenTapped()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            bobby.Do("sleep");
+            SendFromAlice(alice, "are you there");
+            Assert.Contains("(phone) notification 1: alice: New message", bobby.WaitFor("(phone) notification"));
+            var inbox = Path.Combine(bobby.DataFolder, "Inbox");
+            Assert.Contains("\"to\":\"bobby\"", File.ReadAllText(Assert.Single(Directory.GetFiles(inbox))));
+
+            // A resume within the fetch cooldown of the last fetch would fetch nothing.
+            Thread.Sleep(Chat.Common.Constants.FetchCooldown);
+            bobby.Do("tap notification 1");
+            Assert.Contains("\"are you there\"", bobby.WaitFor("== RoomPage"));
+            Assert.Empty(Directory.GetFiles(inbox));
+        }
+
+        [Fact]
+        public async Task BackOnlineTheAppFetchesAndStartsItsHub()
+        {
+            var (alice, bobby) = await StartTwoPhonesAsync();
+            SendFromAlice(alice, "first");
+            bobby.WaitFor("\"first\"");
+            bobby.Do("offline");
+            bobby.Do("sleep");
+            alice.Do("type MessageEntry second");
+            alice.Do("tap " + SendGlyph);
+            Thread.Sleep(Chat.Common.Constants.FetchCooldown);
+
+            // The hub stopped on sleep: the second comes by the fetch, the third by the hub.
+            bobby.Do("online");
+            bobby.WaitFor("\"second\"");
+            alice.Do("type MessageEntry third");
+            alice.Do("tap " + SendGlyph);
+            bobby.WaitFor("\"third\"");
         }
 
         /// <summary>

@@ -9,13 +9,13 @@ namespace MobileClient.Tests
 {
     public class HistoryAndKeysTests
     {
-        const string SendButton = "\uF0AA";
-        const string UserInfoButton = "\uF05A";
-        const string DeleteButton = "\uF2ED";
-        const string PickPhotoButton = "\uF03E";
-        const string ShareButton = "\uF14D";
-        const string SentToServer = "\"\uF042\"";
-        const string DeliveredToClient = "\"\uF111\"";
+        const string SendButton = "{f0aa}";
+        const string UserInfoButton = "{f05a}";
+        const string DeleteButton = "{f2ed}";
+        const string PickPhotoButton = "{f03e}";
+        const string ShareButton = "{f14d}";
+        const string SentToServer = "\"{f042}\"";
+        const string DeliveredToClient = "\"{f111}\"";
 
         /// <summary>
         /// Two registered phones; alice has bobby as a contact.

@@ -57,10 +57,12 @@ namespace MobileClient.Tests
         /// <summary>
         /// The chat server stand-in on a free port of this machine, with an easy puzzle.
         /// </summary>
-        public static async Task<string> StartServerAsync()
+        public static async Task<string> StartServerAsync() => (await StartServerWithStoreAsync()).Url;
+
+        public static async Task<(string Url, ChatServer.ChatStore Store)> StartServerWithStoreAsync()
         {
             WebApplication server = await ChatServer.Program.StartAsync("--urls", "http://127.0.0.1:0", "--difficulty", "4");
-            return server.Urls is System.Collections.Generic.ICollection<string> urls ? System.Linq.Enumerable.First(urls) : null;
+            return (System.Linq.Enumerable.First(server.Urls), (ChatServer.ChatStore)server.Services.GetService(typeof(ChatServer.ChatStore)));
         }
 
         class PhoneLoadContext : AssemblyLoadContext

@@ -136,9 +136,10 @@ namespace MobileClient.ViewModels
 				// shown.
 				await FinishAuthenticationAsync().ConfigureAwait(false);
 
-				// Clean up photos after everything has been processed;
+				// Clean up photos after everything has been processed; a photo that is not a local
+				// file is a download address and stays.
 
-				foreach (IChatPhoto photo in localNotifications.Select(notification => notification.ChatMessage).SelectMany(chatMessage => chatMessage.GetAllPhotos()))
+				foreach (IChatPhoto photo in localNotifications.Select(notification => notification.ChatMessage).SelectMany(chatMessage => chatMessage.GetAllPhotos()).Where(photo => File.Exists(photo.BlobId)))
 				{
 					File.Delete(photo.BlobId);
 				}

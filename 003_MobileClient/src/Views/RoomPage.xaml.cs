@@ -337,16 +337,15 @@ namespace MobileClient.Views
 			if (clipboardService == null)
 				return;
 
-			// Text takes priority. Only a message with a null Message copies an image.
-			// SingleOrDefault throws if such a message holds more than one photo, and copies
-			// nothing if it holds none.
+			// Text takes priority. Only a message with a null Message copies an image: its first
+			// photo, or nothing if it holds none.
 			if (messageViewModel.Message != null)
 			{
 				clipboardService.SetText(messageViewModel.Message);
 				return;
 			}
 
-			var photoViewModel = messageViewModel.Photos.SingleOrDefault();
+			var photoViewModel = messageViewModel.Photos.FirstOrDefault();
 			if (photoViewModel != null)
 				clipboardService.SetImage(photoViewModel.Data);
 		}
