@@ -26,6 +26,8 @@ namespace Android.App
         public bool NoHistory { get; set; }
 
         public ConfigChanges ConfigurationChanges { get; set; }
+
+        public LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -40,6 +42,8 @@ namespace Android.App
 
     public class Application : Context
     {
+        public static Context Context => ActivityThread.Application;
+
         public Application()
         {
         }
@@ -53,7 +57,7 @@ namespace Android.App
         }
     }
 
-    public class Activity : ContextThemeWrapper
+    public partial class Activity : ContextThemeWrapper
     {
         FragmentManager fragmentManager;
 
@@ -188,10 +192,10 @@ namespace Android.App
             if (State < 2 && target >= 2 && !Destroyed)
                 Enter(2, () => OnCreate(null));
             if (State < 3 && target >= 3 && !Destroyed)
-                Enter(3, OnStart);
+                Enter(3, Starting);
             if (State < 4 && target >= 4 && !Destroyed)
             {
-                Enter(4, OnResume);
+                Enter(4, Resuming);
                 OnWindowFocusChanged(true);
             }
 
@@ -202,7 +206,7 @@ namespace Android.App
             }
 
             if (State > 2 && target <= 2)
-                Leave(2, OnStop);
+                Leave(2, Stopping);
             if (State > 0 && target <= 0)
             {
                 Destroyed = true;

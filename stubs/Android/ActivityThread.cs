@@ -13,7 +13,7 @@ using Android.Views;
 
 namespace Android.App
 {
-    public static class ActivityThread
+    public static partial class ActivityThread
     {
         static readonly List<Activity> Stack = new List<Activity>();
         static Func<IMenuItem, bool> menuSelected;
@@ -46,9 +46,9 @@ namespace Android.App
 
         /// <summary>
         /// Starts the app as Android does: its [Application] class (or a plain Application), then the
-        /// activity marked MainLauncher. Call on the UI thread.
+        /// activity marked MainLauncher (launching may add to its intent). Call on the UI thread.
         /// </summary>
-        public static void Start(Assembly app, string dataFolder)
+        public static void Start(Assembly app, string dataFolder, Action<Intent> launching = null)
         {
             App = app;
             UiThread = Thread.CurrentThread;
@@ -61,7 +61,9 @@ namespace Android.App
             Application.OnCreate();
             var launcher = types.FirstOrDefault(type => type.GetCustomAttribute<ActivityAttribute>(false)?.MainLauncher == true)
                 ?? throw new InvalidOperationException(app.GetName().Name + " has no activity marked MainLauncher");
-            StartActivity(new Intent(Application, launcher) { Action = Intent.ActionMain });
+            var intent = new Intent(Application, launcher) { Action = Intent.ActionMain };
+            launching?.Invoke(intent);
+            StartActivity(intent);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace Android.Graphics
         public override string ToString() => "#" + argb.ToString("x8", CultureInfo.InvariantCulture);
     }
 
-    public class Bitmap : Java.Lang.Object
+    public partial class Bitmap : Java.Lang.Object
     {
         Bitmap(int width, int height)
         {

@@ -8,6 +8,10 @@ namespace Java.Lang
         public void Dispose()
         {
         }
+
+        protected virtual void JavaFinalize()
+        {
+        }
     }
 
     public abstract class Number : Object
@@ -70,6 +74,19 @@ namespace Java.IO
         public string Path { get; }
 
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
+
+        /// <summary>
+        /// Lets everyone read the file (or only its owner).
+        /// </summary>
+        public bool SetReadable(bool readable)
+        {
+            if (OperatingSystem.IsWindows())
+                return false;
+            var others = System.IO.UnixFileMode.GroupRead | System.IO.UnixFileMode.OtherRead;
+            var mode = System.IO.File.GetUnixFileMode(Path);
+            System.IO.File.SetUnixFileMode(Path, readable ? mode | others | System.IO.UnixFileMode.UserRead : mode & ~others);
+            return true;
+        }
     }
 }
 

@@ -25,6 +25,8 @@ namespace Android.OS
 
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
 
+        public ICollection<string> KeySet() => values.Keys;
+
         public void PutBoolean(string key, bool value) => values[key] = value;
 
         public bool GetBoolean(string key) => GetBoolean(key, false);

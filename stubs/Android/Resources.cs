@@ -95,7 +95,9 @@ namespace Android.Content.Res
         {
             Load();
             var parts = reference.TrimStart('@', '+').Split('/');
-            return parts.Length == 2 && ids.TryGetValue(Kind(parts[0]) + "/" + parts[1], out var id) ? id : 0;
+            var key = parts.Length == 2 ? Kind(parts[0]) + "/" + parts[1] : null;
+            // A name as written (ids differ by case alone), else in any case (file names aapt lower-cased).
+            return key == null ? 0 : ids.TryGetValue(key, out var id) ? id : ids.FirstOrDefault(pair => string.Equals(pair.Key, key, StringComparison.OrdinalIgnoreCase)).Value;
         }
 
         /// <summary>
@@ -127,14 +129,14 @@ namespace Android.Content.Res
             return name == null ? null : ActivityThread.App.GetManifestResourceStream(name);
         }
 
-        static string Kind(string xmlType) => xmlType switch { "dimen" => "Dimension", "anim" => "Animation", _ => xmlType };
+        static string Kind(string xmlType) => xmlType switch { "dimen" => "Dimension", "anim" => "Animation", _ => char.ToUpperInvariant(xmlType[0]) + xmlType.Substring(1) };
 
         static void Load()
         {
             if (entries != null)
                 return;
             var app = ActivityThread.App;
-            var loadedIds = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            var loadedIds = new Dictionary<string, int>();
             var loadedEntries = new Dictionary<int, (string, string)>();
             var resource = app.GetTypes().FirstOrDefault(type => type.Name == "Resource" && !type.IsNested);
             foreach (var kind in resource?.GetNestedTypes() ?? Type.EmptyTypes)

@@ -23,6 +23,16 @@ namespace Android.Support.V4.App
 
         public FragmentManager SupportFragmentManager => supportFragmentManager ??= new FragmentManager(this);
 
+        protected virtual void OnResumeFragments()
+        {
+        }
+
+        protected override void OnPostResume()
+        {
+            base.OnPostResume();
+            OnResumeFragments();
+        }
+
         /// <summary>
         /// Back pops the support fragments' back stack first.
         /// </summary>

@@ -66,7 +66,7 @@ namespace Android.Views
         public Keycode KeyCode { get; }
     }
 
-    public class View : Java.Lang.Object
+    public partial class View : Java.Lang.Object
     {
         static int lastGeneratedId;
         IOnKeyListener keyListener;
@@ -374,7 +374,7 @@ namespace Android.Views
     /// <summary>
     /// An activity's or dialog's window: its content is a FrameLayout with the id android.R.id.content.
     /// </summary>
-    public class Window : Java.Lang.Object
+    public partial class Window : Java.Lang.Object
     {
         internal Window(Context context)
         {
@@ -478,7 +478,7 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public class InputMethodManager : Java.Lang.Object
+    public partial class InputMethodManager : Java.Lang.Object
     {
     }
 }

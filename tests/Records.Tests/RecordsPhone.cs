@@ -95,14 +95,23 @@ namespace Records.Tests
 
         public string Url => _server.Urls.First();
 
-        public async Task InitializeAsync()
+        public RecordsServer.RecordsStore Store => (RecordsServer.RecordsStore)_server.Services.GetService(typeof(RecordsServer.RecordsStore));
+
+        public Task InitializeAsync() => StartAsync("http://127.0.0.1:0");
+
+        /// <summary>
+        /// Starts the server (again, with the example's data, after StopAsync) at the address.
+        /// </summary>
+        public async Task StartAsync(string url)
         {
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "MobileClient.sln")))
                 root = Path.GetDirectoryName(root);
-            _server = await RecordsServer.Program.StartAsync("--urls", "http://127.0.0.1:0",
+            _server = await RecordsServer.Program.StartAsync("--urls", url,
                 "--data", Path.Combine(root, "stubs", "RecordsServer", "example"), "--Logging:LogLevel:Default", "Warning");
         }
+
+        public async Task StopAsync() => await _server.DisposeAsync();
 
         public async Task DisposeAsync() => await _server.DisposeAsync();
     }

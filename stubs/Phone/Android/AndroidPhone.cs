@@ -290,10 +290,9 @@ namespace Phone
                     return $"<list {(list as ListView)?.Adapter?.Count ?? 0} rows>{tap}{name}";
                 case WebView web:
                     return $"<web {web.Url}>{name}";
-                case DatePicker date:
-                    return $"<date {date.Year:0000}-{date.Month + 1:00}-{date.DayOfMonth:00}>{name}";
-                case TimePicker time:
-                    return $"<time {time.CurrentHour.IntValue():00}:{time.CurrentMinute.IntValue():00}>{name}";
+                case DatePicker:
+                case TimePicker:
+                    return $"<{(view is DatePicker ? "date" : "time")} {TextOf(view)}>{name}";
                 case SearchView search:
                     return $"<search \"{search.Query}\">{name}";
                 case DrawerLayout drawer:
@@ -324,6 +323,8 @@ namespace Phone
             ToggleButton toggle => toggle.Checked ? toggle.TextOn : toggle.TextOff,
             TextView label => label.Text,
             ImageView image => DescribeDrawable(image.Drawable),
+            DatePicker date => $"{date.Year:0000}-{date.Month + 1:00}-{date.DayOfMonth:00}",
+            TimePicker time => $"{time.CurrentHour.IntValue():00}:{time.CurrentMinute.IntValue():00}",
             _ => null,
         };
 

@@ -39,8 +39,8 @@ namespace MobileClient.Android.Activities
 			SetContentView(Resource.Layout.JumpView);
 			contentContainer = FindViewById<ViewGroup>(Resource.Id.contentcontainer);
 
-			// The buttons are built only when data loads, not here.
 			controller.DataLoadedEvent += Controller_DataChanged;
+			Refresh();
 		}
 		protected override void OnDestroy()
 		{

@@ -474,6 +474,7 @@ namespace MobileClient.Android.Activities
             searchResults = FindViewById<ListView>(Resource.Id.search_results);
 
             searchInput.SetOnKeyListener(this);
+            searchResults.ItemClick += (s, e) => Controller.RowSelectedCommand.ExecuteIfPossible(((SuperSearch.SuperSearchAdapter)searchResults.Adapter).GetObject(e.Position));
 
             searchInput.SetSingleLine(true);
             searchInput.Hint = MobileClient.Core.Resources.CoreResources.entersearch;
@@ -506,6 +507,7 @@ namespace MobileClient.Android.Activities
             timer.Stop();
             ApplicationManager.OSManager.RunOnMainThread(() =>
             {
+                searchResults.Adapter = new SuperSearch.SuperSearchAdapter(this, Controller.Search(searchInput.Text));
             });
         }
     }

@@ -210,6 +210,7 @@ namespace MobileClient.Android.Fragments
 				calendarView.DisplayDate = DateTime.Now.ToDate().Time;
 				(Activity as MainActivity).HideOverlayMenu();
 			};
+			container.AddView(todayView);
 
 			var monthView = inflater.Inflate(Resource.Layout.overlay_menuitem, container, false);
 			var monthimgIcon = monthView.FindViewById<ImageView>(Resource.Id.imageView);
@@ -222,6 +223,7 @@ namespace MobileClient.Android.Fragments
 				calendarView.DisplayMode = CalendarDisplayMode.Month;
 				(Activity as MainActivity).HideOverlayMenu();
 			};
+			container.AddView(monthView);
 
 			var weekView = inflater.Inflate(Resource.Layout.overlay_menuitem, container, false);
 			var weekimgIcon = weekView.FindViewById<ImageView>(Resource.Id.imageView);
@@ -234,6 +236,7 @@ namespace MobileClient.Android.Fragments
 				calendarView.DisplayMode = CalendarDisplayMode.Week;
 				(Activity as MainActivity).HideOverlayMenu();
 			};
+			container.AddView(weekView);
 
 			// One button is added per saved filter; tapping it sets that filter on the controller.
 			if (Controller.Filters != null && Controller.Filters.Count() > 0)
@@ -252,6 +255,8 @@ namespace MobileClient.Android.Fragments
 					filterView.Click += (s, e) =>
 					{
 						Controller.Filter = filter;
+						ReloadDisplayEvents();
+						ReloadSelectedEvents();
 						(Activity as MainActivity).HideOverlayMenu();
 					};
 					container.AddView(filterView);

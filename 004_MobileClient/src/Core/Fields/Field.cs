@@ -12,8 +12,8 @@ namespace MobileClient.Core.Fields
 	/// <summary>
 	/// One configured value of a record: a column with its caption, group, position and editor.
 	/// Made from a view's field settings by Create; its "kind" picks the class and the editor:
-	/// text, number, datetime, date, time, yesno, phone, mail, hyperlink, address, id, lookup,
-	/// subview.
+	/// text, number, datetime, date, time, yesno, phone, mail, hyperlink, address (with
+	/// "directions"), calendarevent, id, lookup, subview.
 	/// </summary>
 	public class Field
 	{
@@ -60,6 +60,7 @@ namespace MobileClient.Core.Fields
 				case "mail": field = new MailField(appManager, settings, position); break;
 				case "hyperlink": field = new HyperlinkField(appManager, settings, position); break;
 				case "address": field = new AddressField(appManager, settings, position); break;
+				case "calendarevent": field = new CalendarEventField(appManager, settings, position); break;
 				case "id": field = new IDField(appManager, settings, position); break;
 				case "lookup": field = new LookupField(appManager, settings, position); break;
 				case "subview": field = new SubviewField(appManager, settings, position); break;
@@ -191,8 +192,34 @@ namespace MobileClient.Core.Fields
 
 		public void Action(DataRow row)
 		{
-			if (HasDisplayText(row))
+			if (HasDisplayText(row) && ((bool?)Settings["directions"] ?? false))
+				ApplicationManager.SystemManager.Directions(null, Convert.ToString(GetValue(row), CultureInfo.InvariantCulture));
+			else if (HasDisplayText(row))
 				ApplicationManager.SystemManager.Map(Convert.ToString(GetValue(row), CultureInfo.InvariantCulture));
+		}
+	}
+
+	/// <summary>
+	/// Puts the row in the phone's calendar: the column is the subject, "start", "end" and
+	/// "notes" name the other columns.
+	/// </summary>
+	public class CalendarEventField : Field, IActionField
+	{
+		internal CalendarEventField(ApplicationManager appManager, JObject settings, int position)
+			: base(appManager, settings, position)
+		{
+		}
+
+		public void Action(DataRow row)
+		{
+			if (HasDisplayText(row))
+				ApplicationManager.SystemManager.CreateCalendarEvent(new CalendarSync
+				{
+					Subject = GetDisplayText(row),
+					Notes = Settings["notes"] == null ? null : Convert.ToString(row[(string)Settings["notes"]], CultureInfo.InvariantCulture),
+					Start = ((DateTime)row[(string)Settings["start"]]).ToUniversalTime(),
+					End = ((DateTime)row[(string)Settings["end"]]).ToUniversalTime(),
+				});
 		}
 	}
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MobileClient.Core.Displays;
 using MobileClient.Data;
 
@@ -23,5 +25,12 @@ namespace MobileClient.Core.ViewModels
 		}
 
 		public IList<DataRow> Items { get; private set; }
+
+		/// <summary>The row's value of its list's "title" column.</summary>
+		public string GetTitle(DataRow row)
+		{
+			var title = View.Get<string>("title");
+			return title == null ? null : Convert.ToString(row[title], CultureInfo.CurrentCulture);
+		}
 	}
 }

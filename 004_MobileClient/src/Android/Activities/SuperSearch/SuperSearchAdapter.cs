@@ -31,7 +31,7 @@ namespace MobileClient.Android.Activities.SuperSearch
             get { throw new NotSupportedException(); }
         }
 
-        object GetObject(int position)
+        internal object GetObject(int position)
         {
             if (position < 0) 
                 throw new ArgumentOutOfRangeException("position");
@@ -77,6 +77,19 @@ namespace MobileClient.Android.Activities.SuperSearch
 
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
+			// A group shows its caption as a section header, an item its list's title.
+			var obj = GetObject(position);
+			var group = obj as SuperSearchGroup;
+			if (group != null)
+			{
+				convertView = inflater.Inflate(Resource.Layout.ListView_Section, null);
+				convertView.FindViewById<TextView>(Resource.Id.sectionheader).Text = group.Caption;
+			}
+			else
+			{
+				convertView = inflater.Inflate(Resource.Layout.ListView_Default, null);
+				convertView.FindViewById<TextView>(Resource.Id.listitemrow1).Text = searchResults.First(g => g.Items.Contains((DataRow)obj)).GetTitle((DataRow)obj);
+			}
 			return convertView;
 		}
 
