@@ -11,6 +11,9 @@ using MessagesPCL;
 using Newtonsoft.Json;
 using MobileClient.Messages;
 
+// Every page's XAML, App.xaml too, is compiled by XamlC.
+[assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+
 namespace MobileClient
 {
     public partial class App : Application

@@ -60,6 +60,9 @@ namespace PAClientShared
         /// <summary>Customer codes (String1) with their tokens (String2).</summary>
         public List<StringPair> CodesAndTokens { get; set; } = new List<StringPair>();
         public bool ShowDismissedNotifications { get; set; }
+        /// <summary>The words a message holds to notify on the phone and on a computer (My Notifications).</summary>
+        public string MobileKeyword { get; set; } = string.Empty;
+        public string ComputerKeyword { get; set; } = string.Empty;
         public PaLogLevel PaConfiguredLogLevel { get; set; } = PaLogLevel.Info;
         /// <summary>"host:port" that log lines are sent to over UDP; empty sends nothing.</summary>
         public string UdpLogTarget { get; set; } = string.Empty;

@@ -80,6 +80,11 @@ namespace MobileClient.ViewModels
             }
         }
 
+        public string InviteTypeText
+        {
+            get { return IsJoin ? "Invite another of your devices" : "Invite a person"; }
+        }
+
         string _name;
         
         public string PhoneNumber { get; set; }
@@ -253,7 +258,8 @@ namespace MobileClient.ViewModels
             {
                 ClearFields();
                 SendInProgress = false;
-                MessagingCenter.Send(new VVMessages { DTO = result }, VVMEvents.OperationComplete.ToString());
+                // Queued after ClearFields, so a receiver sees the fields cleared.
+                Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(new VVMessages { DTO = result }, VVMEvents.OperationComplete.ToString()));
                 OnPropertyChanged("SendInProgress");
             });
         }

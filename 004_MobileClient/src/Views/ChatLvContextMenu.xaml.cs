@@ -30,6 +30,24 @@ namespace MobileClient.Views
             catch (Exception e) { EH.StdLogException(log, e); }
 		}
 
+        /// <summary>
+        /// One button per command, in the given order; a tap closes the popup, then runs the command.
+        /// </summary>
+        private void SetupContextMenu(List<MenuCommandActions> menuItems)
+        {
+            foreach (var item in menuItems)
+            {
+                var button = new Button { Text = item.MenuCommandCaption };
+                button.Clicked += async (sender, e) =>
+                {
+                    button.IsEnabled = false;
+                    await Navigation.PopPopupAsync(true);
+                    item.MenuCommandAction?.Invoke();
+                };
+                MenuItemsLayout.Children.Add(button);
+            }
+        }
+
         private async void OnClose(object sender, EventArgs e)
         {
             // Pops only the topmost popup with animation; the page underneath stays on the

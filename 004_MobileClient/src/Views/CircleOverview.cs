@@ -6,7 +6,6 @@ namespace MobileClient.Views
 	/// <summary>
 	/// CircleOverview.
 	/// </summary>
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("C:\\Development\\Trunk\\code\\Mobile\\MobileClient\\MobileClient\\MobileClient\\Views\\CircleOverview.xaml")]
 	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class CircleOverview : global::Xamarin.Forms.ContentPage
 	{
@@ -24,12 +23,6 @@ namespace MobileClient.Views
 				return m_log;
 			}
 		}
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-		private global::Xamarin.Forms.Grid MainContainer;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-		private global::DLToolkit.Forms.Controls.FlowListView flowlist;
 		
 		/// <summary>
 		/// Constructor

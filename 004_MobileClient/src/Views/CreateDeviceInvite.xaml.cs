@@ -93,8 +93,9 @@ namespace MobileClient.Views
                         Navigation.PopModalAsync();
                     }
 
-                    Navigation.PopModalAsync();
-                    Navigation.PushModalAsync(new PendingInvites(m_appID));
+                    // The app's navigation: this page's is cut off once popped.
+                    Application.Current.MainPage.Navigation.PopModalAsync();
+                    Application.Current.MainPage.Navigation.PushModalAsync(new PendingInvites(m_appID));
                 });
             });
         }

@@ -16,6 +16,11 @@ namespace MobileClient.Views
         TaskCompletionSource<bool> fileloadingAppearedTaskCompletionSource;
         bool cancelled;
 
+        public FileLoadingPopupPage()
+        {
+            InitializeComponent();
+        }
+
         public Task PopupLoadingTask { get { return fileloadingAppearedTaskCompletionSource.Task; } }
         public bool IsCancelled { get { return cancelled;  } set { cancelled = value; } }
 

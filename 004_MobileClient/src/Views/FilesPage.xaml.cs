@@ -38,6 +38,16 @@ namespace MobileClient.Views
         private long LastButtonClickTime;
         private long FileLoaderFileSize;
 
+        /// <summary>
+        /// Lists the current topic's files; a file of more than FileLoaderFileSize bytes shows the
+        /// progress popup while it is made ready.
+        /// </summary>
+        public FilesPage()
+        {
+            InitializeComponent();
+            FileLoaderFileSize = 1000000;
+        }
+
         private void OnDlbTap(object sender, EventArgs e)
         {
             var t = 0;
@@ -342,10 +352,10 @@ namespace MobileClient.Views
             try
             {
                 // Spaces are swapped for underscores and the file renamed before a URI is built
-                // from the path; an older file with that name is deleted first.
+                // from the path; an older file with that name is replaced (a name without spaces
+                // stays as it is).
                 var tfile = filePath.Replace(' ', '_');
-                if (File.Exists(tfile)) File.Delete(tfile);
-                File.Move(filePath, tfile);
+                File.Move(filePath, tfile, true);
 
                 var uri = new Uri(tfile);
                 var newPage = new ViewMedia(uri);
@@ -374,8 +384,7 @@ namespace MobileClient.Views
         {
             // Unlike HandleVideo, there is no try here; failures reach the catch in DisplayFile.
             var tfile = filePath.Replace(' ', '_');
-            if (File.Exists(tfile)) File.Delete(tfile);
-            File.Move(filePath, tfile);
+            File.Move(filePath, tfile, true);
 
             var newPage = new ViewPDF(tfile);
             Navigation.PushModalAsync(newPage);

@@ -105,6 +105,13 @@ namespace MobileClient.Views
                         Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
                     }
 
+                    // A ticket the service refused keeps the page open with its comment.
+                    if (obj.DTO != null && !obj.DTO.Result)
+                    {
+                        DependencyService.Get<IMessage>().LongAlertError(obj.DTO.MessageText);
+                        return;
+                    }
+
                     if (Navigation.ModalStack.Count > 0)
                     {
                         Navigation.PopModalAsync();

@@ -8,7 +8,7 @@ using MobileClient.Messages;
 namespace MobileClient.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MyCircles : ContentPage
+    public partial class MyCircles : CircleOverview
     {
         public MyCircles()
         {

@@ -88,11 +88,15 @@ namespace MobileClient.Views
         }
 
 
-        private void NagivateToMessage(PaMobileQueryResult se)
+        /// <summary>
+        /// The chain behind PaMobileQueryResult.NagivateToMessage; the page that picked the result
+        /// closes itself.
+        /// </summary>
+        internal static void NagivateToMessage(PaMobileQueryResult se)
         {
             try
             {
-                // Unknown circle IDs are ignored and the modal stays open.
+                // Unknown circle IDs are ignored.
                 if ((se != null) && (ClientShared.Instance.FendaDors.ContainsKey(se.paqre_AppID)))
                 {
                     App.CurrentHost = ClientShared.Instance.FendaDors[se.paqre_AppID];
@@ -105,7 +109,6 @@ namespace MobileClient.Views
                         String2 = se.paqre_TopicID,
                         TargetMsgId =se.paqre_SourceMsgID
                     }, VVMEvents.NavigateToCircleTopicMsg.ToString());
-                    Navigation.PopModalAsync();
                 }
             }
             catch (Exception ex)
