@@ -117,6 +117,15 @@ namespace Phone
         }
 
         /// <summary>
+        /// The app's platform head, when it creates and starts the app (an Android activity that
+        /// hands it to Show): sleep, resume, quit and link (with its address) go to the head, which
+        /// tells the app.
+        /// </summary>
+        public Action<string, string> Head { get; set; }
+
+        public void Show(Application app) => _loop.Invoke(() => _app = app);
+
+        /// <summary>
         /// Runs one typed command and returns the screen afterwards, once the main thread has run
         /// what the command started (but for handlers that wait on an open dialog).
         /// </summary>
@@ -252,6 +261,14 @@ namespace Phone
 
         private void Run(string verb, List<string> args)
         {
+            if (Head != null && (verb == "sleep" || verb == "resume" || verb == "quit" || verb == "link"))
+            {
+                Head(verb, args?.FirstOrDefault());
+                IsAsleep = verb == "sleep";
+                HasQuit = verb == "quit";
+                return;
+            }
+
             switch (verb)
             {
                 case "tap":

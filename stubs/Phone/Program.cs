@@ -1,5 +1,6 @@
 // The phone stand-in's start: dotnet run --project stubs/Phone -- chat --data alice --server http://127.0.0.1:5080
-// (records: the Android records app, with --server http://127.0.0.1:5090)
+// (records: the Android records app, with --server http://127.0.0.1:5090; circles: the circles app, with
+// --server http://127.0.0.1:5100, and --push to start it as a tapped push notification does)
 using System;
 using System.Linq;
 
@@ -21,13 +22,15 @@ namespace Phone
                 return AndroidPhone.Run("MobileClient.Android", Option("data", "phone"), Option("server", "http://127.0.0.1:5090"));
             }
 
-            if (app != "chat")
+            if (app != "chat" && app != "circles")
             {
-                Console.Error.WriteLine("usage: Phone chat|records --data FOLDER --server URL");
+                Console.Error.WriteLine("usage: Phone chat|records|circles --data FOLDER --server URL [--push]");
                 return 2;
             }
 
-            var phone = ChatPhone.Start(Option("data", "phone"), Option("server", "http://127.0.0.1:5080"));
+            var phone = app == "circles"
+                ? CirclesPhone.Start(Option("data", "phone"), Option("server", "http://127.0.0.1:5100"), args.Contains("--push"))
+                : ChatPhone.Start(Option("data", "phone"), Option("server", "http://127.0.0.1:5080"));
             Console.WriteLine("commands: tap X | type X TEXT | enter X | pick LIST N | longpress X | tab TITLE | menu | back | answer [TEXT] | wait TEXT [SECONDS] | sleep | resume | link URL | offline | online | tap notification N | show | quit  (X#2: the second shown as X; {f0aa}: an icon character)");
             Console.Write(phone.Screen());
             while (!phone.HasQuit)

@@ -103,6 +103,9 @@ namespace MobileClient.Droid
                 ClientShared.Instance.PlatformSpecificHandler = dps;
                 ClientShared.Instance.PlatformSpecificHandler.InitPlatformSpecificHandler(this);
 
+                // App subscribes to the startup events, so it is made before the startup task can raise them.
+                var app = new App(pushedNotification);
+
                 // Skips startup when App.CurrentHost is already set, so shared-client startup runs
                 // once per process and not again each time the activity is created.
                 if (App.CurrentHost == null)
@@ -131,7 +134,7 @@ namespace MobileClient.Droid
                     });
                 }
 
-                LoadApplication(new App(pushedNotification));
+                LoadApplication(app);
             }
             catch (Exception e)
             {
