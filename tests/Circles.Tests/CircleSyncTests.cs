@@ -35,7 +35,10 @@ namespace Circles.Tests
         public async Task DisposeAsync()
         {
             m_devices.ForEach(d => d.Call(nameof(Stop)));
+            // Stopping, the server ends the receives the devices wait on; only then are their folders left alone.
+            await m_server.StopAsync();
             await m_server.DisposeAsync();
+            m_devices.ForEach(d => d.Call(nameof(Stopped)));
             m_devices.Select(d => d.Folder).Distinct().ToList().ForEach(f => Directory.Delete(f, true));
         }
 
@@ -219,6 +222,13 @@ namespace Circles.Tests
         public static string Stop()
         {
             ClientShared.Instance.StopSync();
+            return "";
+        }
+
+        /// <summary>Stops the device's sync and waits until its loops have ended.</summary>
+        public static string Stopped()
+        {
+            Task.WaitAll(ClientShared.Instance.FendaDors.Values.Select(h => h.StopSync()).ToArray(), WAIT_MS);
             return "";
         }
 

@@ -28,6 +28,7 @@ namespace PAClientShared
         readonly object m_lock = new object();
         byte[] m_key;
         CancellationTokenSource m_stopSync;
+        Task m_syncLoops = Task.CompletedTask;
         bool m_announce;
 
         /// <summary>The circle's key, or null while this device waits for it.</summary>
@@ -114,14 +115,15 @@ namespace PAClientShared
             }
             var stop = new CancellationTokenSource();
             m_stopSync = stop;
-            Task.Factory.StartNew(() => SyncLoop(stop.Token), TaskCreationOptions.LongRunning);
-            Task.Factory.StartNew(() => FileLoop(stop.Token), TaskCreationOptions.LongRunning);
+            m_syncLoops = Task.WhenAll(Task.Factory.StartNew(() => SyncLoop(stop.Token), TaskCreationOptions.LongRunning),
+                Task.Factory.StartNew(() => FileLoop(stop.Token), TaskCreationOptions.LongRunning));
         }
 
-        /// <summary>Stops the sync; what a receive under way brings is dropped.</summary>
-        internal void StopSync()
+        /// <summary>Stops the sync; what a receive under way brings is dropped. The task ends when the sync's loops have.</summary>
+        internal Task StopSync()
         {
             m_stopSync?.Cancel();
+            return m_syncLoops;
         }
 
         void SyncLoop(CancellationToken stop)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -96,6 +97,7 @@ namespace PAClientShared
         static readonly string[] s_imageExtensions = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".tif" };
 
         FileMapManager m_fileMap;
+        readonly ConcurrentDictionary<string, bool> m_fetching = new ConcurrentDictionary<string, bool>();
 
         public FileMapManager FileMapManager => LazyInitializer.EnsureInitialized(ref m_fileMap, () => new FileMapManager(this));
 
@@ -130,7 +132,11 @@ namespace PAClientShared
             {
                 return Fetch(record, result);
             }
-            Task.Run(() => Fetch(record, new dtoResult()));
+            // One fetch of a file at a time, however often it is asked for.
+            if (m_fetching.TryAdd(record.FMapID, true))
+            {
+                Task.Run(() => Fetch(record, new dtoResult())).ContinueWith(t => m_fetching.TryRemove(record.FMapID, out _));
+            }
             result.MessageText = "The file is not on this device yet";
             return false;
         }
