@@ -29,6 +29,7 @@ namespace Phone
         private readonly List<(string Text, Action Tapped)> _notifications = new List<(string, Action)>();
         private Application _app;
         private Page _shownPage;
+        private VisualElement _focused;
 
         public Phone(string dataFolder)
         {
@@ -220,7 +221,7 @@ namespace Phone
                         var line = element is PopupPage popup ? $"== popup {popup.GetType().Name}: {popup.Title}" : Describe(element);
                         if (line != null)
                         {
-                            text.Append(' ', element is PopupPage ? 0 : depth * 2).Append(line).AppendLine(element is VisualElement { IsEnabled: false } ? " (disabled)" : string.Empty);
+                            text.Append(' ', element is PopupPage ? 0 : depth * 2).Append(line).Append(element is VisualElement { IsEnabled: false } ? " (disabled)" : string.Empty).AppendLine(element == _focused ? " (focused)" : string.Empty);
                         }
                     }
 
@@ -372,12 +373,38 @@ namespace Phone
             {
                 var page = pages.Pop();
                 page.IsPlatformEnabled = true;
+                HookFocus(page);
 
                 foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
                 {
                     pages.Push(child);
                 }
             }
+        }
+
+        /// <summary>
+        /// The focus the app asks for moves to the element, as a phone's cursor does.
+        /// </summary>
+        private void HookFocus(Element element)
+        {
+            if (element is VisualElement visual)
+            {
+                visual.FocusChangeRequested -= OnFocusChangeRequested;
+                visual.FocusChangeRequested += OnFocusChangeRequested;
+            }
+
+            foreach (var child in ((IElementController)element).LogicalChildren.Where(child => !(child is Page)))
+            {
+                HookFocus(child);
+            }
+        }
+
+        private void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            ((IElementController)_focused)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            _focused = e.Focus ? (VisualElement)sender : null;
+            ((IElementController)_focused)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            e.Result = true;
         }
 
         /// <summary>
@@ -424,7 +451,8 @@ namespace Phone
 
             if (page.Parent is MultiPage<Page> multiPage)
             {
-                title += "  tabs: " + string.Join(" ", multiPage.Children.Select(child => child == page ? $"[{child.Title}]" : child.Title));
+                // The navigation bar shows the tabbed page's title, when it has one.
+                title = (string.IsNullOrEmpty(multiPage.Title) ? title : multiPage.Title) + "  tabs: " + string.Join(" ", multiPage.Children.Select(child => child == page ? $"[{child.Title}]" : child.Title));
             }
 
             return title;
@@ -635,9 +663,9 @@ namespace Phone
         }
 
         /// <summary>
-        /// A toolbar item shows its text, or else its icon's file name.
+        /// A toolbar item shows its icon's file name (Android draws the icon), or else its text.
         /// </summary>
-        private static string ToolbarText(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? (item.IconImageSource as FileImageSource)?.File : item.Text;
+        private static string ToolbarText(ToolbarItem item) => (item.IconImageSource as FileImageSource)?.File ?? item.Text;
 
         private static string TextOf(Element element)
         {

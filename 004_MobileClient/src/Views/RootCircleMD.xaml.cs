@@ -33,6 +33,11 @@ namespace MobileClient.Views
         public RootCircleMD()
         {
             InitializeComponent();
+            MasterPage.ListView.ItemSelected += ListView_ItemSelected;
+            MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.MenuSelected.ToString(), OnMenuSelected);
+            MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.NavigateToCircle.ToString(), NavigateToCircle);
+            MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.NavigateToCircleTopicMsg.ToString(), NavigateToCircleTopicMsg);
+            MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.NewCircleFound.ToString(), NewCircleFound);
         }
 
         /// <summary>
@@ -142,7 +147,7 @@ namespace MobileClient.Views
         }
 
         /// <summary>
-        /// Rebuilds the tabbed Detail only when none exists yet or App.TopicID differs, ignoring
+        /// Rebuilds the tabbed Detail only when none exists yet, another circle was shown, or App.TopicID differs, ignoring
         /// case, from the topic saved for the current circle.
         /// </summary>
         void CreateTabbedRoot()
@@ -163,8 +168,9 @@ namespace MobileClient.Views
                 }
                 else 
                 {
-                    //if we are presented, but with a wrong topic, then create the tabs
-                    if ((FendaDorConfig.Settings.LastSelectedTopic.ContainsKey(App.CurrentHost.AppID)) &&
+                    //if we are presented, but with a wrong circle or topic, then create the tabs
+                    if (!App.CurrentHost.AppID.EqualsInsensitive(FendaDorConfig.Settings.LastSelectedCircle) ||
+                        (FendaDorConfig.Settings.LastSelectedTopic.ContainsKey(App.CurrentHost.AppID)) &&
                         (string.Compare(App.TopicID, FendaDorConfig.Settings.LastSelectedTopic[App.CurrentHost.AppID], true) != 0))                    
                     {
                         log.InfoFormat("{0} createTabs = true;", new System.Diagnostics.StackFrame().GetMethod().Name);
@@ -209,6 +215,7 @@ namespace MobileClient.Views
                 // The topic is saved before Detail is replaced, so a later call with the same
                 // topic skips rebuilding.
                 FendaDorConfig.Settings.LastSelectedTopic[App.CurrentHost.AppID] = App.TopicID;
+                FendaDorConfig.Settings.LastSelectedCircle = App.CurrentHost.AppID;
 
                 FendaDorConfig.Settings.Save();
 
