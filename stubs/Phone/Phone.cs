@@ -681,6 +681,8 @@ namespace Phone
                     return editor.Placeholder;
                 case Image image:
                     return DescribeSource(image.Source);
+                case Switch _:
+                    return "switch";
                 default:
                     return null;
             }

@@ -155,6 +155,8 @@ namespace MobileClient.ViewModels
                 Name = appSettings.DisplayName;
                 Description = appSettings.Description;
 
+                // A member added or removed on another device.
+                Device.BeginInvokeOnMainThread(LoadCircleMembers);
             }
             catch (Exception ex)
             {

@@ -90,6 +90,7 @@ namespace MobileClient.ViewModels
             set
             {
                 _unreadMessageCount = value;
+                OnPropertyChanged("UnreadMessageCount");
             }
         }
         public string Initials
@@ -189,6 +190,8 @@ namespace MobileClient.ViewModels
             if (this.AppID == obj.String1)
             {
 
+                // Messages from other devices come with the sync.
+                Device.BeginInvokeOnMainThread(() => UnreadMessageCount = Host.GetUnreadCountForCircle());
                 OnPropertyChanged("SyncProgress");
                 OnPropertyChanged("ShowProgress");
             }

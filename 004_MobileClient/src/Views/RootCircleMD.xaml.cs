@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Diagnostics;
@@ -178,11 +179,10 @@ namespace MobileClient.Views
                     }
                 }
 
-                // The indexer throws KeyNotFoundException when the circle has no saved topic; the
-                // catch below then logs it and no tabs are built.
-                log.InfoFormat("{0} App.TopicID {1} LastSelectedTopic {2} App.CurrentHost.AppID {3}", new System.Diagnostics.StackFrame().GetMethod().Name, App.TopicID , FendaDorConfig.Settings.LastSelectedTopic[App.CurrentHost.AppID] , App.CurrentHost.AppID);
+                log.InfoFormat("{0} App.TopicID {1} LastSelectedTopic {2} App.CurrentHost.AppID {3}", new System.Diagnostics.StackFrame().GetMethod().Name, App.TopicID , FendaDorConfig.Settings.LastSelectedTopic.GetValueOrDefault(App.CurrentHost.AppID) , App.CurrentHost.AppID);
 
-                if(!createTabs)
+                // A joined circle has no topic until its key and state arrive; the topic's selection then builds the tabs.
+                if(!createTabs || App.CurrentHost.GetMergedTopicByID(App.TopicID) == null)
                 {
                     return;
                 }

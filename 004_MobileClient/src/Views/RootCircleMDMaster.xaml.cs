@@ -61,7 +61,8 @@ namespace MobileClient.Views
                 {
                     try
                     {
-                        if (App.HasValidContext())
+                        // A circle whose topics came after it was shown has no topic selected yet: its first is.
+                        if (App.HasValidContext() || vm.MenuItems.Count > 0)
                         {
                             bool found = false;
                             if (vm.MenuItems != null && vm.MenuItems.Count > 0)
