@@ -213,6 +213,9 @@ namespace MobileClient
                     // of all circles reach the screens.
                     host.SyncStatusChanged += OnSyncStatusChanged;
                     host.SettingsUpdated += OnSettingsUpdated;
+                    host.MessagesChanged += OnMessagesChanged;
+                    host.ProfileUpdated += OnProfileUpdated;
+                    host.SystemInternalInfo += OnSystemInternalInfo;
 
                     log.InfoFormat("{0} firing for AppID:{1}  CurrentHost is {2}",
                         new StackFrame().GetMethod().Name,
@@ -275,6 +278,24 @@ namespace MobileClient
             }, VVMEvents.SyncStatusChanged.ToString());
 
 
+        }
+
+        private void OnMessagesChanged(object sender, EventArgs e)
+        {
+            MessagesChangedEventArgs ea = (MessagesChangedEventArgs)e;
+            Xamarin.Forms.MessagingCenter.Send(new VVMessages() { AppID = ea.AppID, TopicsAffected = ea.TopicsAffected }, VVMEvents.MessagesChangedEvt.ToString());
+        }
+
+        private void OnProfileUpdated(object sender, EventArgs e)
+        {
+            ProfileUpdatedEventArgs ea = (ProfileUpdatedEventArgs)e;
+            Xamarin.Forms.MessagingCenter.Send(new VVMessages() { AppID = ea.AppID, MasterProfileId = ea.MasterProfileID }, VVMEvents.AnyProfileUpdated.ToString());
+        }
+
+        private void OnSystemInternalInfo(object sender, EventArgs e)
+        {
+            SystemInternalInfoEventArgs ea = (SystemInternalInfoEventArgs)e;
+            Xamarin.Forms.MessagingCenter.Send(new VVMessages() { AppID = ea.AppID, String1 = ea.Text }, VVMEvents.SystemInternalInfoMessage.ToString());
         }
         #endregion
 

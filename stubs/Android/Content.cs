@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -304,12 +305,16 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         /// <summary>
-        /// The app's version is its assembly's: name major.minor.build, code the revision.
+        /// The app's version is its manifest's versionName and versionCode, as Android reads them;
+        /// without them, its assembly's: name major.minor.build, code the revision.
         /// </summary>
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             var version = ActivityThread.App.GetName().Version ?? new Version();
-            return new PackageInfo { PackageName = packageName, VersionName = version.ToString(3), VersionCode = Math.Max(0, version.Revision) };
+            using var stream = ActivityThread.App.GetManifestResourceStream("AndroidManifest.xml");
+            var manifest = stream == null ? null : XDocument.Load(stream).Root;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            return new PackageInfo { PackageName = packageName, VersionName = (string)manifest?.Attribute(android + "versionName") ?? version.ToString(3), VersionCode = (int?)manifest?.Attribute(android + "versionCode") ?? Math.Max(0, version.Revision) };
         }
     }
 

@@ -63,6 +63,7 @@ namespace CircleServer
         readonly List<SentMessage> m_sent = new List<SentMessage>();
         readonly List<string> m_requests = new List<string>();
         readonly Dictionary<string, string> m_pushRegistrations = new Dictionary<string, string>();
+        readonly Dictionary<string, string[]> m_pushTags = new Dictionary<string, string[]>();
 
         /// <summary>The mail and SMS sent so far, oldest first.</summary>
         public List<SentMessage> GetSent()
@@ -70,6 +71,15 @@ namespace CircleServer
             lock (m_lock)
             {
                 return new List<SentMessage>(m_sent);
+            }
+        }
+
+        /// <summary>The customer account requests and feedback tickets recorded so far, oldest first.</summary>
+        public List<string> GetRecorded()
+        {
+            lock (m_lock)
+            {
+                return new List<string>(m_requests);
             }
         }
 
@@ -297,8 +307,18 @@ namespace CircleServer
                     id = Guid.NewGuid().ToString();
                     m_pushRegistrations[token] = id;
                 }
-                Console.WriteLine("push registration {0}: tags {1}", id, string.Join(",", tags ?? new string[0]));
+                m_pushTags[token] = tags ?? new string[0];
+                Console.WriteLine("push registration {0}: tags {1}", id, string.Join(",", m_pushTags[token]));
                 return id;
+            }
+        }
+
+        /// <summary>The push tokens registered under the tag (a device profile id).</summary>
+        public List<string> GetPushTokens(string tag)
+        {
+            lock (m_lock)
+            {
+                return m_pushTags.Where(r => r.Value.Contains(tag)).Select(r => r.Key).ToList();
             }
         }
 

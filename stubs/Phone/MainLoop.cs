@@ -74,13 +74,20 @@ namespace Phone
 
         /// <summary>
         /// Waits until no work has come to the main thread for a short while and the handlers
-        /// started on it have ended (or stop says not to wait for them), or the limit passes.
+        /// started on it have ended (or stop says not to wait for them), or the limit passes, or
+        /// after a second, while busy says the work is shown as under way.
         /// </summary>
-        public void Settle(TimeSpan limit, Func<bool> stop = null)
+        public void Settle(TimeSpan limit, Func<bool> stop = null, Func<bool> busy = null)
         {
-            var end = Environment.TickCount64 + (long)limit.TotalMilliseconds;
+            var start = Environment.TickCount64;
+            var end = start + (long)limit.TotalMilliseconds;
             while (Environment.TickCount64 < end)
             {
+                if (busy != null && Environment.TickCount64 - start > 1000 && busy())
+                {
+                    return;
+                }
+
                 if (_queue.Count == 0 && (Volatile.Read(ref _operations) == 0 || stop?.Invoke() == true)
                     && Environment.TickCount64 - Interlocked.Read(ref _lastActivity) > 250)
                 {

@@ -30,6 +30,7 @@ namespace Phone
         private Application _app;
         private Page _shownPage;
         private VisualElement _focused;
+        private List<MenuItem> _actions;
 
         public Phone(string dataFolder)
         {
@@ -236,6 +237,11 @@ namespace Phone
                 foreach (var dialog in _dialogs)
                 {
                     text.AppendLine(DescribeDialog(dialog));
+                }
+
+                if (_actions != null)
+                {
+                    text.AppendLine("!! actions: " + string.Join(" ", _actions.Select(action => $"[{action.Text}]")));
                 }
 
                 lock (_notifications)
@@ -641,6 +647,14 @@ namespace Phone
         /// </summary>
         private Element Find(string target)
         {
+            // The actions a long press showed take the next tap of one of them.
+            var action = _actions?.FirstOrDefault(item => item.Text == target);
+            if (action != null)
+            {
+                _actions = null;
+                return action;
+            }
+
             var page = (Page)PopupNavigation.PopupStack.LastOrDefault() ?? TopPage();
             var elements = Visible(page, 0).Select(pair => pair.Item1).ToList();
             foreach (var titleView in TitleViews(page))
@@ -765,9 +779,10 @@ namespace Phone
 
         /// <summary>
         /// A long press is reported by the platform half of an effect; an effect attached to the
-        /// element or one of its parents that offers OnLongPressed gets it.
+        /// element or one of its parents that offers OnLongPressed gets it. On a list row with
+        /// context actions, it shows them (Android's action bar) until one is tapped or back.
         /// </summary>
-        private static void LongPress(Element element)
+        private void LongPress(Element element)
         {
             for (var current = element; current != null; current = current.Parent)
             {
@@ -777,6 +792,12 @@ namespace Phone
                     {
                         return;
                     }
+                }
+
+                if (current is Cell cell && cell.ContextActions.Count > 0)
+                {
+                    _actions = cell.ContextActions.ToList();
+                    return;
                 }
             }
 
@@ -798,6 +819,12 @@ namespace Phone
 
         private void Back()
         {
+            if (_actions != null)
+            {
+                _actions = null;
+                return;
+            }
+
             if (_dialogs.Count > 0)
             {
                 Answer(null);
@@ -866,9 +893,11 @@ namespace Phone
 
         /// <summary>
         /// Waits until the main thread is idle and the app's handlers started on it have finished,
-        /// but not for those that wait on an open dialog.
+        /// but not for those that wait on an open dialog, nor for work that a popup shows the
+        /// progress of (a user acts on the popup meanwhile).
         /// </summary>
-        private void Settle() => _loop.Settle(TimeSpan.FromSeconds(30), () => _dialogs.Count > 0);
+        private void Settle() => _loop.Settle(TimeSpan.FromSeconds(30), () => _dialogs.Count > 0,
+            () => PopupNavigation.PopupStack.LastOrDefault() is PopupPage popup && Visible(popup, 0).Any(pair => pair.Item1 is ProgressBar));
 
         /// <summary>
         /// A tapped notification brings a sleeping app to the front first.

@@ -160,6 +160,7 @@ namespace MobileClient.Controls.CCV4
                 {
                     if (!string.IsNullOrEmpty(entry.avatarPath))
                     {
+                        Children.Add(new Image { Source = entry.avatarPath });
                         Children.Add(new Label { Text = string.Format("{0} {1}", entry.UserName, entry.MessageHeaderDateTime) });
                     }
 

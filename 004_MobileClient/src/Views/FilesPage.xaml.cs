@@ -158,13 +158,13 @@ namespace MobileClient.Views
                 m_decryptTask = Task.Factory.StartNew(() =>
                 {
                     try {
-                        // Cancelling the token aborts the decrypting thread itself, because the
-                        // decrypt call takes no token.
-                        using (Canceller.Token.Register(Thread.CurrentThread.Abort))
+                        // The decrypt call takes no token, so it runs on a task of its own and
+                        // cancelling the token ends the wait for it; its result is then dropped.
+                        Task.Run(() =>
                         {
                             var bisExternal = false;
                             dto = App.CurrentHost.PrepareChannelFileForReadOnlyView(fi.FMapID, true, out filePath, out bisExternal);
-                        }
+                        }).Wait(Canceller.Token);
                     }
                     catch (Exception ex)
                     {
@@ -175,9 +175,8 @@ namespace MobileClient.Views
                 m_monitorTask = Task.Factory.StartNew(() =>
                 {
                     int iPassCount = 0;
-                    // Exits as soon as the decrypt task leaves Running, including a task that has
-                    // not started yet.
-                    while (m_decryptTask.Status == System.Threading.Tasks.TaskStatus.Running)
+                    // Runs until the decrypt task ends, including while it has not started yet.
+                    while (!m_decryptTask.IsCompleted)
                     {
                         Thread.Sleep(250);
 
@@ -206,6 +205,7 @@ namespace MobileClient.Views
                         // popup was shown.
                         if(IsCancelled())
                         {
+                            HideLoadingWindow();
                             return;
                         }
 
@@ -232,7 +232,7 @@ namespace MobileClient.Views
                             return;
                         }
                     });
-                });
+                }, Canceller.Token);
             }
             catch(Exception ex)
             {

@@ -56,6 +56,10 @@ namespace MobileClient.Views
                 // The cache is bound to the host current at construction. The send and delete
                 // paths still read App.CurrentHost each time they run.
                 m_csMsgCache = new ClientSideMessageCache(App.CurrentHost);
+
+                // A topic opened at a message (search, notification hub) is built before RootCircleMD
+                // sends CircleSelectedNoLastTopic with the message; its next load scrolls there.
+                MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.CircleSelectedNoLastTopic.ToString(), ScrollToMessage);
             }
             catch (System.Exception ex) { EH.StdLogException(log, ex); }
         }

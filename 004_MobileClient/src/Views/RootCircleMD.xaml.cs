@@ -227,6 +227,13 @@ namespace MobileClient.Views
 
                 // Closes the side menu after a topic is chosen.
                 IsPresented = false;
+
+                // After a start from a push, the first circle shown opens the notification hub.
+                if (App.IsPushNotification)
+                {
+                    App.IsPushNotification = false;
+                    Device.StartTimer(TimeSpan.FromSeconds(1), PushNotificationTimerElapsed);
+                }
             }
             catch (Exception ex)
             {
@@ -316,6 +323,8 @@ namespace MobileClient.Views
         /// </summary>
         void NavigateToCircleTopicMsg(VVMessages obj)
         {
+            // The side menu lists the message's circle and selects its topic.
+            MessagingCenter.Send<RootCircleMD>(this, "CircleSelected");
             this.NavigateToTopic();
 
             MessagingCenter.Send<VVMessages>(obj, VVMEvents.CircleSelectedNoLastTopic.ToString());
