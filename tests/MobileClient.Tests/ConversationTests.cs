@@ -63,12 +63,13 @@ namespace MobileClient.Tests
             Assert.Contains("\"hello bobby\"", bobby.WaitFor("\"hello bobby\""));
 
             // The mark has the same glyph before sending as after delivery; its alert tells them apart.
+            // Between the two it shows the server's glyph, and a tap then finds no delivered one.
             string alert = null;
             SpinWait.SpinUntil(() =>
             {
-                alice.Do("tap " + DeliveredGlyph);
-                alert = alice.WaitFor("!! alert");
-                alice.Do("answer OK");
+                alert = alice.Do("tap " + DeliveredGlyph);
+                if (alert.Contains("!! alert"))
+                    alice.Do("answer OK");
                 return alert.Contains("\"Delivered");
             }, TimeSpan.FromSeconds(30));
             Assert.Contains("\"Delivered\nEncryption: Encrypted\"", alert);
