@@ -80,9 +80,7 @@ namespace Records.Tests
             phone.Do("tap Synchronize");
             phone.WaitFor("== FragmentControllerActivity: Synchronization");
             phone.Do("back");
-            phone.Do("tap Logout");
-            phone.Do("back");
-            phone.WaitFor("== MainActivity: Applications");
+            Assert.StartsWith("== MainActivity: Applications", phone.Do("tap Logout"));
 
             Directory.Delete(Path.Combine(phone.DataFolder, "shared_prefs"), true);
             var restarted = new RecordsPhone(_server.Url, phone.DataFolder);

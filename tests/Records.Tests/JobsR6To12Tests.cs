@@ -81,13 +81,17 @@ namespace Records.Tests
         }
 
         [Fact]
-        public void TheCalendarListShowsDatedRows()
+        public void TheCalendarListShowsDatedRowsAndIsSearchedByItsHeader()
         {
-            var screen = Open(3).Do("show");
+            var phone = Open(3);
+            var screen = phone.Do("show");
 
             Assert.Contains("<list 7 rows>", screen);
             Assert.Contains($"\"Contract review\" #title_textview\n    \"12 Pike Street, Seattle\" #subtitle_textview\n    \"{Date(14, 9, 0)}\" #date_textview", screen);
             Assert.Contains($"\"Product demo\" #title_textview\n    \"7 Ridge Lane, Denver\" #subtitle_textview\n    \"{Date(15, 14, 0)}\" #date_textview", screen);
+            var found = phone.Do("type #searchbartext demo");
+            Assert.Contains("<list 1 rows>", found);
+            Assert.Contains("\"Product demo\" #title_textview", found);
         }
 
         [Fact]
@@ -132,8 +136,9 @@ namespace Records.Tests
         public void TheDashboardsTileAndChartPointOpenTheirViews()
         {
             var phone = new RecordsPhone(_server.Url).Add("demo", "demo");
-            var dashboard = phone.LogIn("demo");
-            Assert.Contains("2 NChartColumnSeries \"Seattle\": (2, 3350000, 1)", dashboard);
+            phone.LogIn("demo");
+            // The dashboard's parts are shown a moment after its title.
+            phone.WaitFor("2 NChartColumnSeries \"Seattle\": (2, 3350000, 1)");
             Assert.StartsWith("== MainActivity: Scheduler", phone.Do("tap Appointments"));
             phone.Do("back");
             Assert.Contains("\"Contoso Ltd\" #listitemrow1", phone.Do("tap Accounts"));

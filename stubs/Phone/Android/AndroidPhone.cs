@@ -230,8 +230,8 @@ namespace Phone
 
         /// <summary>
         /// The views shown: visible ones, only the displayed child of a flipper, a drawer only while
-        /// open, only the top fragment of a container; a list's rows and what a tappable group holds
-        /// are indented under it.
+        /// open, only the top fragment of a container, only an open panel of a frame; a list's rows
+        /// and what a tappable group holds are indented under it.
         /// </summary>
         private static IEnumerable<(View View, int Depth)> Visible(View view, int depth)
         {
@@ -245,10 +245,14 @@ namespace Phone
             {
                 var children = group.Children.Where((child, index) => group is ViewFlipper flipper ? index == flipper.DisplayedChild
                     : group is DrawerLayout drawers ? index == 0 || drawers.IsDrawerOpen(child) : true).ToList();
-                // Of the fragments' views in one container, the last added covers the others.
+                // Of the fragments' views in one container, the last added covers the others; a panel
+                // shown over a frame's other views (a ScrollView after them, such as an overlay menu)
+                // covers them.
                 var fragments = ActivityThread.TopActivity?.ShownFragments.Select(fragment => fragment.View).ToList() ?? new List<View>();
                 var top = children.LastOrDefault(fragments.Contains);
                 children.RemoveAll(child => fragments.Contains(child) && child != top);
+                var panel = group is FrameLayout ? children.Skip(1).LastOrDefault(child => child is ScrollView && child.Visibility == ViewStates.Visible) : null;
+                children.RemoveRange(0, panel == null ? 0 : children.IndexOf(panel));
                 var childDepth = group is AdapterView || Tappable(group) ? depth + 1 : depth;
                 foreach (var pair in children.SelectMany(child => Visible(child, childDepth)))
                 {
@@ -329,21 +333,31 @@ namespace Phone
         };
 
         /// <summary>
-        /// The views a tap reaches: the front dialog's, or the top activity's when no dialog is open.
+        /// The views a command reaches: the front dialog's, or the top activity's when no dialog is open.
         /// </summary>
-        private static List<View> Shown()
+        internal static List<View> Shown()
         {
             var dialog = ActivityThread.Dialogs.LastOrDefault();
             var root = dialog != null ? (dialog is AlertDialog ? null : dialog.Window.Content) : ActivityThread.TopActivity?.Window.Content;
             return root == null ? new List<View>() : Visible(root, 0).Select(pair => pair.View).ToList();
         }
 
+        /// <summary>
+        /// The view shown as target (an id or a text); "target#N" is the Nth of them, counted from the top.
+        /// </summary>
         public static View Find(string target)
         {
             var views = Shown();
-            return views.FirstOrDefault(view => NameOf(view) == target.TrimStart('#'))
-                ?? views.FirstOrDefault(view => TextOf(view) == target)
-                ?? views.FirstOrDefault(view => TextOf(view)?.Contains(target, StringComparison.OrdinalIgnoreCase) == true)
+            var nth = Regex.Match(target, @"^(.+)#(\d+)$");
+            var shownAs = nth.Success ? nth.Groups[1].Value : target;
+            var found = new[]
+                {
+                    views.Where(view => NameOf(view) == shownAs.TrimStart('#')),
+                    views.Where(view => TextOf(view) == shownAs),
+                    views.Where(view => TextOf(view)?.Contains(shownAs, StringComparison.OrdinalIgnoreCase) == true),
+                }
+                .FirstOrDefault(matches => matches.Any());
+            return found?.ElementAtOrDefault(nth.Success ? int.Parse(nth.Groups[2].Value, CultureInfo.InvariantCulture) - 1 : 0)
                 ?? throw new ArgumentException("nothing shown as " + target);
         }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Android.App;
 using Android.Views;
 using Com.Telerik.Widget.Calendar;
 using MobileClient.Core;
@@ -68,18 +67,10 @@ namespace Phone
         private static T Shown<T>(List<string> args, int numbers, Func<View, bool> kind = null)
             where T : View
         {
-            var views = Views(ActivityThread.TopActivity?.Window.Content).OfType<T>().Where(view => kind == null || kind(view)).ToList();
+            var views = AndroidPhone.Shown().OfType<T>().Where(view => kind == null || kind(view)).ToList();
             var target = args.Count > numbers ? AndroidPhone.Find(args[numbers]) : null;
             return (target == null ? views.FirstOrDefault() : views.FirstOrDefault(view => view == target))
                 ?? throw new ArgumentException("no such view shown");
-        }
-
-        private static IEnumerable<View> Views(View view)
-        {
-            if (view == null || view.Visibility != ViewStates.Visible)
-                return Enumerable.Empty<View>();
-            var children = view is ViewGroup group ? group.Children.SelectMany(Views) : Enumerable.Empty<View>();
-            return new[] { view }.Concat(children);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace MobileClient.Core.Controllers
 {
 	/// <summary>
 	/// A list of dated rows (a ListController): each shows its "header" column, its first
-	/// "content" column and its "date" column.
+	/// "content" column and its "date" column. Without "search" columns, a search looks in the header.
 	/// </summary>
 	public class CalendarController : ListController
 	{
@@ -39,6 +39,11 @@ namespace MobileClient.Core.Controllers
 		public Field GetDateField()
 		{
 			return dateField;
+		}
+
+		protected override Field SearchField
+		{
+			get { return headerField; }
 		}
 
 		protected override ListItemViewModel CreateItem(DataRow row)

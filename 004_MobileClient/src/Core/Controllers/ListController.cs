@@ -108,7 +108,7 @@ namespace MobileClient.Core.Controllers
 				conditions.Add(LocalDataProvider.Quote(keyColumn) + " = $key");
 				parameters["$key"] = keyValue;
 			}
-			var searchColumns = View.Get("search", titleField == null ? new List<string>() : new List<string> { titleField.Column });
+			var searchColumns = View.Get("search", SearchField == null ? new List<string>() : new List<string> { SearchField.Column });
 			if (SearchMode == SearchMode.SearchQuery && !string.IsNullOrEmpty(SearchQuery) && searchColumns.Count > 0)
 			{
 				conditions.Add(string.Join(" OR ", searchColumns.Select(c => LocalDataProvider.Quote(c) + " LIKE $search")));
@@ -127,6 +127,12 @@ namespace MobileClient.Core.Controllers
 			foreach (var group in table.Groups)
 				sections.Add(new ListSectionViewModel(group.Name, Enumerable.Range(0, group.Count).Select(i => CreateItem(group[i])).ToList()));
 			ItemsMvvm = sections;
+		}
+
+		/// <summary>The column searched when the view names no "search" columns: the rows' title.</summary>
+		protected virtual Field SearchField
+		{
+			get { return titleField; }
 		}
 
 		/// <summary>The item that shows the row.</summary>

@@ -19,7 +19,11 @@ namespace MobileClient.Core.Controllers
 			{
 				new CoreButton(CoreResources.synchronize, () => ActionHandler.ShowController(
 					new SynchronizationController(AppManager, null) { CaptionRow1 = CoreResources.synchronization })),
-				new CoreButton(CoreResources.Logout, ApplicationManager.Logout),
+				new CoreButton(CoreResources.Logout, () =>
+				{
+					ActionHandler.GoBack();
+					ApplicationManager.Logout();
+				}),
 			};
 		}
 
