@@ -312,7 +312,8 @@ namespace MobileClient
                 }
                 log.InfoFormat("{0} new file is {1}", new StackFrame().GetMethod().Name, ea.SettingsFilePath);
 
-                Xamarin.Forms.MessagingCenter.Send(new VVMessages() { String1 = ea.AppID}, VVMEvents.CircleSettingsChanged.ToString());
+                // The engine raises it on its sync thread; the screens take it on the main thread.
+                Device.BeginInvokeOnMainThread(() => Xamarin.Forms.MessagingCenter.Send(new VVMessages() { String1 = ea.AppID}, VVMEvents.CircleSettingsChanged.ToString()));
             }
             catch (Exception ex)
             {

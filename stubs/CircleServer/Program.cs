@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using MessagesPCL;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
@@ -80,6 +81,8 @@ namespace CircleServer
             app.MapPut("/circles/{id}/files/{name}", async (HttpRequest request, string id, string name) =>
             {
                 var caller = Caller(request, id);
+                // A circle's file is kept whatever its size.
+                request.HttpContext.Features.Get<IHttpMaxRequestBodySizeFeature>().MaxRequestBodySize = null;
                 store.PutFile(caller, name, await ReadBody(request));
                 return Results.Ok();
             });

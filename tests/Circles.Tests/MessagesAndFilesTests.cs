@@ -65,6 +65,8 @@ namespace Circles.Tests
             ann.Call(nameof(CreateTopic), "Plans");
             ann.Call(nameof(Send), "Plans", "Picnic on Sunday", "");
             ann.Call(nameof(Send), "General", "nothing here", "");
+            // A file's comment is not in the chat a result opens.
+            ann.Call(nameof(Send), "Plans", "picnic list, page 2", "FMAP1");
 
             Assert.Equal("Plans: Picnic on Sunday", ann.Call(nameof(Search), "PICNIC"));
         }
@@ -73,6 +75,8 @@ namespace Circles.Tests
         public void ADismissedNotificationIsHiddenAndShowsAgainWhenTheSettingIsOn()
         {
             var (ann, bob) = TwoMembers();
+            // A file's comment is no notification: picking one opens the topic's chat.
+            ann.Call(nameof(Send), "General", "page 2 has a typo", "FMAP1");
             string id = ann.Call(nameof(Send), "General", "dinner at six", "");
             Assert.Equal("dinner at six", bob.Call(nameof(WaitForNotifications), "dinner at six"));
 

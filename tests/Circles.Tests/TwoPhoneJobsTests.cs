@@ -101,6 +101,17 @@ namespace Circles.Tests
 
             phone1.Do("tap W");
             Assert.Contains("[Work] #CircleButton", phone1.Do("menu"));
+
+            // A circle joined from the overview shows the day it was made, as on the phone that made it.
+            phone1.Do("menu");
+            var codes = Invite(phone1, "Bob", "bob@example.org");
+            phone2.Do("menu");
+            phone2.Do("tap Family");
+            phone2.Do("tap Join");
+            phone2.Do("type #InviteCode " + codes.Invite);
+            phone2.Do("type #AuthCode " + codes.Auth);
+            phone2.Do("tap Join");
+            phone2.WaitFor("\"Work\"\n  \"Created " + System.DateTime.Today.ToShortDateString() + "\"");
         }
 
         [Fact]

@@ -83,13 +83,13 @@ namespace PAClientShared
             }
         }
 
-        /// <summary>The text messages holding the text, whatever its case, newest first.</summary>
+        /// <summary>The chat's text messages holding the text, whatever its case, newest first.</summary>
         public List<PaQueryResultEntry> FindMessages(string text)
         {
             var store = Store;
             lock (store)
             {
-                return store.Messages.Where(m => !m.Deleted && m.MessageType == MessageTypes.TextMessage && m.SubType != MessageSubTypes.SYSTEM_INTERNAL_LOG_ENTRY
+                return store.Messages.Where(m => !m.Deleted && m.MessageType == MessageTypes.TextMessage && m.SubType == MessageSubTypes.Chat
                         && text.NotNullEmpty() && m.MarkupText.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                     .OrderByDescending(m => m.SentUTC).Select(ToResultEntry).ToList();
             }
@@ -145,7 +145,10 @@ namespace PAClientShared
                         if (change.FromDeviceID != null && change.FromDeviceID != Data.Access?.DeviceID)
                         {
                             store.Unread[message.TopicID] = (store.Unread.TryGetValue(message.TopicID, out int count) ? count : 0) + 1;
-                            m_fromOtherDevices.Add(ToResultEntry(message));
+                            if (message.SubType == MessageSubTypes.Chat)
+                            {
+                                m_fromOtherDevices.Add(ToResultEntry(message));
+                            }
                         }
                         break;
                     case CircleMessageKinds.MessageEdited:
@@ -183,7 +186,7 @@ namespace PAClientShared
             return false;
         }
 
-        /// <summary>Raises the events for what the changes applied since the last call touched, and hands new messages from other devices to the notification hub.</summary>
+        /// <summary>Raises the events for what the changes applied since the last call touched, and hands new chat messages from other devices to the notification hub.</summary>
         void RaiseMessageEvents()
         {
             List<string> topics, profiles;
