@@ -91,7 +91,7 @@ namespace Phone
                 return 1;
             }
 
-            Console.WriteLine("commands: tap X | type X TEXT | pick LIST N | longpress X [N] | menu | back | answer [TEXT] | wait TEXT [SECONDS] | show | quit");
+            Console.WriteLine("commands: tap X | type X TEXT | pick LIST N | longpress X [N] | menu | back | answer [TEXT] | wait TEXT [SECONDS] | show | quit  (X#2: the second shown as X)");
             Console.Write(phone.Screen());
             while (!phone.HasQuit)
             {
