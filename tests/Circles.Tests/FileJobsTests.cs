@@ -47,7 +47,10 @@ namespace Circles.Tests
             Assert.Equal(0, mkfifo(sealedFile, 0x180));
 
             Assert.Contains("== popup FileLoadingPopupPage", phone.Do("tap scan.pdf"));
-            Assert.DoesNotContain("== popup", phone.Do("tap Cancel"));
+            // The page's monitor task closes the popup when it next looks at the Cancel flag, which
+            // may be after the tap's screen (the phone stops waiting on a progress popup after a second).
+            phone.Do("tap Cancel");
+            Assert.True(SpinWait.SpinUntil(() => !phone.Screen.Contains("== popup"), 30000), phone.Screen);
             File.WriteAllBytes(sealedFile, sealedBytes);
             Thread.Sleep(1000);
             var screen = phone.Do("show");
