@@ -23,7 +23,9 @@ namespace Circles.Tests
 
             phone.Do("type #Email bob@example.org");
             phone.Do("tap Send");
-            Assert.Contains("\"Bob\"\n    \"bob@example.org\"", phone.WaitFor("== PendingInvites"));
+            // The page reads its invites from the server on a worker thread, after it shows.
+            phone.WaitFor("== PendingInvites");
+            phone.WaitFor("\"Bob\"\n    \"bob@example.org\"");
             var mail = Assert.Single(Server.Services.GetRequiredService<CircleStore>().GetSent(), m => m.Kind == "mail");
             Assert.Equal("bob@example.org", mail.To);
             Assert.Matches("Invite code: \\S+\nAuth code: \\d+", mail.Text);
