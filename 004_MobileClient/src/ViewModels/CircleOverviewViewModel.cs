@@ -186,12 +186,10 @@ namespace MobileClient.ViewModels
                 {
                     if (ci.AppID == appID)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            ci.CircleName = settings.DisplayName;
-                            ci.Description = settings.Description;
-                            ci.CreationDate = settings.DateCreatedUTC.GetValueOrDefault().ToLocalTime();
-                        });
+                        // The message comes on the main thread; the item's own handler, after this one, shows the values.
+                        ci.CircleName = settings.DisplayName;
+                        ci.Description = settings.Description;
+                        ci.CreationDate = settings.DateCreatedUTC.GetValueOrDefault().ToLocalTime();
                     }
                 }
 
