@@ -148,7 +148,7 @@ namespace Chat.Messaging
         public static List<ChatPhoto> DeserializePhotos(string value)
         {
             return value
-                ?.Split(',')
+                ?.Split(',', StringSplitOptions.RemoveEmptyEntries)
                 .Select(DeserializePhoto)
                 .ToList();
         }
@@ -156,7 +156,7 @@ namespace Chat.Messaging
         public static List<KeyInfo> DeserializeKeys(string value)
         {
             return value
-                ?.Split(',')
+                ?.Split(',', StringSplitOptions.RemoveEmptyEntries)
                 .Select(DeserializeKey)
                 .ToList();
         }

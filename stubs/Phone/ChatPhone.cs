@@ -102,8 +102,8 @@ namespace Phone
                 RoomId = data.RoomId,
                 EncryptedMessage = data.EncryptedMessage,
                 Reaction = data.Reaction,
-                EncryptedPhotos = data.EncryptedPhotosValue == string.Empty ? new List<ChatPhoto>() : AndroidNotificationPayloadData.DeserializePhotos(data.EncryptedPhotosValue),
-                Keys = data.KeysValue == string.Empty ? new List<KeyInfo>() : AndroidNotificationPayloadData.DeserializeKeys(data.KeysValue),
+                EncryptedPhotos = AndroidNotificationPayloadData.DeserializePhotos(data.EncryptedPhotosValue),
+                Keys = AndroidNotificationPayloadData.DeserializeKeys(data.KeysValue),
             };
             var notification = new Notification(data.To, message, publicKey);
             Directory.CreateDirectory(LocalCache.Directory);

@@ -56,6 +56,15 @@ namespace Chat.Tests
             Assert.Equal(new long[] { 4, 8, 10 }, reports);
         }
 
+        [Fact]
+        public void PushPayloadWithNoPhotosOrKeysReadsBackEmpty()
+        {
+            var data = new Messaging.AndroidNotificationPayloadData { EncryptedPhotos = new List<Messaging.ChatPhoto>(), Keys = new List<Messaging.KeyInfo>() };
+
+            Assert.Empty(Messaging.AndroidNotificationPayloadData.DeserializePhotos(data.EncryptedPhotosValue));
+            Assert.Empty(Messaging.AndroidNotificationPayloadData.DeserializeKeys(data.KeysValue));
+        }
+
         private class SyncProgress<T> : IProgress<T>
         {
             private readonly Action<T> _report;
