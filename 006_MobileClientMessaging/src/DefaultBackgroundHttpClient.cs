@@ -30,10 +30,10 @@ namespace MobileClient.Messaging
 
         public async Task<Stream> GetAsStreamAsync(string uri, IProgress<long> progress, CancellationToken cancellationToken = default)
         {
-            var response = await _client.GetAsync(uri, cancellationToken).ConfigureAwait(false);
+            var response = await _client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
             EnsureSuccessStatusCode(response);
-            // GetAsync waits until the whole body has been read in, so progress is reported as the
-            // caller reads the received content.
+            // GetAsync returns once the headers are in, so progress is reported as the caller reads
+            // the content from the network.
             return new ProgressStream(await response.Content.ReadAsStreamAsync().ConfigureAwait(false), progress);
         }
 
@@ -46,7 +46,7 @@ namespace MobileClient.Messaging
 
         public Task PutAsync(string uri, Stream content, CancellationToken cancellationToken = default) => PutAsync(uri, content, null, cancellationToken);
 
-        public Task PutAsync(string uri, Stream content, IProgress<long> progress, CancellationToken cancellationToken = default)
+        public async Task PutAsync(string uri, Stream content, IProgress<long> progress, CancellationToken cancellationToken = default)
         {
             var progressStream = new ProgressStream(content, progress);
             var httpContent = new StreamContent(progressStream);
@@ -56,7 +56,8 @@ namespace MobileClient.Messaging
             // Content-Length comes from content.Length, so the stream must support Length. A
             // non-seekable stream throws NotSupportedException here, before any request is sent.
             httpContent.Headers.Add("Content-Length", content.Length.ToString(CultureInfo.InvariantCulture));
-            return _client.PutAsync(uri, httpContent, cancellationToken);
+            var response = await _client.PutAsync(uri, httpContent, cancellationToken).ConfigureAwait(false);
+            EnsureSuccessStatusCode(response);
         }
 
         public Task<Stream> PostAsync(string uri, Stream content, string contentType, CancellationToken cancellationToken = default) => PostAsync(uri, content, contentType, null, cancellationToken);

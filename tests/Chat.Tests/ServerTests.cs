@@ -133,6 +133,10 @@ namespace Chat.Tests
             var received = Assert.Single(await ReceiveAsync(bobby));
             Assert.Equal(new[] { "one.jpg", "two.jpg" }, received.Photos.Select(photo => photo.Name));
             Assert.Equal(photos, received.Photos.Select(photo => photo.Data));
+
+            // An upload to an address the server did not hand out is refused, and fails.
+            using (var client = CreateClient())
+                await AssertStatusAsync(HttpStatusCode.NotFound, () => client.PutAsync($"{Constants.BaseUri}/blob/unknown", new MemoryStream(photos[0])));
         }
 
         [Fact]
