@@ -188,7 +188,8 @@ namespace MobileClient.Data.Observable
 
 		void ICollection<T>.CopyTo(T[] array, int arrayIndex)
 		{
-			throw new NotSupportedException();
+			for (int i = 0; i < Count; i++)
+				array[arrayIndex + i] = this[i];
 		}
 
 		bool ICollection<T>.IsReadOnly
