@@ -23,7 +23,7 @@ namespace MobileClient
 
             for (int i = 0; i < count; i++)
             {
-                int j = i % (cacheSize - 1);
+                int j = i % (cacheSize - 2);
                 if (j == 0)
                     bucket = collection.Skip(i).Take(cacheSize).ToList();
                 List<T> list = bucket.Skip(j).Take(3).ToList();
@@ -51,7 +51,7 @@ namespace MobileClient
 
             for (int i = 0; i < count; i++)
             {
-                int j = i % cacheSize;
+                int j = i % (cacheSize - 1);
                 if (j == 0)
                     bucket = collection.Skip(i).Take(cacheSize).ToList();
                 List<T> list = bucket.Skip(j).Take(2).ToList();

@@ -117,9 +117,33 @@ namespace MobileClient.Tests
             alice.Do("tap Generate");
             alice.Do("back");
             alice.Do("back");
+
+            // Shown again after another account, bobby's page prompts once.
+            bobby.Do("menu");
+            bobby.Register("carol");
+            bobby.Do("menu");
+            bobby.Do("tap bobby");
             Send(alice, "bobby", "unreadable");
             Assert.Contains("!! alert \"Decryption failed\"", bobby.WaitFor("!! alert"));
             Assert.DoesNotContain("!!", bobby.Do("answer Remove"));
+        }
+
+        [Fact]
+        public async Task KeyMadeAfterARestartShowsInTheRoom()
+        {
+            var (server, alice, _) = await StartAsync();
+            Send(alice, "bobby", "hello");
+            alice.Do("quit");
+
+            var restarted = new PhoneHost("alice-again", server, alice.DataFolder);
+            restarted.WaitFor("\"bobby\"");
+            restarted.Do("tab Contacts");
+            restarted.Do("tap " + UserInfoButton);
+            restarted.Do("tap Generate");
+            restarted.Do("back");
+            restarted.Do("back");
+            restarted.Do("tab Chat");
+            Assert.Contains("#TitleViewUsers \"bobby\" \"{f023}\"", restarted.Do("tap bobby"));
         }
 
         [Fact]

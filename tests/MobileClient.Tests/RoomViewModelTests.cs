@@ -79,6 +79,13 @@ namespace MobileClient.Tests
         }
 
         [Fact]
+        public void NeighboursAreFoundAcrossCacheBuckets()
+        {
+            Assert.Equal(new[] { (0, 1, 2), (1, 2, 3), (2, 3, 4), (3, 4, 0) }, Enumerable.Range(1, 4).AsQueryable().WithPreviousAndNext(true).Select(tuple => (tuple.Item1, tuple.Item2, tuple.Item3)));
+            Assert.Equal(new[] { (1, 2), (2, 3), (3, 3) }, Enumerable.Range(1, 3).AsQueryable().WithNext(true).Select(tuple => (tuple.Item1, tuple.Item2)));
+        }
+
+        [Fact]
         public async Task UnreadCountIsStoredWithTheRoom()
         {
             int accountId = await _database.AddAccountAsync();

@@ -105,7 +105,7 @@ namespace MobileClient.Controls
         {
             // The pasted image is copied into a byte array so the tile keeps its data after the
             // source stream is gone.
-            var stream = await e.ImageSource.Stream(default);
+            using var stream = await e.ImageSource.Stream(default);
             var ms = new MemoryStream();
 
             await stream.CopyToAsync(ms);

@@ -158,8 +158,8 @@ public class AccountViewModel : ViewModelBase
     {
         using var db = await Data.DatabaseContext.CreateAsync().ConfigureAwait(true);
 
-        await RefreshRoomsAsync(db).ConfigureAwait(true);
-        await RefreshUsersAsync(db).ConfigureAwait(false);
+        await RefreshUsersAsync(db).ConfigureAwait(true);
+        await RefreshRoomsAsync(db).ConfigureAwait(false);
     }
 
     public ValueTask UpdateSharedKeyAsync(MobileClient.Data.Models.UserModel user) => this._messageHandler.UpdateSharedKeyAsync(user);

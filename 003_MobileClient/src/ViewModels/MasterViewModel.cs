@@ -121,11 +121,12 @@ namespace MobileClient.ViewModels
 		public async Task FetchAsync()
 		{
 			var localNotifications = FetchLocal().ToList();
+			Task notificationTask = Task.CompletedTask;
 
 			try
 			{
 				// Wait for notifications but allow fetching to continue in background if it takes more than 3 seconds
-				Task notificationTask = FetchAsync(localNotifications);
+				notificationTask = FetchAsync(localNotifications);
 				Task timeoutTask = Task.Delay(TimeSpan.FromSeconds(3));
 				await Task.WhenAny(notificationTask, timeoutTask).ConfigureAwait(false);
 			}
@@ -136,13 +137,16 @@ namespace MobileClient.ViewModels
 				// shown.
 				await FinishAuthenticationAsync().ConfigureAwait(false);
 
-				// Clean up photos after everything has been processed; a photo that is not a local
-				// file is a download address and stays.
+				// Clean up photos after everything has been processed, in the background too; a photo
+				// that is not a local file is a download address and stays.
 
-				foreach (IChatPhoto photo in localNotifications.Select(notification => notification.ChatMessage).SelectMany(chatMessage => chatMessage.GetAllPhotos()).Where(photo => File.Exists(photo.BlobId)))
+				_ = notificationTask.ContinueWith(_ =>
 				{
-					File.Delete(photo.BlobId);
-				}
+					foreach (IChatPhoto photo in localNotifications.Select(notification => notification.ChatMessage).SelectMany(chatMessage => chatMessage.GetAllPhotos()).Where(photo => File.Exists(photo.BlobId)))
+					{
+						File.Delete(photo.BlobId);
+					}
+				});
 			}
 		}
 
@@ -481,7 +485,14 @@ namespace MobileClient.ViewModels
 
 		private async void HandleReceipts(string to, ReceiptCollection receipts)
 		{
-			await HandleReceiptsAsync(to, receipts);
+			try
+			{
+				await HandleReceiptsAsync(to, receipts);
+			}
+			catch (Exception e)
+			{
+				Crashes.TrackError(e);
+			}
 		}
 
 		private Task OnHubClosedAsync(Exception exception)
@@ -556,9 +567,9 @@ namespace MobileClient.ViewModels
 			_authenticating = true;
 
 			var service = DependencyService.Get<IBiometricsService>();
-			// With no biometrics service registered, Fingerprint is assumed, so
-			// service.AuthenticateAsync() below is reached with a null service.
-			var authType = service?.GetAuthenticationType() ?? AuthenticationType.Fingerprint;
+			// With no biometrics service registered there is nothing to prompt with, so none is
+			// assumed.
+			var authType = service?.GetAuthenticationType() ?? AuthenticationType.None;
 			// A resume within 10 seconds of the last success skips the prompt; for example,
 			// unlocking at 12:00:00 and resuming at 12:00:08 needs no new check.
 			var needsAuthentication = DateTime.UtcNow - _lastAuthenticated > TimeSpan.FromSeconds(10);

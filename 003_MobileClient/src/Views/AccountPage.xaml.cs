@@ -31,16 +31,16 @@ namespace MobileClient.Views
         }
 
         /// <summary>
-        /// On a context switch, the old model's PropertyChanged is detached and its selection
-        /// cleared before the new model is wired up, so a stale SelectedRoom cannot push a page.
-        /// DecryptionFailed is attached here but never detached, so each model stays wired to this
-        /// page.
+        /// On a context switch, the old model's PropertyChanged and DecryptionFailed are detached and
+        /// its selection cleared before the new model is wired up, so a stale SelectedRoom cannot
+        /// push a page and a stale failure cannot prompt for the new account.
         /// </summary>
         private async void OnBindingContextChanged(object sender, EventArgs eventArgs)
         {
             if (_bindingContext != null)
             {
                 _bindingContext.PropertyChanged -= AccountViewModelOnPropertyChanged;
+                _bindingContext.DecryptionFailed -= OnDecryptionFailed;
                 await _bindingContext.SetSelectedRoomAsync(null);
             }
             

@@ -138,14 +138,13 @@ namespace MobileClient.Views
                 if (endIndex == -1)
                     endIndex = viewModel.Messages.Count - 1;
 
-                // Messages without photos are dropped after slicing. SelectedIndex is still index
-                // - startIndex, so it points at the tapped picture only when every message in the
-                // run has a photo. For example, with a run of 4..7, a tap on 6 and no photo on 5,
-                // the viewer shows 3 images but selects index 2.
+                // Messages without photos are dropped after slicing, so SelectedIndex counts the
+                // messages with photos before the tapped one. For example, with a run of 4..7, a
+                // tap on 6 and no photo on 5, the viewer shows 3 images and selects index 1.
                 SfImageViewer sfImageViewer = new SfImageViewer
                 {
                     ImageSources = viewModel.Messages.Skip(startIndex).Take(endIndex - startIndex + 1).Where(x => x.Photos.Count > 0).Select(x => ImageSource.FromFile((string)x.Photos.In(x.Type == Chat.Common.MessageType.Photo ? "Transcoded" : "Original"))).ToArray(),
-                    SelectedIndex = index - startIndex,
+                    SelectedIndex = viewModel.Messages.Skip(startIndex).Take(index - startIndex).Count(x => x.Photos.Count > 0),
                     ZoomFactor = 1
                 };
                 Navigation.PushModalAsync(new NavigationPage(new ContentPage { Content = sfImageViewer, Title = "Preview" }));

@@ -316,9 +316,17 @@ namespace MobileClient.Views
 			
 			_actionPopup.IsVisible = false;
 			// The bubble shrinks to nothing before the row is removed. Deletion waits for the
-			// animation to finish.
-			await _actionPopup.Target.ScaleTo(0);
-			await DeleteMessageAsync(messageViewModel);
+			// animation to finish; the row's view is then restored for whatever it shows next.
+			var target = _actionPopup.Target;
+			await target.ScaleTo(0);
+			try
+			{
+				await DeleteMessageAsync(messageViewModel);
+			}
+			finally
+			{
+				target.Scale = 1;
+			}
 		}
 
 		void CopyButtonOnClicked(object sender, EventArgs e)

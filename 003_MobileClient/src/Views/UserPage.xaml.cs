@@ -82,7 +82,14 @@ namespace MobileClient.Views
 
         private async void ExportKeyButtonOnClicked(object sender, EventArgs e)
         {
-            await ExportKeyAsync();
+            try
+            {
+                await ExportKeyAsync();
+            }
+            catch
+            {
+                await DisplayAlert("Network Error", "Currently unable to export the key.  Please try again later.", "OK");
+            }
         }
 
         private async System.Threading.Tasks.Task ExportKeyAsync()
@@ -128,6 +135,7 @@ namespace MobileClient.Views
 
                 UserModel user = await db.Users.FindAsync(_userViewModel.Id);
                 await _accountViewModel.UpdateKeyEncryptionKeyAsync(user);
+                await db.SaveChangesAsync();
             }
 
             this.UpdateButtons();
