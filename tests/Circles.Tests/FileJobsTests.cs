@@ -32,7 +32,7 @@ namespace Circles.Tests
         }
 
         [Fact]
-        public void K19_ACancelledLoadClosesItsProgressAndOpensNothing()
+        public void K19_ACancelledOrFailedLoadClosesItsProgressAndOpensNothing()
         {
             var phone = NewPhone();
             CreateTrialCircle(phone, "Family");
@@ -56,6 +56,11 @@ namespace Circles.Tests
             var screen = phone.Do("show");
             Assert.StartsWith("== FilesPage", screen);
             Assert.DoesNotContain("(phone)", screen);
+
+            // Bytes that do not open: the load fails and closes its progress too.
+            Assert.Contains("== popup FileLoadingPopupPage", phone.Do("tap scan.pdf"));
+            File.WriteAllBytes(sealedFile, new byte[sealedBytes.Length]);
+            Assert.True(SpinWait.SpinUntil(() => !phone.Screen.Contains("== popup"), 30000), phone.Screen);
         }
 
         [Fact]

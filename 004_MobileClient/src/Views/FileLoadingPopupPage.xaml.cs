@@ -10,10 +10,9 @@ namespace MobileClient.Views
     public partial class FileLoadingPopupPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
-        /// Created and completed only in OnAppearing, so PopupLoadingTask is null until the popup
-        /// has first appeared.
+        /// Completed in OnAppearing, so PopupLoadingTask ends once the popup has first appeared.
         /// </summary>
-        TaskCompletionSource<bool> fileloadingAppearedTaskCompletionSource;
+        TaskCompletionSource<bool> fileloadingAppearedTaskCompletionSource = new TaskCompletionSource<bool>();
         bool cancelled;
 
         public FileLoadingPopupPage()
@@ -52,9 +51,8 @@ namespace MobileClient.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            fileloadingAppearedTaskCompletionSource = new TaskCompletionSource<bool>();
-            // Completed at once, so awaiting PopupLoadingTask just marks that OnAppearing has run.
-            fileloadingAppearedTaskCompletionSource.SetResult(true);
+            // Awaiting PopupLoadingTask just marks that OnAppearing has run.
+            fileloadingAppearedTaskCompletionSource.TrySetResult(true);
         }
 
         protected override void OnDisappearing()

@@ -68,7 +68,7 @@ namespace MobileClient.Views
 
             Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(loadingPage);
 
-            loadingPage.PopupLoadingTask.Wait();
+            await loadingPage.PopupLoadingTask;
         }
 
         private async void HideLoadingWindow()
@@ -83,7 +83,7 @@ namespace MobileClient.Views
 
         private bool IsCancelled()
         {
-            if (loadingPage != null && loadingPage.IsCancelled)
+            if ((loadingPage != null && loadingPage.IsCancelled) || Canceller.IsCancellationRequested)
             {
                 return true;
             }
@@ -201,8 +201,8 @@ namespace MobileClient.Views
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // The cancelled flag lives on the popup, so this check only applies when a
-                        // popup was shown.
+                        // The cancelled flag lives on the popup, and the token once the monitor has
+                        // acted on it, so this check only applies when a popup was shown.
                         if(IsCancelled())
                         {
                             HideLoadingWindow();
@@ -228,6 +228,7 @@ namespace MobileClient.Views
                         }
                         else
                         {
+                            HideLoadingWindow();
                             DependencyService.Get<IMessage>().LongAlert(dto.MessageText);
                             return;
                         }
