@@ -49,9 +49,13 @@ namespace Circles.Tests
             phone.Do("tap NEXT");
             phone.Do("type #CustomerID ABC123");
             phone.Do("type #CustomerCode TOKEN456");
-            // The refusal's toast shows on the screen that follows it.
+            // The refusal's toast shows on the screen that follows it; the wizard stays open on the server's message.
             if (!phone.Do("tap CREATE").Contains("toast: Error Creating Circle"))
                 phone.WaitFor("toast: Error Creating Circle");
+            var refused = phone.Do("show");
+            Assert.StartsWith("== CreateCircle", refused);
+            Assert.Contains("\"The customer code or token is not valid\"", refused);
+            phone.Do("tap Back");
             phone.WaitFor("== WelcomeJoinOrCreate");
             Assert.Empty(Directory.GetDirectories(Path.Combine(phone.DataFolder, "circles")));
             phone.Do("quit");
@@ -107,9 +111,11 @@ namespace Circles.Tests
             var phone = new CirclesPhone(Url);
             phone.WaitFor("== WelcomeJoinOrCreate");
             CreateTrialCircle(phone, "Family");
+            phone.Do("tab Files");
             CreateTopic(phone, "Photos");
             phone.Do("back");
-            Assert.Contains("== MessagesPageUC: Photos  tabs: [Messages] Files Members", phone.Do("tap Photos"));
+            // The tab last chosen stays chosen.
+            Assert.Contains("== FilesPage: Photos  tabs: Messages [Files] Members", phone.Do("tap Photos"));
             phone.Do("menu");
             Assert.Contains("== CircleOverview", phone.Do("tap Family"));
             phone.Do("quit");

@@ -657,11 +657,10 @@ namespace MobileClient.ViewModels
                 }
             });
             // Runs after the task whether creation succeeded, failed or threw. It clears the busy
-            // flag and sends CircleCreated.
+            // flag; CircleCreated went out from the task on success only.
             x.ContinueWith((x1) =>
             {
                 CreateInProgress = false;
-                MessagingCenter.Send(new VVMessages(), VVMEvents.CircleCreated.ToString());
             });
         }
         /// <summary>
@@ -701,12 +700,10 @@ namespace MobileClient.ViewModels
                     EH.StdLogException(log, ex);
                 }
             });
-            // Runs after success, failure or exception alike, clearing the busy flag and sending
-            // CircleCreated.
+            // Runs after success, failure or exception alike, clearing the busy flag.
             x.ContinueWith((x1) =>
             {
                 CreateInProgress = false;
-                MessagingCenter.Send(new VVMessages(), VVMEvents.CircleCreated.ToString());
             });
         }
 

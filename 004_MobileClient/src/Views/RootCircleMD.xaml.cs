@@ -184,6 +184,7 @@ namespace MobileClient.Views
                 // A joined circle has no topic until its key and state arrive; the topic's selection then builds the tabs.
                 if(!createTabs || App.CurrentHost.GetMergedTopicByID(App.TopicID) == null)
                 {
+                    isTabsInitializing = false;
                     return;
                 }
 
