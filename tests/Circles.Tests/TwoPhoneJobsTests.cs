@@ -71,6 +71,8 @@ namespace Circles.Tests
             var phone2 = NewPhone();
             Join(phone2, MailedCodes("ann@example.org"));
 
+            // Back on the devices, as they were when Add was tapped.
+            Assert.StartsWith("== Devices", phone1.Do("back"));
             phone1.Do("back");
             phone1.Do("tap \"My devices\"");
             phone1.WaitFor("<list 2 items> #DevicesList");

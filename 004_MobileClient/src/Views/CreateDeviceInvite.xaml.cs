@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MobileClient.Messages;
 using MobileClient.ViewModels;
 using Xamarin.Forms;
@@ -86,15 +87,17 @@ namespace MobileClient.Views
                         PopupNavigation.PopAsync();
                     }                    
 
-                    // This modal pop is guarded, but the next one always runs, so two modals are
-                    // popped before PendingInvites is pushed.
                     if (Navigation.ModalStack.Count > 0)
                     {
                         Navigation.PopModalAsync();
                     }
 
-                    // The app's navigation: this page's is cut off once popped.
-                    Application.Current.MainPage.Navigation.PopModalAsync();
+                    // The app's navigation: this page's is cut off once popped. Only this page is
+                    // popped, if the pop above left it, so the page beneath stays.
+                    if (Application.Current.MainPage.Navigation.ModalStack.Contains(this))
+                    {
+                        Application.Current.MainPage.Navigation.PopModalAsync();
+                    }
                     Application.Current.MainPage.Navigation.PushModalAsync(new PendingInvites(m_appID));
                 });
             });
