@@ -22,8 +22,19 @@ namespace MobileClient.Views
 			m_appID = appID;
 
 			((EditCircleViewModel)BindingContext).AppID = m_appID;
+		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			// Handled only while this page is visible; the busy popup over it does not hide it.
 			MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.CircleSettingsChanged.ToString(), OnCircleUpdated);
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			MessagingCenter.Unsubscribe<VVMessages>(this, VVMEvents.CircleSettingsChanged.ToString());
 		}
 
 		private void OnCircleUpdated(VVMessages obj)

@@ -22,10 +22,6 @@ namespace MobileClient.Views
 			// InitializeComponent must run first so BindingContext holds the EditTopicViewModel.
 			InitializeComponent();
 			( (MobileClient.ViewModels.EditTopicViewModel)this.BindingContext ).TopicID = channelID;
-
-			// Subscribed in the constructor, not OnAppearing, so the topic update still closes the
-			// page while the busy popup is covering it.
-			MessagingCenter.Subscribe<VVMessages>( this, VVMEvents.TopicUpdated.ToString(), this.OnTopicUpdated );
 		}
 
 		/// <summary>
@@ -34,9 +30,10 @@ namespace MobileClient.Views
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			// Validation messages are handled only while this page is visible and are dropped in
-			// OnDisappearing.
+			// Validation messages and the topic update are handled only while this page is visible
+			// and are dropped in OnDisappearing; the busy popup over it does not hide it.
 			MessagingCenter.Subscribe<VVMessages>( this, VVMEvents.FieldValidationError.ToString(), FieldValidationError );
+			MessagingCenter.Subscribe<VVMessages>( this, VVMEvents.TopicUpdated.ToString(), this.OnTopicUpdated );
 
 			// focus our text field
 			this.topicName.Focus();
@@ -50,6 +47,7 @@ namespace MobileClient.Views
 			base.OnDisappearing();
 
 			MessagingCenter.Unsubscribe<VVMessages>( this, VVMEvents.FieldValidationError.ToString() );
+			MessagingCenter.Unsubscribe<VVMessages>( this, VVMEvents.TopicUpdated.ToString() );
 
 		}
 

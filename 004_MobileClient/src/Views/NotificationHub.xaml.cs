@@ -17,9 +17,6 @@ namespace MobileClient.Views
         public NotificationHub()
         {
             InitializeComponent();
-            // The handler is attached to a global instance and never removed, so it runs for as
-            // long as that instance lives.
-            NotificationHubGlobal.Instance.NotificationsChanged += LoadNewNotifications;
         }
 
         private void LoadNewNotifications(object sender, EventArgs e)
@@ -88,6 +85,14 @@ namespace MobileClient.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The handler is attached to a global instance while this page is shown.
+            NotificationHubGlobal.Instance.NotificationsChanged += LoadNewNotifications;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NotificationHubGlobal.Instance.NotificationsChanged -= LoadNewNotifications;
         }
     }
 }
