@@ -107,8 +107,19 @@ namespace MobileClient.Views
             try
             {
                 log.InfoFormat("{0} ==> {1}", new StackFrame().GetMethod().Name, evtInfo.String1); 
-                m_csMsgCache.ShowSystemInternalInfoMessage(evtInfo.String1);
-                _chatControl.Items = m_csMsgCache.CurrentMessages;
+                // On the main thread, where the load changes the cache too.
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
+                {
+                    try
+                    {
+                        m_csMsgCache.ShowSystemInternalInfoMessage(evtInfo.String1);
+                        _chatControl.Items = m_csMsgCache.CurrentMessages;
+                    }
+                    catch (Exception ex)
+                    {
+                        EH.StdLogException(log, ex);
+                    }
+                }));
             }
             catch (Exception ex)
             {
@@ -128,13 +139,12 @@ namespace MobileClient.Views
                 {
                     ElapsedTimer et = new ElapsedTimer(new StackFrame().GetMethod().Name); //start counter
 
-                    // load comments into CSMC - background method
-                    m_csMsgCache.GetChatEntriesFromDb(App.TopicID, MessageWithUserID.DocCommentMessageTypes, et,
-                        m_fmapId, m_fmapId, new List<MessageSubTypes> { MessageSubTypes.FILE_LEVEL_COMMENT, MessageSubTypes.SYSTEM_INTERNAL_LOG_ENTRY });
-
-                    // assign itemsource with info from CSMC as main thread
+                    // load comments into CSMC and assign itemsource with info from CSMC as main
+                    // thread, so the cache is only changed from one thread
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
                     {
+                        m_csMsgCache.GetChatEntriesFromDb(App.TopicID, MessageWithUserID.DocCommentMessageTypes, et,
+                            m_fmapId, m_fmapId, new List<MessageSubTypes> { MessageSubTypes.FILE_LEVEL_COMMENT, MessageSubTypes.SYSTEM_INTERNAL_LOG_ENTRY });
                         _chatControl.Items = m_csMsgCache.CurrentMessages;
                         et.ElapsedMs("GetChatEntriesFromDb set_Items");
                         // ScrollToMsgId is static, so a target set by any instance, or before this
@@ -217,12 +227,12 @@ namespace MobileClient.Views
 
                 List<string> users = new List<string>();
                 // The user list is passed empty; messages are refreshed for the one updated
-                // profile id, then rebound on the main thread.
-                this.m_csMsgCache.UpdateMessagesWithNewUserDetails(msg.MasterProfileId, users);
+                // profile id and rebound, on the main thread.
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
                 {
                     try
                     {
+                        this.m_csMsgCache.UpdateMessagesWithNewUserDetails(msg.MasterProfileId, users);
                         _chatControl.Items = m_csMsgCache.CurrentMessages;
                     }
                     catch (Exception ex)
@@ -274,22 +284,27 @@ namespace MobileClient.Views
                 log.InfoFormat("{0} len:{1}", EH.MethodName(), markupText.Length);
 
                 // Saving or sending runs off the UI thread; failures there are logged inside the
-                // task because nothing awaits it.
+                // task because nothing awaits it. The control is read here and reset on the UI thread.
+                bool inEditMode = _chatControl.InEditMode;
+                string msgIdBeingEdited = _chatControl.MsgIdBeingEdited;
                 Task OnSendTask = Task.Factory.StartNew(() =>
                 {
                     try
                     {
-                        if (_chatControl.InEditMode)
+                        if (inEditMode)
                         {
                             // An edit replaces the message whose id the control holds; on failure
                             // the user sees the returned text as a long alert, and edit mode is
                             // cleared either way.
-                            var results = m_csMsgCache.SaveEditedMessage(m_csMsgCache.Host, App.TopicID, ChatHostType.FILE_LEVEL, m_fmapId, markupText, _chatControl.MsgIdBeingEdited);
+                            var results = m_csMsgCache.SaveEditedMessage(m_csMsgCache.Host, App.TopicID, ChatHostType.FILE_LEVEL, m_fmapId, markupText, msgIdBeingEdited);
                             if (results.Result == false)
                                 DependencyService.Get<IMessage>().LongAlert(results.MessageText);
 
-                            _chatControl.InEditMode = false;
-                            _chatControl.MsgIdBeingEdited = string.Empty;
+                            Xamarin.Forms.Device.BeginInvokeOnMainThread(new Action(() =>
+                            {
+                                _chatControl.InEditMode = false;
+                                _chatControl.MsgIdBeingEdited = string.Empty;
+                            }));
                         }
                         else
                         {
@@ -386,7 +401,7 @@ namespace MobileClient.Views
                 log.InfoFormat("{0} msgid:{1}", new StackFrame().GetMethod().Name, msgIdBeingDeleted);
                 // Deletion is flagged on the cache rather than removed from the list here; the
                 // list refreshes when the resulting messages-changed event reloads it.
-                var results = m_csMsgCache.MarkMessageDeleted(App.CurrentHost, App.TopicID, ChatHostType.TOPIC_LEVEL, m_fmapId, msgIdBeingDeleted);
+                var results = m_csMsgCache.MarkMessageDeleted(App.CurrentHost, App.TopicID, ChatHostType.FILE_LEVEL, m_fmapId, msgIdBeingDeleted);
                 if (results.Result == false)
                     DependencyService.Get<IMessage>().LongAlert(results.MessageText);
             }

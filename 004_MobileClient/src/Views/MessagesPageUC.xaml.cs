@@ -100,10 +100,17 @@ namespace MobileClient.Views
             try
             {
                 log.InfoFormat("{0} ==> {1}", new StackFrame().GetMethod().Name, evtInfo.String1);
-                m_csMsgCache.ShowSystemInternalInfoMessage(evtInfo.String1);
-                // Puts the info message into the cache and shows the whole list again. This runs
-                // on the thread that sent the message, not through the main thread.
-                _chatControl.Items = m_csMsgCache.CurrentMessages;
+                // Puts the info message into the cache and shows the whole list again, on the main
+                // thread, where the reload changes the cache too.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    try
+                    {
+                        m_csMsgCache.ShowSystemInternalInfoMessage(evtInfo.String1);
+                        _chatControl.Items = m_csMsgCache.CurrentMessages;
+                    }
+                    catch (Exception ex) { EH.StdLogException(log, ex); }
+                });
             }
             catch (Exception ex) { EH.StdLogException(log, ex); }
         }
@@ -174,12 +181,13 @@ namespace MobileClient.Views
                                 msg.MasterProfileId);
 
                 List<string> msgsToDelete = new List<string>();
-                // The list of ids to delete is filled by the cache call but not used after it.
-                m_csMsgCache.UpdateMessagesWithNewUserDetails(msg.MasterProfileId, msgsToDelete);
+                // The list of ids to delete is filled by the cache call but not used after it. The
+                // cache is changed on the main thread, where the reload changes it too.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
+                        m_csMsgCache.UpdateMessagesWithNewUserDetails(msg.MasterProfileId, msgsToDelete);
                         _chatControl.Items = m_csMsgCache.CurrentMessages;
                     }
                     catch (System.Exception ex) { EH.StdLogException(log, ex); }
@@ -256,6 +264,9 @@ namespace MobileClient.Views
             {
                 markupText = e.MessageText.TrimWhitespaceAndNewlines();
                 log.InfoFormat("{0} len:{1}", EH.MethodName("OnChatMessageEntered"), markupText.Length);
+                // The control is read here, on the main thread, and reset on it after the save.
+                bool inEditMode = _chatControl.InEditMode;
+                string msgIdBeingEdited = _chatControl.MsgIdBeingEdited;
                 Task.Factory.StartNew(() =>
                 {
                     try
@@ -263,15 +274,18 @@ namespace MobileClient.Views
                         // InEditMode decides between saving an edit of MsgIdBeingEdited and
                         // sending a new message. Both are reset after the save, even if it fails,
                         // so the next entry is sent as a new message.
-                        if (_chatControl.InEditMode)
+                        if (inEditMode)
                         {
-                            dtoResult result = m_csMsgCache.SaveEditedMessage(m_csMsgCache.Host, App.TopicID, ChatHostType.Chat, string.Empty, markupText, _chatControl.MsgIdBeingEdited);
+                            dtoResult result = m_csMsgCache.SaveEditedMessage(m_csMsgCache.Host, App.TopicID, ChatHostType.Chat, string.Empty, markupText, msgIdBeingEdited);
                             if (!result.Result)
                             {
                                 DependencyService.Get<IMessage>().LongAlert(result.MessageText);
                             }
-                            _chatControl.InEditMode = false;
-                            _chatControl.MsgIdBeingEdited = string.Empty;
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                _chatControl.InEditMode = false;
+                                _chatControl.MsgIdBeingEdited = string.Empty;
+                            });
                         }
                         else
                         {

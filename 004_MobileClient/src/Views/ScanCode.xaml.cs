@@ -21,12 +21,13 @@ namespace MobileClient.Views
 
         /// <summary>
         /// Stop scanning and analysis before popping, so further reads cannot queue another
-        /// PopModalAsync for this modal page.
+        /// PopModalAsync for this modal page. The scanner calls this on a thread of its own, so the
+        /// pop runs on the main thread.
         /// </summary>
         void OnScanResult(ZXing.Result result) {
 	        scanner.IsScanning = false;
 	        scanner.IsAnalyzing = false;
-			Navigation.PopModalAsync();
+			Device.BeginInvokeOnMainThread(() => Navigation.PopModalAsync());
 		}
     }
 }
