@@ -388,6 +388,10 @@ namespace MobileClient.CCV4
             string logInfo = string.Empty;
             try
             {
+                // The row's message id marks which entry the view shows now, so a decode that
+                // ends after the view was reused for another row leaves it alone.
+                string msgID = item.MsgID;
+                imgView.Tag = msgID;
                 if (StringExtension.NotNullEmpty(item.avatarPath))
                 {
                     string overrideAvatarPath = string.Empty;
@@ -422,19 +426,18 @@ namespace MobileClient.CCV4
 
                             logInfo = item.avatarPath;
 
-                            // The decode always reads the file opened above, even when avatarPath
-                            // was swapped, so a large file is still decoded. The continuation runs
-                            // on the captured synchronization context, which must be the UI thread
-                            // because it touches imgView. By the time it runs the view may have
-                            // been recycled for another row, and it will still get this bitmap.
-                            BitmapFactory.DecodeFileAsync(file.AbsolutePath).ContinueWith((t) =>
+                            // The decode reads avatarPath, the default image when it was swapped.
+                            // The continuation runs on the captured synchronization context, which
+                            // must be the UI thread because it touches imgView.
+                            BitmapFactory.DecodeFileAsync(item.avatarPath).ContinueWith((t) =>
                             {
                                 try
                                 {
                                     Bitmap loaded = t.Result;
                                     if (loaded != null)
                                     {
-                                        imgView.SetImageBitmap(loaded);
+                                        if (string.Equals(msgID, imgView.Tag?.ToString()))
+                                            imgView.SetImageBitmap(loaded);
                                         // Caching under the original path means a second lookup of
                                         // an oversized file hits the cache and skips the size
                                         // check.

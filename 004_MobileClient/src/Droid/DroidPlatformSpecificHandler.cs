@@ -410,8 +410,8 @@ namespace MobileClient.Droid
 
         /// <summary>
         /// Creates a 2048-bit RSA key pair and returns both halves as .NET XML key strings; the
-        /// private string includes the private parameters. Returns true even when generation fails,
-        /// leaving both outputs empty, so callers must check for empty strings.
+        /// private string includes the private parameters. Returns false when generation fails,
+        /// leaving both outputs empty.
         /// </summary>
         public bool GenerateRSAKeys(out string privateKey, out string publicKey)
         {
@@ -448,6 +448,7 @@ namespace MobileClient.Droid
                 catch (Exception e)
                 {
                     EH.StdLogException(log, e);
+                    return false;
                 }
 
                 return true;

@@ -183,13 +183,17 @@ namespace MobileClient.Droid
         /// Forwards the result to both permission plugins, then broadcasts PermissionGranted
         /// carrying the first permission name without checking grantResults or requestCode, so
         /// subscribers must check the grant themselves. An empty permissions array, as on a
-        /// cancelled request, throws here.
+        /// cancelled request, broadcasts nothing.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
             log.InfoFormat(ACTIV_LIFECYCLE_TAG + " - " + new System.Diagnostics.StackFrame().GetMethod().Name);
             global::Plugin.Permissions.PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             ZXing.Net.Mobile.Android.PermissionsHandler.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (permissions.Length == 0)
+            {
+                return;
+            }
 
             MobileClient.Messages.VVMessages m = new MobileClient.Messages.VVMessages();
             m.String1 = permissions[0];

@@ -38,9 +38,8 @@ namespace MobileClient.Droid
         public override void OnTokenRefresh()
         {
             var refreshedToken = FirebaseInstanceId.Instance.Token;
-            // Uses Console while the shared logger has not been created, which happens when the
-            // service runs before the app has logged anything.
-            if (m_log == null)
+            // Uses Console while the shared logger (the app logger) is not set.
+            if (Logging.AppLogger == null)
             {
                 Console.WriteLine("FCM token: " + refreshedToken);
             }
@@ -79,7 +78,7 @@ namespace MobileClient.Droid
                 if (reg != null)
                 {
                     var id = reg.RegistrationId;
-                    if (m_log == null)
+                    if (Logging.AppLogger == null)
                     {
                         Console.WriteLine("Successful ID " + id);
                     }
@@ -90,7 +89,7 @@ namespace MobileClient.Droid
                 }
                 else
                 {
-                    if (m_log == null)
+                    if (Logging.AppLogger == null)
                     {
                         Console.WriteLine("hub.Register failed!");
                     }
@@ -102,7 +101,7 @@ namespace MobileClient.Droid
             }
             catch (System.Exception e)
             {
-                if (m_log == null)
+                if (Logging.AppLogger == null)
                 {
                     Console.WriteLine(e.Message);
                 }

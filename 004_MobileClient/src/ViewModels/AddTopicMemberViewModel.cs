@@ -31,7 +31,7 @@ namespace MobileClient.ViewModels
         #endregion //Private Members
 
         #region Public Properties
-        public ObservableCollection<WrappedSelection<TopicMember>> Members { get; set; }
+        public ObservableCollection<WrappedSelection<TopicMember>> Members { get; set; } = new ObservableCollection<WrappedSelection<TopicMember>>();
         public AddTopicMemberViewModel()
         {
 

@@ -150,6 +150,8 @@ namespace MobileClient.ViewModels
             try
             {
                 string appId = obj.String1;  //Current AppID in ClientShared 
+                if (!appId.EqualsInsensitive(AppID))
+                    return;
                 AppSettings appSettings = ClientShared.Instance.FendaDors[appId].GetSettings();
 
                 Name = appSettings.DisplayName;

@@ -165,7 +165,7 @@ namespace MobileClient.ViewModels
         {
             string appID = obj.String1;
 
-            if (appID != App.CurrentHost.AppID)
+            if (App.CurrentHost == null || appID != App.CurrentHost.AppID)
             {
                 App.CurrentHost = ClientShared.Instance.FendaDors[appID];
                 MessagingCenter.Send<VVMessages>(new VVMessages { String1 = appID }, VVMEvents.NavigateToCircle.ToString());
