@@ -31,6 +31,7 @@ namespace MobileClient.Android.Activities
 			if (bundle != null)
 			{
 				Finish();
+				return;
 			}
 
 			controller = DataCache.GetObject<ListController>(Intent.GetStringExtra("controller"));
@@ -46,8 +47,12 @@ namespace MobileClient.Android.Activities
 		{
 			base.OnDestroy();
 
-			// Unsubscribing keeps the controller from holding this finished activity.
-			controller.DataLoadedEvent -= Controller_DataChanged;
+			// Unsubscribing keeps the controller from holding this finished activity; a restored
+			// instance never subscribed.
+			if (controller != null)
+			{
+				controller.DataLoadedEvent -= Controller_DataChanged;
+			}
 		}
 		void Controller_DataChanged(object sender, EventArgs e)
 		{

@@ -68,7 +68,7 @@ namespace MobileClient.Android.Activities
 
         /// <summary>
         /// The whole setup sits in one try block, so a failure in any step leaves every later field
-        /// unset and the handlers unattached, with no error shown.
+        /// unset and the handlers unattached; the error is shown.
         /// </summary>
         protected override void OnCreate(Bundle bundle)
         {
@@ -163,6 +163,7 @@ namespace MobileClient.Android.Activities
             }
             catch (Exception ex)
             {
+                ApplicationManager.Current.ErrorService.ShowException(ex);
             }
         }
 

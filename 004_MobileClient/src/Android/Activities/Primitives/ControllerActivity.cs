@@ -35,8 +35,8 @@ namespace MobileClient.Android.Activities.Primitives
                 if (handle != null)
                 {
                     var controller = DataCache.GetObject<T>(handle);
-                    // A key that resolves to nothing is thrown but swallowed by the catch below,
-                    // leaving Controller null.
+                    // A key that resolves to nothing (the cache is gone once Android recreates
+                    // the process) is thrown, reported by the catch below, and the activity closes.
                     if (controller == null)
                         throw new DeveloperException("Controller is null.");
 
@@ -52,17 +52,17 @@ namespace MobileClient.Android.Activities.Primitives
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ServiceLocator.ErrorService.HandleException(ex, true);
+                Finish();
             }
 
 		    base.OnCreate(bundle);
 
-            // Controller is dereferenced here, so with the default HasCustomBackground a missing
-            // controller throws.
             if (HasCustomBackground)
             {
-                if (Controller.AppManager != null)
+                if (Controller != null && Controller.AppManager != null)
                 {
                     // background is assigned on controller activity, not on fragment controller activity
                     var drawable = Controller.AppManager.ResourceManager.GetBackgroundImage() as Drawable;
@@ -106,7 +106,7 @@ namespace MobileClient.Android.Activities.Primitives
             base.OnStart();
 
             // for FragmentControllerActivity, actionHandler must be set individually for each controller
-            if (!(this is FragmentControllerActivity))
+            if (!(this is FragmentControllerActivity) && Controller != null)
             {
                 Controller.ActionHandler = new AndroidActionHandler(this);
             }
