@@ -143,9 +143,13 @@ namespace Records.Tests
 
             Open(phone, 3, "\"Contract review\" #title_textview").Do("pick #listView 0");
             phone.WaitFor("\"Add to calendar\" #fielddetail_caption");
+            // The phone has one calendar, the device's own (no exchange account).
+            File.WriteAllText(Path.Combine(phone.DataFolder, "calendar.json"),
+                "{\"calendars\":[{\"_id\":\"3\",\"calendar_displayName\":\"Phone\",\"account_name\":\"Phone\",\"account_type\":\"LOCAL\"}]}");
             Assert.Contains("(phone) calendar: events/1 inserted \"Contract review\"", phone.Do("tap Add to calendar"));
             var events = JObject.Parse(File.ReadAllText(Path.Combine(phone.DataFolder, "calendar.json")))["events"];
             Assert.Equal(((DateTimeOffset)new DateTime(2026, 12, 14, 9, 0, 0, DateTimeKind.Local)).ToUnixTimeMilliseconds().ToString(), (string)Assert.Single(events)["dtstart"]);
+            Assert.Equal("3", (string)events[0]["calendar_id"]);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace MobileClient.Android
     using global::Android.Views;
 
     using Timers = System.Timers;
+    using MobileClient.Core;
     using MobileClient.Core.Resources;
 
     ///<summary>Represents search request event</summary>
@@ -29,8 +30,8 @@ namespace MobileClient.Android
     public class SearchBox : EditText, global::Android.Views.View.IOnKeyListener
     {
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, so
-        /// SearchRequest handlers run off the main thread.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, so the
+        /// SearchRequest is raised on the main thread.
         /// </summary>
         private Timers.Timer timer;
 
@@ -70,13 +71,16 @@ namespace MobileClient.Android
             // every 1300 ms.
             timer.Stop ();
 
-            if (SearchRequest != null)
+            ApplicationManager.OSManager.RunOnMainThread (() =>
             {
-                // Cleared here so the next drop below three characters raises one ResetRequest
-                // again.
-                lastRequestWasReset = false;
-                SearchRequest.Invoke (this, new SearchArgs (this.Text));
-            }
+                if (SearchRequest != null)
+                {
+                    // Cleared here so the next drop below three characters raises one ResetRequest
+                    // again.
+                    lastRequestWasReset = false;
+                    SearchRequest.Invoke (this, new SearchArgs (this.Text));
+                }
+            });
         }
 
         private void SearchBox_AfterTextChanged (object sender, global::Android.Text.AfterTextChangedEventArgs e)

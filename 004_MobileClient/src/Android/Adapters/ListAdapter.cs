@@ -64,12 +64,20 @@ namespace MobileClient.Android.Adapters
 			return position;
 		}
 		/// <summary>
-		/// Sealed so subclasses override the item-based overload instead; this one only resolves
-		/// the position.
+		/// Sealed so subclasses override the item-based overload instead; this one resolves the
+		/// position and unbinds a recycled view's holder from the view model it showed before.
 		/// </summary>
 		public sealed override View GetView(int position, View convertView, ViewGroup parent)
 		{
 			var item = this[position];
+			if (convertView != null && convertView.Tag is ThreePartViewHolder)
+			{
+				((ThreePartViewHolder)convertView.Tag).Unbind();
+			}
+			if (convertView != null && convertView.Tag is ListItemViewHolder)
+			{
+				((ListItemViewHolder)convertView.Tag).Unbind();
+			}
 			return GetView(item, convertView, parent);
 		}
 		public virtual View GetView(object item, View convertView, ViewGroup parent)
@@ -131,7 +139,7 @@ namespace MobileClient.Android.Adapters
 		}
 		public class ThreePartViewHolder : Java.Lang.Object
 		{
-			BindingManager bindingManager;
+			BindingManager<ThreePartListItemViewModel> bindingManager;
 			readonly TextView row1;
 			readonly TextView row2;
 			readonly View frontContainer;
@@ -139,7 +147,7 @@ namespace MobileClient.Android.Adapters
 			readonly TextView frontRow;
 			public ThreePartViewHolder(View view, ThreePartListItemViewModel viewModel, ListController controller)
 			{
-				bindingManager = new BindingManager(viewModel);
+				bindingManager = new BindingManager<ThreePartListItemViewModel>(viewModel);
 
 				frontContainer = view.FindViewById(Resource.Id.listitemleftcontainer);
 				textContainer = view.FindViewById(Resource.Id.listtextcontainer);
@@ -189,16 +197,20 @@ namespace MobileClient.Android.Adapters
 				));
 				#endregion
 			}
+			public void Unbind()
+			{
+				bindingManager.Source = null;
+			}
 		}
 		public class ListItemViewHolder : Java.Lang.Object
 		{
-			BindingManager bindingManager;
+			BindingManager<ListItemViewModel> bindingManager;
 
 			readonly TextView row1;
 			readonly TextView row2;
 			public ListItemViewHolder(View view, ListItemViewModel viewModel, ListController controller)
 			{
-				bindingManager = new BindingManager(viewModel);
+				bindingManager = new BindingManager<ListItemViewModel>(viewModel);
 
 				row1 = view.FindViewById<TextView>(Resource.Id.listitemrow1);
 				row2 = view.FindViewById<TextView>(Resource.Id.listitemrow2);
@@ -217,6 +229,10 @@ namespace MobileClient.Android.Adapters
 				bindingManager.AddBinding("Title", new Action<string>(obj => row1.Text = obj));
 				bindingManager.AddBinding("Subtitle", new Action<string>(obj => row2.Text = obj));
 				#endregion
+			}
+			public void Unbind()
+			{
+				bindingManager.Source = null;
 			}
 		}
 		public class SectionViewHolder : Java.Lang.Object

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 using MobileClient.Core;
@@ -234,16 +235,16 @@ namespace MobileClient.Android.Managers
 		/// <param name="taskResult">Task result.</param>
 		public override async Task ShowBlockingTaskAsync (Task task, ITaskResult taskResult)
 		{
-            // The body is not awaited, so the task completes before the dialog exists; a quick
-            // Hide can find currentBlockingTask still null.
-            ApplicationManager.OSManager.RunOnMainThread(delegate
+            // The body is awaited on the main thread, so the task completes once the dialog exists
+            // and a Hide after it finds currentBlockingTask set.
+            await Task.Factory.StartNew(delegate
             {
                 var dialog = new ProgressDialog(this.Activity);
                 dialog.SetMessage(taskResult.Title);
                 dialog.Show();
 
                 currentBlockingTask = dialog;
-            });
+            }, CancellationToken.None, TaskCreationOptions.None, ApplicationManager.OSManager.GetMainTaskScheduler());
         }
 
 		/// <summary>

@@ -62,12 +62,25 @@ namespace MobileClient.Android.Managers
 		{
 			// Compose and send e-mail.
 			var mailIntent = new Intent(Intent.ActionSendto);
-			// Only the first recipient is used; with no recipients the address is empty.
-			mailIntent.SetData(Uri.Parse(String.Format("mailto:{0}", System.Uri.EscapeUriString((to == null ? null : to.FirstOrDefault()) ?? ""))));
+			// Every recipient goes into the address, and subject, body, cc and bcc follow as its
+			// fields; with no recipients the address is empty. A mailto address carries no
+			// attachments.
+			var fields = new StringBuilder();
+			AppendMailField(fields, "subject", subject);
+			AppendMailField(fields, "body", body);
+			AppendMailField(fields, "cc", cc == null ? null : String.Join(",", cc));
+			AppendMailField(fields, "bcc", bcc == null ? null : String.Join(",", bcc));
+			mailIntent.SetData(Uri.Parse(String.Format("mailto:{0}{1}", System.Uri.EscapeUriString(to == null ? "" : String.Join(",", to)), fields)));
 
 			mailIntent = Intent.CreateChooser(mailIntent, null);
 
 			CurrentActivity.StartActivity(mailIntent);
+		}
+
+		static void AppendMailField(StringBuilder fields, string name, string value)
+		{
+			if (!String.IsNullOrEmpty(value))
+				fields.Append(fields.Length == 0 ? "?" : "&").Append(name).Append('=').Append(System.Uri.EscapeDataString(value));
 		}
 
 		public override void Map(string address)
@@ -103,8 +116,10 @@ namespace MobileClient.Android.Managers
 			String calId = "";
 			while (cur.MoveToNext())
 			{
-				// Picks the first calendar of this account type; if none matches, calId stays
-				// empty.
+				// Picks the first calendar of this account type; if none matches, the device's
+				// first calendar.
+				if (calId == "")
+					calId = cur.GetString(0);
 				if (cur.GetString(3) == "com.google.android.gm.exchange")
 				{
 					calId = cur.GetString(0);
