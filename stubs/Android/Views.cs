@@ -133,6 +133,18 @@ namespace Android.Views
         internal ViewGroup Parent { get; set; }
 
         /// <summary>
+        /// As on Android, a view in an activity's window is touched only on the UI thread.
+        /// </summary>
+        internal void CheckThread()
+        {
+            var root = this;
+            while (root.Parent != null)
+                root = root.Parent;
+            if (root.Id == Android.Resource.Id.Content && ActivityThread.UiThread != null && Thread.CurrentThread != ActivityThread.UiThread)
+                throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
+        }
+
+        /// <summary>
         /// Set by RegisterForContextMenu: the activity's or fragment's OnCreateContextMenu.
         /// </summary>
         internal Action<IContextMenu, View, IContextMenuContextMenuInfo> ContextMenuCreator { get; set; }
@@ -236,6 +248,7 @@ namespace Android.Views
 
         public void AddView(View child, LayoutParams @params)
         {
+            CheckThread();
             if (child.Parent != null)
                 throw new InvalidOperationException("The specified child already has a parent.");
             child.LayoutParameters = @params;
@@ -251,6 +264,7 @@ namespace Android.Views
 
         public void RemoveAllViews()
         {
+            CheckThread();
             foreach (var child in children)
                 child.Parent = null;
             children.Clear();

@@ -109,6 +109,7 @@ namespace Android.Widget
             get => text;
             set
             {
+                CheckThread();
                 var before = text.Length;
                 text = value ?? string.Empty;
                 TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before, text.Length));

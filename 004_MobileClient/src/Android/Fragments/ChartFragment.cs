@@ -127,11 +127,12 @@ namespace MobileClient.Android.Fragments
 				});
 				return chartView;
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				Controller.AppManager.ErrorService.HandleException(ex, true);
 			}
-			// If building the chart view throws, the fragment falls back to the base view and
-			// shows no chart.
+			// If building the chart view throws, the error is reported and the fragment falls back
+			// to the base view, with no chart.
 			return base.OnCreateView(inflater, container, savedInstanceState);
 		}
 

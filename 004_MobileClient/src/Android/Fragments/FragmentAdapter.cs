@@ -119,12 +119,15 @@ namespace MobileClient.Android.Fragments
                 }
                 long item_id = getItemId(position);
                 string name = makeFragmentName(container.Id, item_id);
-                // This lookup result is overwritten, so a new Add is always queued, even when a
-                // fragment with the same tag exists.
+                // A fragment with the same tag (kept by the manager, as after the activity is
+                // recreated) is used again; only a missing one is added.
                 global::Android.App.Fragment fragment = this.mFragmentManager.FindFragmentByTag(name);
-                fragment = getItem(position);
-                this.mCurTransaction.Add(container.Id, fragment, makeFragmentName(container.Id, item_id));
-                // Only the primary page stays visible; every other page is added hidden.
+                if (fragment == null)
+                {
+                    fragment = getItem(position);
+                    this.mCurTransaction.Add(container.Id, fragment, makeFragmentName(container.Id, item_id));
+                }
+                // Only the primary page stays visible; every other page is hidden.
                 if (fragment != this.mCurrentPrimaryItem)
                 {
                     this.mCurTransaction.Hide(fragment);

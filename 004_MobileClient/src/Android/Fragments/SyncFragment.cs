@@ -44,7 +44,7 @@ namespace MobileClient.Android.Fragments
 			// TaskResult later changes.
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
-				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += (s, e) => Refresh();
+				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskResult_PropertyChanged;
 			}
 
 			Refresh();
@@ -57,6 +57,10 @@ namespace MobileClient.Android.Fragments
       base.OnDestroyView();
 
       Controller.PropertyChanged -= Controller_PropertyChanged;
+      if (Controller.TaskResult is INotifyPropertyChanged)
+      {
+        ((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged -= TaskResult_PropertyChanged;
+      }
     }
 
     void Controller_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -67,11 +71,16 @@ namespace MobileClient.Android.Fragments
       {
         if (Controller.TaskResult is INotifyPropertyChanged)
         {
-          ((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += (s, e2) => Refresh();
+          ((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskResult_PropertyChanged;
         }
 
         Refresh();
       }
+    }
+
+    void TaskResult_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+      Refresh();
     }
 
     private void Refresh()
@@ -80,6 +89,9 @@ namespace MobileClient.Android.Fragments
       if (this.Activity.IsFinishing)
         return;
 
+      // Task results report from a worker thread, so the views are set on the main thread.
+      ApplicationManager.OSManager.RunOnMainThread(() =>
+      {
       try
       {
 				var taskResult = Controller.TaskResult;
@@ -100,6 +112,7 @@ namespace MobileClient.Android.Fragments
       {
         Controller.AppManager.ErrorService.HandleException(ex, true);
       }
+      });
     }
   }
 }

@@ -31,13 +31,7 @@ namespace MobileClient.Android.Fragments
 
 			// Each controller change hooks the current task result again, whatever property
 			// changed.
-			Controller.PropertyChanged += (s, e) =>
-			{
-				if (Controller.TaskResult is INotifyPropertyChanged)
-				{
-					((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskActivity_PropertyChanged;
-				}
-			};
+			Controller.PropertyChanged += Controller_PropertyChanged;
 
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
@@ -51,6 +45,7 @@ namespace MobileClient.Android.Fragments
 
 		public override void OnDestroyView()
 		{
+			Controller.PropertyChanged -= Controller_PropertyChanged;
 			// Only the current task result is unhooked here.
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
@@ -58,6 +53,14 @@ namespace MobileClient.Android.Fragments
 			}
 
 			base.OnDestroyView();
+		}
+
+		void Controller_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (Controller.TaskResult is INotifyPropertyChanged)
+			{
+				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskActivity_PropertyChanged;
+			}
 		}
 
 		void TaskActivity_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -32,15 +32,25 @@ namespace MobileClient.Android.Fragments
         layoutContainer.SetBackgroundColor((Color)Controller.BackColor);
 
       layoutContainer.Click += delegate { Controller.ClickedCommand.ExecuteIfPossible(); };
-      // Only a new tiles data source rebuilds the tiles.
-      Controller.PropertyChanged += (s, e) =>
-      {
-        if (e.PropertyName == "TilesDatasource")
-          this.Reload();
-      };
+      // Only a new tiles data source rebuilds the tiles, on the main thread: a synchronization
+      // sets it from a worker thread.
+      Controller.PropertyChanged += Controller_PropertyChanged;
 
       Reload();
       return layoutContainer;
+    }
+
+    public override void OnDestroyView()
+    {
+      base.OnDestroyView();
+
+      Controller.PropertyChanged -= Controller_PropertyChanged;
+    }
+
+    void Controller_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+      if (e.PropertyName == "TilesDatasource")
+        ApplicationManager.OSManager.RunOnMainThread(this.Reload);
     }
 
     private void Reload()

@@ -68,8 +68,8 @@ namespace MobileClient.Android.Fragments.Primitives
 		}
 
 		/// <summary>
-		/// A null content means "show the error notification". The flipper is cleared on both
-		/// paths, so the branch in ShowException that uses it never runs for views built here.
+		/// A null content means "show the error notification". Content is put in a flipper with
+		/// the notification behind it, which ShowException brings to the front.
 		/// </summary>
 		private View CreateView(LayoutInflater inflater, ViewGroup container, View content)
 		{
@@ -80,7 +80,9 @@ namespace MobileClient.Android.Fragments.Primitives
 			}
 			else
 			{
-				this.viewFlipper = null;
+				this.viewFlipper = new ViewFlipper(this.Activity);
+				this.viewFlipper.AddView(content);
+				this.viewFlipper.AddView(this.CreateNotification(inflater, this.viewFlipper));
 				if (content.Background == null)
 				{
 					// set default background if none is set in child fragment
@@ -89,7 +91,7 @@ namespace MobileClient.Android.Fragments.Primitives
 					else
 						content.SetBackgroundResource(Resource.Drawable.rounded_background_black);
 				}
-				return content;
+				return this.viewFlipper;
 			}
 		}
 
