@@ -17,23 +17,23 @@ namespace Chat.Common
         /// URL-safe Base64 without padding: '+' becomes '-', '/' becomes '_' and trailing '=' is
         /// removed. Three bytes give four characters with no padding; one byte gives two.
         /// </summary>
-        public static string EncodeBase64Url(byte[] url)
+        public static string EncodeBase64Url(byte[] bytes)
         {
-            if (url == null)
+            if (bytes == null)
             {
                 return null;
             }
 
             return Convert
-                .ToBase64String(url)
+                .ToBase64String(bytes)
                 .Split('=')[0]
                 .Replace('+', '-')
                 .Replace('/', '_');
         }
 
-        public static string ToBase64Url(this byte[] url)
+        public static string ToBase64Url(this byte[] bytes)
         {
-            return EncodeBase64Url(url);
+            return EncodeBase64Url(bytes);
         }
 
         /// <summary>
