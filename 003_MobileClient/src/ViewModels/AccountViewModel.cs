@@ -193,9 +193,9 @@ public class AccountViewModel : ViewModelBase
                 if (tempResults is not null)
                 {
                     if (tempResults.MessagesContinuationKey is null)
-                        tempResults.MessagesContinuationKey = "-";
+                        tempResults.MessagesContinuationKey = Chat.Common.Constants.FetchTerminationIndicator;
                     if (tempResults.ReceiptsContinuationKey is null)
-                        tempResults.ReceiptsContinuationKey = "-";
+                        tempResults.ReceiptsContinuationKey = Chat.Common.Constants.FetchTerminationIndicator;
                 }
 
                 tempResults = await accountViewModel.FetchAsync(tempResults?.MessagesContinuationKey, tempResults?.ReceiptsContinuationKey).ConfigureAwait(false);

@@ -338,18 +338,18 @@ namespace MobileClient.ViewModels
 
 		private async Task RefreshIdAsync()
 		{
-			string id = await SecureStorage.GetAsync("DeviceId");
+			string id = await SecureStorage.GetAsync(Constants.SharedDeviceIdName);
 
 			if (id == null)
 			{
 				// A 32-byte random device id is created once and kept in secure storage, so it
 				// stays the same across launches.
 				RNGCryptoServiceProvider crypto = new RNGCryptoServiceProvider();
-				byte[] bytes = new byte[32];
+				byte[] bytes = new byte[Constants.DeviceIdLength];
 				crypto.GetBytes(bytes);
 				id = bytes.ToBase64Url();
 
-				await SecureStorage.SetAsync("DeviceId", id);
+				await SecureStorage.SetAsync(Constants.SharedDeviceIdName, id);
 			}
 
 			PlatformDispatcher.TriggerDeviceIdUpdated(id);
@@ -409,16 +409,16 @@ namespace MobileClient.ViewModels
 			if (_hub == null)
 			{
 				_hub = new HubConnectionBuilder()
-					.WithUrl(Constants.BaseUri + "/chathub", options =>
+					.WithUrl(Constants.BaseUri + "/" + Constants.SignalRHubName, options =>
 					{
 						options.AccessTokenProvider = GetTokenAsync;
 					})
 					.WithAutomaticReconnect(RetryPolicy)
 					.AddNewtonsoftJsonProtocol()
 					.Build();
-				_hub.On<string, ChatMessage>("message", HandleChatMessage);
-				_hub.On<string, ReceiptCollection>("receipts", HandleReceipts);
-				_hub.On<string, string, string>("typing", HandleTypingNotification);
+				_hub.On<string, ChatMessage>(Constants.SignalRMessageMethodName, HandleChatMessage);
+				_hub.On<string, ReceiptCollection>(Constants.SignalRReceiptsMethodName, HandleReceipts);
+				_hub.On<string, string, string>(Constants.SignalRTypingMethodName, HandleTypingNotification);
 				_hub.Closed += OnHubClosedAsync;
 				_hub.Reconnecting += HubOnReconnecting;
 				_hub.Reconnected += HubOnReconnectedAsync;

@@ -261,7 +261,7 @@ namespace MobileClient.Views
                 accept: "OK",
                 cancel: "Cancel", 
                 placeholder: "Username", 
-                maxLength: 12,
+                maxLength: Validation.UsernameMaxLength,
                 keyboard: Keyboard.Email,
                 initialValue: null).ConfigureAwait(true);
             
