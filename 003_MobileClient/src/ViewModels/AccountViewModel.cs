@@ -76,8 +76,7 @@ public class AccountViewModel : ViewModelBase
                 return;
 
             await MainThreadSwitcher.GetInstance();
-            var userViewModel1 = GetOrCreateUserViewModel(args.User);
-            room.Users.Add(userViewModel1);
+            room.Users.Add(GetOrCreateUserViewModel(args.User));
         };
         _messageHandler.UserRemoved += async (_, args) =>
         {
@@ -181,7 +180,6 @@ public class AccountViewModel : ViewModelBase
     {
         Chat.Messaging.FetchResults results;
         Chat.Messaging.FetchResults tempResults = null;
-        var accountViewModel = this;
         results = new Chat.Messaging.FetchResults { Messages = new List<Chat.Messaging.ChatMessage>(), Receipts = new List<Chat.Messaging.Receipt>() };
         bool morePages;
         do
@@ -198,12 +196,12 @@ public class AccountViewModel : ViewModelBase
                         tempResults.ReceiptsContinuationKey = Chat.Common.Constants.FetchTerminationIndicator;
                 }
 
-                tempResults = await accountViewModel.FetchAsync(tempResults?.MessagesContinuationKey, tempResults?.ReceiptsContinuationKey).ConfigureAwait(false);
-                accountViewModel.IsUnauthorized = false;
+                tempResults = await FetchAsync(tempResults?.MessagesContinuationKey, tempResults?.ReceiptsContinuationKey).ConfigureAwait(false);
+                IsUnauthorized = false;
             }
             catch (Chat.Common.CommonHttpResponseException ex) when (ex.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
-                accountViewModel.IsUnauthorized = true;
+                IsUnauthorized = true;
                 break;
             }
             catch (Exception ex)
@@ -663,10 +661,10 @@ public class AccountViewModel : ViewModelBase
         await this._messageHandler.BlockAsync(name, block).ConfigureAwait(false);
 
         using var db = await Data.DatabaseContext.CreateAsync().ConfigureAwait(false);
-        var viewModel = await db.Users.Where(userModel => userModel.Name == name).FirstOrDefaultAsync().ConfigureAwait(false);
-        if (viewModel is not null)
+        var user = await db.Users.Where(userModel => userModel.Name == name).FirstOrDefaultAsync().ConfigureAwait(false);
+        if (user is not null)
         {
-            viewModel.IsBlocked = block;
+            user.IsBlocked = block;
             await db.SaveChangesAsync().ConfigureAwait(false);
         }
     }

@@ -276,11 +276,11 @@ namespace MobileClient.ViewModels
 				join tuple in receipts on model.Name equals tuple.Item1 into tuples
 				select new Tuple<AccountViewModel, IEnumerable<Receipt>>(model, tuples.Select(t => t.Item2));
 
-			foreach ((AccountViewModel accountViewModel, IEnumerable<Receipt> restore) in accountReceipts)
+			foreach ((AccountViewModel accountViewModel, IEnumerable<Receipt> receiptsForAccount) in accountReceipts)
 			{
 				try
 				{
-					await accountViewModel.ProcessReceiptsAsync(restore.ToList()).ConfigureAwait(false);
+					await accountViewModel.ProcessReceiptsAsync(receiptsForAccount.ToList()).ConfigureAwait(false);
 				}
 				catch (Exception e)
 				{
@@ -500,12 +500,12 @@ namespace MobileClient.ViewModels
 			return Task.CompletedTask;
 		}
 
-		private Task HubOnReconnecting(Exception arg)
+		private Task HubOnReconnecting(Exception exception)
 		{
 			return Task.CompletedTask;
 		}
 
-		private async Task HubOnReconnectedAsync(string arg)
+		private async Task HubOnReconnectedAsync(string connectionId)
 		{
 			await FetchAsync().ConfigureAwait(false);
 		}
@@ -616,11 +616,11 @@ namespace MobileClient.ViewModels
 
 		private async void AppOnSleeping(object sender, EventArgs e)
 		{
+			// The loading page is shown before sleeping, so the app content stays covered until
+			// authentication on resume succeeds.
 			await ShowLoadingPageAsync();
 			KeyboardService.HideKeyboard();
 
-			// The loading page is shown before sleeping, so the app content stays covered until
-			// authentication on resume succeeds.
 			if (_hub == null || _hub.State == HubConnectionState.Disconnected)
 				return;
 

@@ -37,11 +37,10 @@ namespace MobileClient.ViewModels
                         // more than once.
                         ImageSource = ImageSource.FromStream(() => new MemoryStream(_data));
                         var imageService = DependencyService.Get<IImageService>();
-                        var thumbnailSource = new StreamImageSource
+                        ThumbnailSource = new StreamImageSource
                         {
                             Stream = async token => new MemoryStream(await imageService.ResizeImageAsync(value, 800, 800)),
                         };
-                        ThumbnailSource = thumbnailSource;
                     }
                     catch
                     {
