@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Linq;
 using Xamarin.Forms;
 
 namespace MobileClient.Controls

@@ -81,8 +81,7 @@ namespace MobileClient.Views
         /// </summary>
         private async void OnDecryptionFailed(object sender, DecryptionFailedEventArgs e)
         {
-            var bindingContext = BindingContext;
-            if (!(bindingContext is AccountViewModel accountViewModel))
+            if (!(BindingContext is AccountViewModel accountViewModel))
                 return;
 
             await MainThreadSwitcher.GetInstance();
@@ -179,10 +178,10 @@ namespace MobileClient.Views
             if (!(sender is VisualElement visualElement))
                 return;
             
-            if (!(visualElement.BindingContext is UserViewModel userModel))
+            if (!(visualElement.BindingContext is UserViewModel userViewModel))
                 return;
 
-            var userPage = new UserPage(accountViewModel, userModel);
+            var userPage = new UserPage(accountViewModel, userViewModel);
             await Navigation.PushAsync(userPage);
         }
 
@@ -238,8 +237,8 @@ namespace MobileClient.Views
             
             using (var db = await DatabaseContext.CreateAsync().ConfigureAwait(true))
             {
-                var userModel = new List<string> {userViewModel.Name};
-                var roomModel = await db.GetOrCreateRoomAsync(accountViewModel.Id, userModel).ConfigureAwait(true);
+                var usernames = new List<string> {userViewModel.Name};
+                var roomModel = await db.GetOrCreateRoomAsync(accountViewModel.Id, usernames).ConfigureAwait(true);
                 roomViewModel = await accountViewModel.GetOrCreateRoomViewModelAsync(roomModel, db).ConfigureAwait(true);
             }
 

@@ -18,7 +18,7 @@ namespace MobileClient.Views
 
         async void ShareButton_OnClicked(System.Object sender, System.EventArgs e)
         {
-            if ((BindingContext as PhotoViewModel) is { } model)
+            if (BindingContext is PhotoViewModel model)
             {
                 // Unnamed items all reuse this one cache file.
                 var fileName = model.Name ?? "temp.jpg";

@@ -31,7 +31,7 @@ namespace MobileClient.Views
             QrCode.Source = new StreamImageSource { Stream = source };
         }
 
-        private async Task<Stream> GetQrCodeStreamAsync(CancellationToken arg)
+        private async Task<Stream> GetQrCodeStreamAsync(CancellationToken cancellationToken)
         {
             var gen = DependencyService.Get<IQrCodeGenerator>();
 
