@@ -50,7 +50,7 @@ namespace MobileClient.Views
             scrollView.Content = TitleViewUsers;
             NavigationPage.SetTitleView(this, scrollView);
 
-            Grid Grid;
+            Grid grid;
 
             const int messagesRow = 0;
             const int progressBarRow = 0;
@@ -130,7 +130,7 @@ namespace MobileClient.Views
             };
             Grid.SetRow(KeyboardInset, keyboardInsetRow);
 
-            Grid = new Grid
+            grid = new Grid
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 ColumnSpacing = 0,
@@ -153,7 +153,7 @@ namespace MobileClient.Views
                 }
             };
 
-            Content = Grid;
+            Content = grid;
         }
     }
 }

@@ -223,17 +223,17 @@ namespace MobileClient.Views
 				return button;
 			}).ToList();
 			
-			var stackLayout1 = new StackLayout { Orientation = StackOrientation.Horizontal };
-			stackLayout1.Children.AddRange(_popupButtons);
+			var reactionButtonsLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+			reactionButtonsLayout.Children.AddRange(_popupButtons);
 
-			var stackLayout2 = new StackLayout
+			var actionButtonsLayout = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 			};
 
-			const string saveIcon = "\uf0c5";
-			var saveButton = new Button(saveIcon)
+			const string copyIcon = "\uf0c5";
+			var copyButton = new Button(copyIcon)
 			{
 				OutlineWidth = 0,
 				Margin = new Thickness(0, 12,0, 0),
@@ -245,29 +245,29 @@ namespace MobileClient.Views
 				TextColor = foreground,
 				BorderRadius = 16,
 			};
-			saveButton.Clicked += CopyButtonOnClicked;
+			copyButton.Clicked += CopyButtonOnClicked;
 			
 			const string deleteIcon = "\uf2ed";
 			var deleteButton = new Button(deleteIcon)
 			{
-				OutlineWidth = saveButton.OutlineWidth,
-				Margin = saveButton.Margin,
-				HorizontalOptions = saveButton.HorizontalOptions,
-				Padding = saveButton.Padding,
+				OutlineWidth = copyButton.OutlineWidth,
+				Margin = copyButton.Margin,
+				HorizontalOptions = copyButton.HorizontalOptions,
+				Padding = copyButton.Padding,
 				TextColor = Application.Current.GetResource<Color>("Alert"),
-				FontFamily = saveButton.FontFamily,
-				FontSize = saveButton.FontSize,
-				BackgroundColor = saveButton.BackgroundColor,
-				BorderRadius = saveButton.BorderRadius,
+				FontFamily = copyButton.FontFamily,
+				FontSize = copyButton.FontSize,
+				BackgroundColor = copyButton.BackgroundColor,
+				BorderRadius = copyButton.BorderRadius,
 			};
 			deleteButton.Clicked += DeleteButtonOnClicked;
 			
-			stackLayout2.Children.Add(saveButton);
-			stackLayout2.Children.Add(deleteButton);
+			actionButtonsLayout.Children.Add(copyButton);
+			actionButtonsLayout.Children.Add(deleteButton);
 			
 			var vStackLayout = new StackLayout { Orientation = StackOrientation.Vertical };
-			vStackLayout.Children.Add(stackLayout1);
-			vStackLayout.Children.Add(stackLayout2);
+			vStackLayout.Children.Add(reactionButtonsLayout);
+			vStackLayout.Children.Add(actionButtonsLayout);
 			vStackLayout.Children.Add(timestampLabel);
 
 			_actionPopup = new BubblePopup(this)
