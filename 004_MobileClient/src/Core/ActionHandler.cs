@@ -17,8 +17,8 @@ namespace MobileClient.Core
 		void HideController(Controller controller, string dashboardContainer);
 		void GoBack();
 		void ShowDocument(Document document);
-		void ShowDocumentForControllerId(Document doc, string p);
-		void ShowDocumentForControllerId(Document doc, string p, ViewController viewcontroller);
+		void ShowDocumentForControllerId(Document doc, string controllerId);
+		void ShowDocumentForControllerId(Document doc, string controllerId, ViewController viewController);
 		Task ShowBlockingTaskAsync(Task task, ITaskResult taskResult);
 		Task HideBlockingTaskAsync();
 		void TakePhoto(Action<byte[]> completion, FileshareImageType imageExtensionType, float maxImageSizeInMB, PhotoInputSourceType inputSourceType);
@@ -31,8 +31,8 @@ namespace MobileClient.Core
 		public abstract void HideController(Controller controller, string dashboardContainer);
 		public abstract void GoBack();
 		public abstract void ShowDocument(Document document);
-		public abstract void ShowDocumentForControllerId(Document doc, string p);
-		public abstract void ShowDocumentForControllerId(Document doc, string p, ViewController viewcontroller);
+		public abstract void ShowDocumentForControllerId(Document doc, string controllerId);
+		public abstract void ShowDocumentForControllerId(Document doc, string controllerId, ViewController viewController);
 		public abstract Task ShowBlockingTaskAsync(Task task, ITaskResult taskResult);
 		public abstract Task HideBlockingTaskAsync();
 		public abstract void TakePhoto(Action<byte[]> completion, FileshareImageType imageExtensionType, float maxImageSizeInMB, PhotoInputSourceType inputSourceType);

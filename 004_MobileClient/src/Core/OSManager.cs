@@ -77,9 +77,9 @@ namespace MobileClient.Core
 				Directory.Delete(path, true);
 		}
 
-		public virtual string CombinePath(string path, params string[] s)
+		public virtual string CombinePath(string path, params string[] paths)
 		{
-			return s.Aggregate(path, Path.Combine);
+			return paths.Aggregate(path, Path.Combine);
 		}
 
 		public virtual void ConsoleWriteLine(string value)
