@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using MobileClient.Core.Controllers.Abstract;
 using MobileClient.Core.Displays;
@@ -28,29 +27,5 @@ namespace MobileClient.Core.Controllers
 		}
 
 		public IList<CoreButton> Buttons { get; private set; }
-	}
-}
-
-namespace MobileClient.Core
-{
-	/// <summary>
-	/// A button a screen shows with its title; Invoke runs it.
-	/// </summary>
-	public class CoreButton
-	{
-		readonly Action action;
-
-		public CoreButton(string title, Action action)
-		{
-			Title = title;
-			this.action = action;
-		}
-
-		public string Title { get; private set; }
-
-		public void Invoke()
-		{
-			action();
-		}
 	}
 }
