@@ -42,10 +42,10 @@ namespace MobileClient.Android.Fragments
 			HasOptionsMenu = true;
 		}
 
-		public override View OnCreateViewOverride(LayoutInflater inflater, ViewGroup p1, Bundle p2)
+		public override View OnCreateViewOverride(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 
-			var root = inflater.Inflate(Resource.Layout.DetailView, p1, false);
+			var root = inflater.Inflate(Resource.Layout.DetailView, container, false);
 			var editingView = root.FindViewById(Resource.Id.editingView);
 
 			var headerContainer = root.FindViewById<ViewGroup>(Resource.Id.headerContainer);

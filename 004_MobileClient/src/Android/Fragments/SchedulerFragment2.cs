@@ -288,9 +288,9 @@ namespace MobileClient.Android.Fragments
 				circleMargin = context.Resources.DisplayMetrics.Density * 2;
 			}
 
-			public override void RenderEvents(global::Android.Graphics.Canvas p0, CalendarDayCell p1)
+			public override void RenderEvents(global::Android.Graphics.Canvas canvas, CalendarDayCell cell)
 			{
-				if (p1.Events.Count == 0)
+				if (cell.Events.Count == 0)
 				{
 					return;
 				}
@@ -300,17 +300,17 @@ namespace MobileClient.Android.Fragments
 				circlePaint.Color = context.Resources.GetColor(Resource.Color.fw_color_op2);
 
 				// Days with more than three events still show only three dots.
-				int eventCount = Math.Min(p1.Events.Count, 3);
+				int eventCount = Math.Min(cell.Events.Count, 3);
 				// For three dots at density 2: 3*10 + 2*4 = 38 px total width, centred in the
 				// cell.
 				float circlesWidth = eventCount * circleSize + (eventCount - 1) * circleMargin;
-				float xCenter = p1.Left + (p1.Width - circlesWidth) / 2;
+				float xCenter = cell.Left + (cell.Width - circlesWidth) / 2;
 				// The dot row sits one fifth of the cell height above its bottom edge.
-				int yCenter = p1.Bottom - (p1.Height / 5);
+				int yCenter = cell.Bottom - (cell.Height / 5);
 
 				for (int i = 0; i < eventCount; i++)
 				{
-					p0.DrawCircle(xCenter + (i * (circleSize + circleMargin)) + circleSize / 2,
+					canvas.DrawCircle(xCenter + (i * (circleSize + circleMargin)) + circleSize / 2,
 						yCenter + circleSize / 2, circleSize / 2, circlePaint);
 				}
 			}
