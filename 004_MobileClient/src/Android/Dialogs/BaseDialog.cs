@@ -45,23 +45,23 @@ namespace MobileClient.Android.Dialogs
 		{
 			View view = inflater.Inflate(Resource.Layout.dialog_base, null);
 			ViewGroup content = view.FindViewById<ViewGroup>(Resource.Id.content);
-			Button b1 = view.FindViewById<Button>(Resource.Id.button_1);
-			Button b2 = view.FindViewById<Button>(Resource.Id.button_2);
-			Button b3 = view.FindViewById<Button>(Resource.Id.button_3);
+			Button button1View = view.FindViewById<Button>(Resource.Id.button_1);
+			Button button2View = view.FindViewById<Button>(Resource.Id.button_2);
+			Button button3View = view.FindViewById<Button>(Resource.Id.button_3);
 			
-			b1.Text = button1;
-			b2.Text = button2;
-			b3.Text = button3;
-			b1.Visibility = button1 == null ? ViewStates.Gone : ViewStates.Visible;
-			b2.Visibility = button2 == null ? ViewStates.Gone : ViewStates.Visible;
-			b3.Visibility = button3 == null ? ViewStates.Gone : ViewStates.Visible;
-			b1.Click += (s, e) => {
+			button1View.Text = button1;
+			button2View.Text = button2;
+			button3View.Text = button3;
+			button1View.Visibility = button1 == null ? ViewStates.Gone : ViewStates.Visible;
+			button2View.Visibility = button2 == null ? ViewStates.Gone : ViewStates.Visible;
+			button3View.Visibility = button3 == null ? ViewStates.Gone : ViewStates.Visible;
+			button1View.Click += (s, e) => {
 				this.OnButton1Click();
 			};
-			b2.Click += (s, e) => {
+			button2View.Click += (s, e) => {
 				this.OnButton2Click();
 			};
-			b3.Click += (s, e) => {
+			button3View.Click += (s, e) => {
 				this.OnButton3Click();
 			};
 

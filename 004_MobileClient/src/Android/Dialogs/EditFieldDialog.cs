@@ -52,12 +52,12 @@ namespace MobileClient.Android.Dialogs
 					}
 					else
 					{
-						View temp = inflater.Inflate(Resource.Layout.item_current_editor, table, false);
-						TextView caption = temp.FindViewById<TextView>(Resource.Id.text_caption);
-						ViewGroup editorContainer = temp.FindViewById<ViewGroup>(Resource.Id.container);
+						View editorRow = inflater.Inflate(Resource.Layout.item_current_editor, table, false);
+						TextView caption = editorRow.FindViewById<TextView>(Resource.Id.text_caption);
+						ViewGroup editorContainer = editorRow.FindViewById<ViewGroup>(Resource.Id.container);
 						caption.Text = editor.Caption;
 						editorContainer.AddView(androidEditor.View);
-						table.AddView(temp);
+						table.AddView(editorRow);
 						this.androidEditors.Add(androidEditor);
 					}
 				}
