@@ -109,10 +109,10 @@ namespace MobileClient.Android.Fragments
 				}
 				else
 				{
-					var appActivity = new global::Android.Content.Intent(Activity, typeof(LoginActivity));
+					var intent = new global::Android.Content.Intent(Activity, typeof(LoginActivity));
 					// The app object is passed by a cache key, not serialized into the intent.
-					appActivity.PutExtra("appid", DataCache.InsertObject(app));
-					StartActivity(appActivity);
+					intent.PutExtra("appid", DataCache.InsertObject(app));
+					StartActivity(intent);
 				}
 			}
 			catch (System.Exception ex)

@@ -167,8 +167,8 @@ namespace MobileClient.Android.Fragments
 				currentTooltip?.SetVisibleAnimated(true, 0.2f);
 				// Only points built by ChartSeriesDataSource carry a row, so taps on other points
 				// just toggle tooltips and open no record.
-				if (point is ChartPoint p)
-					viewController.Controller.RowSelectedCommand.ExecuteIfPossible(p.Data.GetRow());
+				if (point is ChartPoint chartPoint)
+					viewController.Controller.RowSelectedCommand.ExecuteIfPossible(chartPoint.Data.GetRow());
 			}
 
 			public void TimeIndexChanged(NChart chart, double timeIndex)

@@ -97,10 +97,10 @@ namespace MobileClient.Android.Fragments
 					var w = (int)(field.Width * columnWidth);
 					var h = (int)(field.Height * rowHeight);
 
-					RelativeLayout.LayoutParams p = new RelativeLayout.LayoutParams(w, h);
-					p.SetMargins(l, t, 0, 0);
+					RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(w, h);
+					layoutParams.SetMargins(l, t, 0, 0);
 
-					relativeLayout.AddView(view, p);
+					relativeLayout.AddView(view, layoutParams);
 
 				}
 				catch (Exception)

@@ -137,18 +137,18 @@ namespace MobileClient.Android.Fragments
 
 				// Distinct keeps first-appearance order, so groups appear in the order their first
 				// field appears in contentFields.
-				var uniqueFields = (from item in contentFields
+				var groups = (from item in contentFields
 									select item.Group).Distinct().ToArray();
 
-				for (var i = 0; i < uniqueFields.Length; i++)
+				for (var i = 0; i < groups.Length; i++)
 				{
-					var group = uniqueFields[i];
+					var group = groups[i];
 					// Fields keep their original relative order inside each group.
-					var groups = contentFields.Where(item => item.Group == group);
+					var fieldsOfGroup = contentFields.Where(item => item.Group == group);
 					var contentRow = inflater.Inflate(Resource.Layout.DetailGroupRow, contentContainer, false);
 					var groupInnerLayout = contentRow.FindViewById<LinearLayout>(Resource.Id.groupInnerLayout);
-					var uniqueGroups = groups.ToArray();
-					foreach (var thisField in uniqueGroups)
+					var groupFields = fieldsOfGroup.ToArray();
+					foreach (var thisField in groupFields)
 					{
 						// A separator goes between fields only, never before the first one.
 						// Example: a group of three fields gets two separators.

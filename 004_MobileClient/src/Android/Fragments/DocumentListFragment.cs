@@ -27,9 +27,9 @@ namespace MobileClient.Android.Fragments
 
 		public override View OnCreateViewOverride(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var vewi = base.OnCreateViewOverride(inflater, container, savedInstanceState);
+			var view = base.OnCreateViewOverride(inflater, container, savedInstanceState);
 			RegisterForContextMenu(ListView);
-			return vewi;
+			return view;
 		}
 
 		protected override BaseAdapter GetAdapter(IList<object> items)

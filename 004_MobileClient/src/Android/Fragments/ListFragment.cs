@@ -335,13 +335,13 @@ namespace MobileClient.Android.Fragments
 
 
 			// Only a ListAdapter maps positions to view models; any other adapter ignores clicks.
-			var a = this.listView.Adapter as ListAdapter;
-			if (a == null)
+			var listAdapter = this.listView.Adapter as ListAdapter;
+			if (listAdapter == null)
 			{
 				return;
 			}
 
-			var item = a[e.Position];
+			var item = listAdapter[e.Position];
 
 			if (item is Core.ViewModels.ListItemViewModel)
 			{
@@ -367,7 +367,7 @@ namespace MobileClient.Android.Fragments
 			}
 
 			// Refreshes rows so a change made by the selection shows up.
-			a.NotifyDataSetChanged();
+			listAdapter.NotifyDataSetChanged();
 
 
 		}

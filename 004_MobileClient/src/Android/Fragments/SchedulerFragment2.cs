@@ -41,9 +41,9 @@ namespace MobileClient.Android.Fragments
 			// The controller's view type is reset to Month on each view creation so it matches the
 			// DisplayMode set below before the first ReloadDisplayEvents.
 			Controller.CurrentSchedulerView = SchedulerViewType.Month;
-			var fragment = inflater.Inflate(Resource.Layout.scheduler2, container, false);
-			calendarView = fragment.FindViewById<RadCalendarView>(Resource.Id.calendar);
-			listView = fragment.FindViewById<ListView>(Resource.Id.listEvents);
+			var root = inflater.Inflate(Resource.Layout.scheduler2, container, false);
+			calendarView = root.FindViewById<RadCalendarView>(Resource.Id.calendar);
+			listView = root.FindViewById<ListView>(Resource.Id.listEvents);
 			calendarView.HorizontalScroll = true;
 			calendarView.ShowTitle = false;
 			calendarView.ShowGridLines = false;
@@ -131,7 +131,7 @@ namespace MobileClient.Android.Fragments
 			ReloadDisplayEvents();
 			ReloadSelectedEvents();
 
-			return fragment;
+			return root;
 		}
 
 		void ReloadDisplayEvents()

@@ -26,10 +26,10 @@ namespace MobileClient.Android.Fragments
 			// Loading blocks the UI thread until the controller's data is ready, because the
 			// fields and row are read right away below.
 			Controller.MvvmLoadDataAsync().Wait();
-			var fragment = inflater.Inflate(Resource.Layout.shortcutfragment, container, false);
+			var root = inflater.Inflate(Resource.Layout.shortcutfragment, container, false);
 
 			fieldGuiMapping = new Dictionary<View, Field>();
-			var layout = fragment.FindViewById<LinearLayout>(Resource.Id.layout);
+			var layout = root.FindViewById<LinearLayout>(Resource.Id.layout);
 
 			foreach (Field field in this.Controller.Fields.OrderBy(field => field.Position))
 			{
@@ -59,7 +59,7 @@ namespace MobileClient.Android.Fragments
 				}
 			}
 
-			return fragment;
+			return root;
 		}
 
 		private void listItem_Click(object sender, System.EventArgs e)

@@ -77,11 +77,11 @@ namespace MobileClient.Android.Fragments.Primitives
 			}
 			else
 			{
-				var antiDuplicationView = this.OnCreateViewOverride(inflater, container, savedInstanceState);
+				var view = this.OnCreateViewOverride(inflater, container, savedInstanceState);
 				if (this is TileFragment && (int)Build.VERSION.SdkInt >= 21) // adds a drop-shadow to every TileFragment
-					antiDuplicationView.Elevation = 1f * Activity.Resources.DisplayMetrics.Density;
+					view.Elevation = 1f * Activity.Resources.DisplayMetrics.Density;
 
-				return antiDuplicationView;
+				return view;
 			}
 		}
 
