@@ -26,13 +26,13 @@ namespace MobileClient.Android
 		{
 			// Width is capped at 600 dp converted to pixels; for example at density 2.0 the cap is
 			// 1200 px.
-			int maxWidthInDp = (int)(this.Resources.DisplayMetrics.Density * 600); // 600 dip = full hd landscape width. This is the maximum usefull width for now.
+			int maxWidthInPx = (int)(this.Resources.DisplayMetrics.Density * 600); // 600 dip = full hd landscape width. This is the maximum usefull width for now.
 
-			if (MeasureSpec.GetSize (widthMeasureSpec) > maxWidthInDp)
+			if (MeasureSpec.GetSize (widthMeasureSpec) > maxWidthInPx)
 			{
 				MeasureSpecMode mode = MeasureSpec.GetMode (widthMeasureSpec);
 				// The original spec mode is kept and only the size is reduced.
-				widthMeasureSpec = MeasureSpec.MakeMeasureSpec (maxWidthInDp, mode);
+				widthMeasureSpec = MeasureSpec.MakeMeasureSpec (maxWidthInPx, mode);
 			}
 
 			base.OnMeasure (widthMeasureSpec, heightMeasureSpec);

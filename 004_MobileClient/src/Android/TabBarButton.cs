@@ -83,10 +83,10 @@ namespace MobileClient.Android
 		void Initialize ()
 		{
 			// Inflate
-			var self = LayoutInflater.FromContext (this.Context).Inflate (Resource.Layout.control_tabbarbutton, this, false);
+			var inflated = LayoutInflater.FromContext (this.Context).Inflate (Resource.Layout.control_tabbarbutton, this, false);
 				
-			this.textView = self.FindViewById<TextView> (Resource.Id.controltabbarbutton_textview);
-			this.marker = self.FindViewById<View> (Resource.Id.controltabbarbutton_marker);
+			this.textView = inflated.FindViewById<TextView> (Resource.Id.controltabbarbutton_textview);
+			this.marker = inflated.FindViewById<View> (Resource.Id.controltabbarbutton_marker);
 
 			// Only taps on the text view raise TabSelected, not taps elsewhere in the frame.
 			this.textView.Click += (s, e) => {
@@ -96,7 +96,7 @@ namespace MobileClient.Android
 				}
 			};
 
-			this.AddView (self);
+			this.AddView (inflated);
 		}
 	}
 }

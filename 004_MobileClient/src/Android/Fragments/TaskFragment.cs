@@ -35,7 +35,7 @@ namespace MobileClient.Android.Fragments
 
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
-				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskActivity_PropertyChanged;
+				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskResult_PropertyChanged;
 			}
 
 			Refresh();
@@ -49,7 +49,7 @@ namespace MobileClient.Android.Fragments
 			// Only the current task result is unhooked here.
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
-				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged -= TaskActivity_PropertyChanged;
+				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged -= TaskResult_PropertyChanged;
 			}
 
 			base.OnDestroyView();
@@ -59,11 +59,11 @@ namespace MobileClient.Android.Fragments
 		{
 			if (Controller.TaskResult is INotifyPropertyChanged)
 			{
-				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskActivity_PropertyChanged;
+				((INotifyPropertyChanged)Controller.TaskResult).PropertyChanged += TaskResult_PropertyChanged;
 			}
 		}
 
-		void TaskActivity_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		void TaskResult_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			Refresh();
 		}

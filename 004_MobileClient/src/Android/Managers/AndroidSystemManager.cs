@@ -152,12 +152,12 @@ namespace MobileClient.Android.Managers
 
 			Uri newEvent = CurrentActivity.ContentResolver.Insert(CalendarContract.Events.ContentUri, cVal);
 
-			var epp = CurrentActivity.ContentResolver.Query(newEvent, null, null, null, null);
-			while (epp.MoveToNext())
+			var newEventCursor = CurrentActivity.ContentResolver.Query(newEvent, null, null, null, null);
+			while (newEventCursor.MoveToNext())
 			{
-				for (int x = epp.ColumnCount; x > 0; x--)
+				for (int x = newEventCursor.ColumnCount; x > 0; x--)
 				{
-					calendarSync.OutlookID = epp.GetString(epp.GetColumnIndex("original_id"));
+					calendarSync.OutlookID = newEventCursor.GetString(newEventCursor.GetColumnIndex("original_id"));
 				}
 			}
 

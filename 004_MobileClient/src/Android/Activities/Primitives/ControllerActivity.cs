@@ -85,7 +85,7 @@ namespace MobileClient.Android.Activities.Primitives
             {
                 // Unsubscribed in OnDestroy so the controller does not hold onto the destroyed
                 // activity.
-                Controller.PropertyChanged += MControllerActivity_PropertyChanged;
+                Controller.PropertyChanged += Controller_PropertyChanged;
             }
 
 			RefreshTitle();
@@ -95,7 +95,7 @@ namespace MobileClient.Android.Activities.Primitives
         {
             if (Controller != null)
             {
-                Controller.PropertyChanged -= MControllerActivity_PropertyChanged;
+                Controller.PropertyChanged -= Controller_PropertyChanged;
             }
 
             base.OnDestroy();
@@ -118,7 +118,7 @@ namespace MobileClient.Android.Activities.Primitives
 	        Controller.GoBackCommand.Execute();
 	    }
 
-        private void MControllerActivity_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Controller_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Changes arriving while the activity is finishing are ignored.
             if (IsFinishing)
