@@ -97,7 +97,7 @@ namespace MobileClient.Android.Fragments
             /// <summary>
             /// Must return the fragment for a position; InstantiateItem calls it every time.
             /// </summary>
-            public abstract global::Android.App.Fragment getItem(int paramInt);
+            public abstract global::Android.App.Fragment getItem(int position);
 
             public FragmentPagerAdapter(global::Android.App.FragmentManager fm)
             {
@@ -212,18 +212,18 @@ namespace MobileClient.Android.Fragments
         /// <summary>
         /// Concrete adapter over a caller-owned list; getItem indexes it directly.
         /// </summary>
-        public class fa2 : FragmentPagerAdapter
+        public class FragmentListPagerAdapter : FragmentPagerAdapter
         {
             public List<global::Android.App.Fragment> fragments;
 
-            public fa2(global::Android.App.FragmentManager fm, List<global::Android.App.Fragment> fragments) : base(fm)
+            public FragmentListPagerAdapter(global::Android.App.FragmentManager fm, List<global::Android.App.Fragment> fragments) : base(fm)
             {
                 this.fragments = fragments;
             }
 
-            public override global::Android.App.Fragment getItem(int paramInt)
+            public override global::Android.App.Fragment getItem(int position)
             {
-                return this.fragments[paramInt];
+                return this.fragments[position];
             }
 
             public override int Count
