@@ -193,14 +193,14 @@ namespace MobileClient.Android.Managers
         /// Shows the document for control identifier.
         /// </summary>
         /// <param name="doc">Document.</param>
-        /// <param name="p">Control id.</param>
-        public override void ShowDocumentForControllerId(Document doc, String p)
+        /// <param name="controllerId">Control id.</param>
+        public override void ShowDocumentForControllerId(Document doc, String controllerId)
         {
             ControllerActivity<DetailController> controllerActivity = this.Activity as ControllerActivity<DetailController>;
 
             // Opens the document only if the current activity shows a detail controller whose
-            // ToString equals p; otherwise the call does nothing.
-            if ( controllerActivity != null && controllerActivity.Controller.ToString().Equals(p))
+            // ToString equals controllerId; otherwise the call does nothing.
+            if ( controllerActivity != null && controllerActivity.Controller.ToString().Equals(controllerId))
             {
                 this.ShowDocumentShared(doc);
             }
@@ -266,7 +266,7 @@ namespace MobileClient.Android.Managers
             throw new NotSupportedException();
         }
 
-		public override void ShowDocumentForControllerId(Document doc, string p, ViewController viewcontroller)
+		public override void ShowDocumentForControllerId(Document doc, string controllerId, ViewController viewcontroller)
 		{
 			throw new NotSupportedException();
 		}

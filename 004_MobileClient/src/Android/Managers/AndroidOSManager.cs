@@ -223,14 +223,14 @@ namespace MobileClient.Android.Managers
 			}
 		}
 
-		public override string CombinePath(string path, params string[] s)
+		public override string CombinePath(string path, params string[] segments)
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
 
 			// Segments are applied left to right; a rooted segment discards everything combined
 			// before it, as Path.Combine does.
-			var queue = new Queue<string>(s);
+			var queue = new Queue<string>(segments);
 			while (queue.Count > 0)
 				path = Path.Combine(path, queue.Dequeue());
 			return path;
