@@ -52,7 +52,7 @@ namespace MobileClient.Android.Adapters
 		{
 			if (convertView == null)
 			{
-				convertView = (View)inflater.Inflate(Resource.Layout.ListView_Login, null);
+				convertView = inflater.Inflate(Resource.Layout.ListView_Login, null);
 			}
 
 			var title = convertView.FindViewById<TextView>(Resource.Id.logintitle);

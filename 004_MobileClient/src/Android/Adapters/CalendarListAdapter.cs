@@ -42,7 +42,7 @@ namespace MobileClient.Android.Adapters
 				TextView date_tv = convertView.FindViewById<TextView>(Resource.Id.date_textview);
 
 				if (this.Controller.RowBackgroundColor != null)
-					convertView.SetBackgroundColor((global::Android.Graphics.Color)(object)this.Controller.RowBackgroundColor);
+					convertView.SetBackgroundColor((global::Android.Graphics.Color)this.Controller.RowBackgroundColor);
 
 				title_tv.Text = calendarItem.Title;
 				subtitle_tv.Text = calendarItem.Subtitle;

@@ -90,15 +90,15 @@ namespace MobileClient.Android.Fragments
 
 					// Row and Column are 1-based: column 3 at 270 px per column starts at a left
 					// margin of 540 px.
-					var l = (int)((field.Column - 1) * columnWidth);
-					var t = (int)((field.Row - 1) * rowHeight);
+					var left = (field.Column - 1) * columnWidth;
+					var top = (field.Row - 1) * rowHeight;
 					// Width and Height count cells, so a width of 2 at 270 px per column is 540 px
 					// wide.
-					var w = (int)(field.Width * columnWidth);
-					var h = (int)(field.Height * rowHeight);
+					var width = field.Width * columnWidth;
+					var height = field.Height * rowHeight;
 
-					RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(w, h);
-					layoutParams.SetMargins(l, t, 0, 0);
+					RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(width, height);
+					layoutParams.SetMargins(left, top, 0, 0);
 
 					relativeLayout.AddView(view, layoutParams);
 

@@ -83,7 +83,7 @@ namespace MobileClient.Android.Activities.Editors
             if (timePicker != null)
             {
                 // Seconds are always dropped.
-                time = time.Add(new TimeSpan(((Number)timePicker.CurrentHour).IntValue(), ((Number)timePicker.CurrentMinute).IntValue(), 0));
+                time = time.Add(new TimeSpan(timePicker.CurrentHour.IntValue(), timePicker.CurrentMinute.IntValue(), 0));
             }
 
             return time;
