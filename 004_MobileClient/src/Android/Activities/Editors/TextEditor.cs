@@ -48,7 +48,7 @@ namespace MobileClient.Android.Activities.Editors
 
                 default:
                     result.SetSingleLine(false);
-                    result.SetWidth(-2); // ViewGroup.LayoutParams.WrapContent == -2 
+                    result.SetWidth(global::Android.Views.ViewGroup.LayoutParams.WrapContent);
                     result.SetHorizontallyScrolling(false);
                     break;
             }

@@ -130,7 +130,7 @@ namespace MobileClient.Android.Activities.Primitives
             base.OnCreate(bundle);
 
             // API 21 and later need this flag for the window to draw the system bar backgrounds.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
             }

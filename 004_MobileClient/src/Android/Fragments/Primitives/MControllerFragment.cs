@@ -78,7 +78,7 @@ namespace MobileClient.Android.Fragments.Primitives
 			else
 			{
 				var view = this.OnCreateViewOverride(inflater, container, savedInstanceState);
-				if (this is TileFragment && (int)Build.VERSION.SdkInt >= 21) // adds a drop-shadow to every TileFragment
+				if (this is TileFragment && Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop) // adds a drop-shadow to every TileFragment
 					view.Elevation = 1f * Activity.Resources.DisplayMetrics.Density;
 
 				return view;
