@@ -351,8 +351,6 @@ namespace MobileClient.Android.Fragments
 				rowHeader = View.FindViewById<TextView>(Resource.Id.detailHeaderTextView);
 				rowHeader.Text = field.Caption?.ToUpper();
 
-				var actionField = field as IActionField;
-
 				View.Click += (s, e) =>
 				{
 					controller.FieldSelectedCommand.ExecuteIfPossible(field);
@@ -416,7 +414,6 @@ namespace MobileClient.Android.Fragments
 				arrowImageView.SetImageDrawable(new IconDrawable2(context, "\uE766") { Color = new global::Android.Graphics.Color(109, 109, 109) });
 				childCountTextView.Text = field.SubViewCaption;
 
-				var subviewField = field;
 				View.Click += (s, e) =>
 				{
 					controller.FieldSelectedCommand.ExecuteIfPossible(field);
@@ -451,7 +448,6 @@ namespace MobileClient.Android.Fragments
 				{
 					var btnRow = LayoutInflater.Inflate(Resource.Layout.DetailButton, innerLayout1, false);
 					var button = btnRow.FindViewById<Button>(Resource.Id.androidFontButton);
-					var actionField = field as IActionField;
 					button.Click += (s, e) =>
 					{
 						controller.FieldSelectedCommand.ExecuteIfPossible(field);
