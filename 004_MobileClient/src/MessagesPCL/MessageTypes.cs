@@ -8,9 +8,5 @@ namespace MessagesPCL
     {
         public const int TextMessage = 100;
         public const int ImagMessageBase64Encoded = 101;
-
-        // A file-level text comment and a file-level image.
-        public const int OPTION_A = TextMessage;
-        public const int OPTION_D = ImagMessageBase64Encoded;
     }
 }

@@ -14,7 +14,7 @@ namespace PAClientShared
         public static List<int> ChatStreamRelatedMessageTypes => new List<int> { MessageTypes.TextMessage, MessageTypes.ImagMessageBase64Encoded };
 
         /// <summary>The types a file's comments show.</summary>
-        public static List<int> DocCommentMessageTypes => new List<int> { MessageTypes.OPTION_A, MessageTypes.OPTION_D };
+        public static List<int> DocCommentMessageTypes => new List<int> { MessageTypes.TextMessage, MessageTypes.ImagMessageBase64Encoded };
 
         public string MsgID { get; set; }
         public string TopicID { get; set; }

@@ -312,7 +312,7 @@ namespace MobileClient.Views
                             // length is recorded.
                             string sendingString = Logging.IsDebug() ? markupText : string.Empty;
                             log.InfoFormat("{0}about to SendMarkupTextMessage  len:{1} ===> {2}", EH.MethodName(), markupText.Length, sendingString);
-                            var result = UserInterfaceShared.SendMarkupTextMessage( MessageTypes.OPTION_A,UserInterfaceShared.GetMsgSubType(ChatHostType.FILE_LEVEL), 
+                            var result = UserInterfaceShared.SendMarkupTextMessage( MessageTypes.TextMessage,UserInterfaceShared.GetMsgSubType(ChatHostType.FILE_LEVEL), 
                                App.CurrentHost, markupText, App.TopicID, 
                                 m_fmapId, m_fmapId, string.Empty);
                         }
@@ -465,7 +465,7 @@ namespace MobileClient.Views
 				var path = string.Empty;
 				// Only image entries open a viewer; for these the markup text holds the file map
 				// id used to find the stored file.
-				if (entry != null && entry.MessageType == MessageTypes.OPTION_D)		// image
+				if (entry != null && entry.MessageType == MessageTypes.ImagMessageBase64Encoded)		// image
 				{
 					// get from from GlobalFileRecord cache which is keyed on file master file id
                     var file = App.CurrentHost.FileMapManager.GetCopyOfGlobalFileRecordFromFMAP(entry.MarkupText);
