@@ -144,7 +144,7 @@ namespace MobileClient
                     // With no known circles after loading, no host will be selected, so the user
                     // is sent to join or create one. Otherwise the Loading page stays until a host
                     // is found.
-                    if (PrivAppConfig.Settings.ClientCircleInfo_z4.Count == 0)
+                    if (PrivAppConfig.Settings.ClientCircleInfos.Count == 0)
                     {
                         Device.BeginInvokeOnMainThread(() =>
                             {

@@ -210,7 +210,7 @@ namespace Circles.Tests
         public static string Revoke(string deviceID) => Outcome(Host.RevokeDevice(deviceID));
         public static string Rename(string name) => Outcome(Host.UpdateCircleSettings(name, ""));
         public static string CreateTopic(string name) => Outcome(Host.CreateTopic(name));
-        public static string Kept() => $"hosts {ClientShared.Instance.FendaDors.Count}, infos {PrivAppConfig.Settings.ClientCircleInfo_z4.Count}";
+        public static string Kept() => $"hosts {ClientShared.Instance.FendaDors.Count}, infos {PrivAppConfig.Settings.ClientCircleInfos.Count}";
         /// <summary>How many times the device's circles raised SettingsUpdated, once they did or after 5 s.</summary>
         public static string SettingsUpdates()
         {

@@ -30,7 +30,7 @@ namespace Circles.Tests
         {
             FendaDorConfig.LoadSettings();
             var saved = FendaDorConfig.Settings;
-            saved.ClientCircleInfo_z4.Add(new ClientCircleInfo { AppID = "c1", CustomerID = "CUST1" });
+            saved.ClientCircleInfos.Add(new ClientCircleInfo { AppID = "c1", CustomerID = "CUST1" });
             saved.LastSelectedCircle = "c1";
             saved.LastSelectedTopic["c1"] = "t2";
             saved.CodesAndTokens.Add(new StringPair { String1 = "CUST1", String2 = "TOKEN1" });

@@ -40,7 +40,7 @@ namespace PAClientShared
         /// <summary>The device's entry for the circle, or null when it has none.</summary>
         public static ClientCircleInfo GetCircleConfigFromAppID(string appID)
         {
-            return Settings.ClientCircleInfo_z4.FirstOrDefault(c => c.AppID.EqualsInsensitiveTrim(appID));
+            return Settings.ClientCircleInfos.FirstOrDefault(c => c.AppID.EqualsInsensitiveTrim(appID));
         }
     }
 
@@ -53,7 +53,8 @@ namespace PAClientShared
         public const string MOD_SETTINGS_MUTEX = "MOD_SETTINGS_MUTEX";
 
         /// <summary>The device's circles.</summary>
-        public List<ClientCircleInfo> ClientCircleInfo_z4 { get; set; } = new List<ClientCircleInfo>();
+        [JsonProperty("ClientCircleInfo_z4")]
+        public List<ClientCircleInfo> ClientCircleInfos { get; set; } = new List<ClientCircleInfo>();
         public string LastSelectedCircle { get; set; } = string.Empty;
         /// <summary>AppID to the topic last shown in that circle.</summary>
         public Dictionary<string, string> LastSelectedTopic { get; set; } = new Dictionary<string, string>();

@@ -250,7 +250,7 @@ namespace PAClientShared
             {
                 if (PrivAppConfig.GetCircleConfigFromAppID(host.AppID) == null)
                 {
-                    settings.ClientCircleInfo_z4.Add(new ClientCircleInfo { AppID = host.AppID, CustomerID = customerID });
+                    settings.ClientCircleInfos.Add(new ClientCircleInfo { AppID = host.AppID, CustomerID = customerID });
                 }
                 if (token != null && !settings.CodesAndTokens.Any(c => c.String1 == customerID))
                 {

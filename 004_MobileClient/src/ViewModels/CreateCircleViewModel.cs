@@ -38,7 +38,7 @@ namespace MobileClient.ViewModels
         /// True only when exactly one circle info entry is stored. Zero entries, or two or more,
         /// count as not registered.
         /// </summary>
-        bool HasCustomerRegistered { get { if (PrivAppConfig.Settings.ClientCircleInfo_z4.Count == 1) return true; else return false; } }
+        bool HasCustomerRegistered { get { if (PrivAppConfig.Settings.ClientCircleInfos.Count == 1) return true; else return false; } }
         /// <summary>
         /// Clears the panel flags so that the caller can show exactly one panel. Every navigation
         /// handler calls this before setting its own flag.
@@ -426,9 +426,9 @@ namespace MobileClient.ViewModels
             }
             // Same single-entry rule as HasCustomerRegistered, so a registered customer gets their
             // code prefilled.
-            if (PrivAppConfig.Settings.ClientCircleInfo_z4.Count == 1)
+            if (PrivAppConfig.Settings.ClientCircleInfos.Count == 1)
             {
-                CustomerCode = PrivAppConfig.Settings.ClientCircleInfo_z4[0].CustomerID;
+                CustomerCode = PrivAppConfig.Settings.ClientCircleInfos[0].CustomerID;
             }
         }
 

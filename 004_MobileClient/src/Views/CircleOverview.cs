@@ -86,7 +86,7 @@ namespace MobileClient.Views
 		{
 			// Setting Cancel stops the header bar's back action, but only while the circle list is
 			// empty, so a user cannot leave without joining or creating a circle.
-			if (PAClientShared.PrivAppConfig.Settings.ClientCircleInfo_z4.Count == 0)
+			if (PAClientShared.PrivAppConfig.Settings.ClientCircleInfos.Count == 0)
 			{
 				args.Cancel = true;
 				ShowCancelBackExplanation();
@@ -102,7 +102,7 @@ namespace MobileClient.Views
 			bool handled = false;
 			// Returning true tells Xamarin.Forms the hardware back press is handled, so the page
 			// stays open; false lets the default back navigation go ahead.
-			if (PAClientShared.PrivAppConfig.Settings.ClientCircleInfo_z4.Count == 0)
+			if (PAClientShared.PrivAppConfig.Settings.ClientCircleInfos.Count == 0)
 			{
 				handled = true;
 				ShowCancelBackExplanation();
