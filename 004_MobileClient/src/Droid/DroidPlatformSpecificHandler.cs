@@ -168,8 +168,8 @@ namespace MobileClient.Droid
             // The copy is made readable so the viewer app can open it.
             javaFileObj.SetReadable(true);
 
-            var hackFileName = System.IO.Path.GetExtension(filePath);
-            var mimeType = UsefulFunctions.GetMimeType(hackFileName);
+            var fileExtension = System.IO.Path.GetExtension(filePath);
+            var mimeType = UsefulFunctions.GetMimeType(fileExtension);
 
             var intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
             // Lets the receiving app read the content URI without holding storage permission

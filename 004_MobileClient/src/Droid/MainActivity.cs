@@ -127,10 +127,9 @@ namespace MobileClient.Droid
 
                         var context = this.ApplicationContext;
                         var info = context.PackageManager.GetPackageInfo(context.PackageName, 0);
-                        var v = info.VersionCode;
 
                         // The package VersionCode is what GetBuildNumber reports.
-                        dps.BuildNo = v;
+                        dps.BuildNo = info.VersionCode;
                     });
                 }
 
