@@ -207,9 +207,9 @@ namespace MobileClient.ViewModels
                     }
                 }
 
-                ctList.Sort((TopicMember cm1, TopicMember cm2) =>
+                ctList.Sort((TopicMember tm1, TopicMember tm2) =>
                 {
-                    return cm1.Name.CompareTo(cm2.Name);
+                    return tm1.Name.CompareTo(tm2.Name);
                 }
                 );
 

@@ -104,9 +104,9 @@ namespace MobileClient.ViewModels
                     }
 
 
-                    this.Circles.Sort((CircleItem cm1, CircleItem cm2) =>
+                    this.Circles.Sort((CircleItem ci1, CircleItem ci2) =>
                     {
-                        return cm1.CircleName.CompareTo(cm2.CircleName);
+                        return ci1.CircleName.CompareTo(ci2.CircleName);
                     }
                     );
 
@@ -146,9 +146,9 @@ namespace MobileClient.ViewModels
                 lci.Add(ci);
 
 
-                lci.Sort((CircleItem cm1, CircleItem cm2) =>
+                lci.Sort((CircleItem ci1, CircleItem ci2) =>
                 {
-                    return cm1.CircleName.CompareTo(cm2.CircleName);
+                    return ci1.CircleName.CompareTo(ci2.CircleName);
                 }
                 );
 
@@ -194,9 +194,9 @@ namespace MobileClient.ViewModels
                 }
 
                 //Resort circles...
-                this.Circles.Sort((CircleItem cm1, CircleItem cm2) =>
+                this.Circles.Sort((CircleItem ci1, CircleItem ci2) =>
                 {
-                    return cm1.CircleName.CompareTo(cm2.CircleName);
+                    return ci1.CircleName.CompareTo(ci2.CircleName);
                 }
                 );
 

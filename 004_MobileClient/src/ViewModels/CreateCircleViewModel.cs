@@ -634,7 +634,7 @@ namespace MobileClient.ViewModels
         {
             if (CreateInProgress == true)
                 return;
-            var x = Task.Factory.StartNew(() =>
+            var createTask = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -658,7 +658,7 @@ namespace MobileClient.ViewModels
             });
             // Runs after the task whether creation succeeded, failed or threw. It clears the busy
             // flag; CircleCreated went out from the task on success only.
-            x.ContinueWith((x1) =>
+            createTask.ContinueWith((task) =>
             {
                 CreateInProgress = false;
             });
@@ -672,7 +672,7 @@ namespace MobileClient.ViewModels
         {
             CreateInProgress = true;
 
-            var x = Task.Factory.StartNew(() =>
+            var createTask = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -701,7 +701,7 @@ namespace MobileClient.ViewModels
                 }
             });
             // Runs after success, failure or exception alike, clearing the busy flag.
-            x.ContinueWith((x1) =>
+            createTask.ContinueWith((task) =>
             {
                 CreateInProgress = false;
             });

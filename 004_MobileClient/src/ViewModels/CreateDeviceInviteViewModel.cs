@@ -236,10 +236,10 @@ namespace MobileClient.ViewModels
                     EH.StdLogException(log, ex);
                 }
             }
-            Task x;
+            Task sendTask;
             // Pre-set so the continuation posts a non-null result even when SendInvite throws.
             dtoResult result = new dtoResult();
-            x = Task.Factory.StartNew(() =>
+            sendTask = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -254,7 +254,7 @@ namespace MobileClient.ViewModels
             });
             // Runs after success or failure. It clears the inputs, turns the spinner off and posts
             // the result, which the view uses to close the dialog.
-            x.ContinueWith((Task x1) =>
+            sendTask.ContinueWith((Task task) =>
             {
                 ClearFields();
                 SendInProgress = false;

@@ -419,7 +419,6 @@ namespace MobileClient.Views
                // The menu comes from the control's callback, which the constructor wires to
                // GetMenuCommandsForMessage.
                var commands = this._chatControl.MenuCommandCallback(e.MsgID);
-               var prams = new Dictionary<string, Action>();
 
                var chatLvContextMenu = new ChatLvContextMenu(commands);
                await Navigation.PushPopupAsync(chatLvContextMenu, true);
@@ -516,8 +515,8 @@ namespace MobileClient.Views
 
         async void OnMenu(object sender, EventArgs args)
         {
-            var zz = new threedotMenuPopup();
-            await Navigation.PushPopupAsync(zz, true);
+            var popup = new threedotMenuPopup();
+            await Navigation.PushPopupAsync(popup, true);
         }
         public async void OnSearch(object sender, EventArgs args)
         {

@@ -50,7 +50,6 @@ namespace MobileClient.Views
 
         private void OnDlbTap(object sender, EventArgs e)
         {
-            var t = 0;
         }
 
         private void OnComments(object sender, EventArgs e)

@@ -25,11 +25,11 @@ namespace MobileClient.Views
         private void OnStatusChange(VVMessages obj)
         {
 
-            var percent = (StartupEvents)obj.Int1;
+            var startupEvent = (StartupEvents)obj.Int1;
 
             // An event value outside the handled cases leaves the label blank.
             string status = "";
-            switch (percent)
+            switch (startupEvent)
             {
                 case StartupEvents.Started:
                     status = "Starting up search engine";

@@ -126,7 +126,7 @@ namespace MobileClient.Views
             log.InfoFormat("{0}-{1} #2042", GetType().Name, new StackFrame().GetMethod().Name);
             base.OnAppearing();
 
-            var doInUiThreadLambdaNeededForNameScope = Task.Factory.StartNew(() =>
+            var loadTask = Task.Factory.StartNew(() =>
             {
                 // Waits one throttle interval before the first load, and it runs on a background
                 // task so the page can appear first. LoadMessages posts its own work to the main
@@ -291,11 +291,11 @@ namespace MobileClient.Views
                         {
                             // The message text goes into the log only in debug builds; otherwise
                             // only its length is logged.
-                            String m_copyMarkupText = Logging.IsDebug() ? markupText : string.Empty;
+                            String loggedMarkupText = Logging.IsDebug() ? markupText : string.Empty;
                             log.InfoFormat("{0}about to SendMarkupTextMessage  len:{1} ===> {2}",
                                     EH.MethodName("OnChatMessageEntered"),
                                     markupText.Length,
-                                    m_copyMarkupText);
+                                    loggedMarkupText);
 
                             // The send result is not used here. The new message reaches the list
                             // through a MessagesChangedEvt notice and the throttled reload.

@@ -88,7 +88,7 @@ namespace MobileClient.Views
                     return;
                 }
 
-                MediaFile m_mediaFile = null;
+                MediaFile mediaFile = null;
 
                 // Cancel or dismissing the sheet matches no case and leaves the file null, so
                 // nothing changes.
@@ -96,19 +96,19 @@ namespace MobileClient.Views
                 switch (reply)
                 {
                     case "Pick photo":
-                        m_mediaFile = await CrossMedia.Current.PickPhotoAsync();
+                        mediaFile = await CrossMedia.Current.PickPhotoAsync();
                         break;
                     case "Take photo":
-                        m_mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Directory = "Sample", Name = "test.jpg" });
+                        mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Directory = "Sample", Name = "test.jpg" });
                         break;
                 }
 
-                if (m_mediaFile != null)
+                if (mediaFile != null)
                 {
                     // The thumbnail is read before disposing the media file, which would otherwise
                     // leave its stream open.
-                    m_model.SetThumbnail(m_mediaFile.GetStream());
-                    m_mediaFile.Dispose(); // There is a leak if this is not Disposed of...
+                    m_model.SetThumbnail(mediaFile.GetStream());
+                    mediaFile.Dispose(); // There is a leak if this is not Disposed of...
                 }
             }
             catch (Exception e) { EH.StdLogException(log, e); }

@@ -188,31 +188,31 @@ namespace MobileClient.Views
                     return;
                 }
 
-                var t = new BottomBarPage();
-                t.CurrentPageChanged += BottomBarPage_CurrentPageChanged;
-                t.FixedMode = true;
+                var bottomBar = new BottomBarPage();
+                bottomBar.CurrentPageChanged += BottomBarPage_CurrentPageChanged;
+                bottomBar.FixedMode = true;
 
-                var imgIcon = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile(string.Format("ic_chat_black_24dp"));
-                var chatMessagesUC = new MessagesPageUC { Title = "Messages", Icon = imgIcon };
-                t.Children.Add(chatMessagesUC);
+                var chatIcon = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile("ic_chat_black_24dp");
+                var chatMessagesUC = new MessagesPageUC { Title = "Messages", Icon = chatIcon };
+                bottomBar.Children.Add(chatMessagesUC);
 
-                var imgIcon2 = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile(string.Format("ic_insert_drive_file_black_24dp"));
-                var filesPage = new FilesPage { Title = "Files", Icon = imgIcon2 };
+                var filesIcon = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile("ic_insert_drive_file_black_24dp");
+                var filesPage = new FilesPage { Title = "Files", Icon = filesIcon };
 
-                t.Children.Add(filesPage);
+                bottomBar.Children.Add(filesPage);
 
-                var imgIcon5 = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile(string.Format("ic_people_black_24dp"));
-                var membersPage = new TopicMembersPage { Title = "Members", Icon = imgIcon5 };
-                t.Children.Add(membersPage);
+                var membersIcon = (Xamarin.Forms.FileImageSource)Xamarin.Forms.ImageSource.FromFile("ic_people_black_24dp");
+                var membersPage = new TopicMembersPage { Title = "Members", Icon = membersIcon };
+                bottomBar.Children.Add(membersPage);
 
                 // Cleared before SelectedIndex is set, so the handler runs for it, though it only
                 // re-stores the same tab.
                 isTabsInitializing = false;
                 // The cast relies on MobileClientTabConstants values matching the child order:
                 // Chat 0, Files 1, Members 2.
-                t.SelectedIndex = (int)this.selectedTab;
+                bottomBar.SelectedIndex = (int)this.selectedTab;
 
-                var topic2 = App.CurrentHost.GetMergedTopicByID(App.TopicID);
+                var topic = App.CurrentHost.GetMergedTopicByID(App.TopicID);
                 // The topic is saved before Detail is replaced, so a later call with the same
                 // topic skips rebuilding.
                 FendaDorConfig.Settings.LastSelectedTopic[App.CurrentHost.AppID] = App.TopicID;
@@ -220,11 +220,11 @@ namespace MobileClient.Views
 
                 FendaDorConfig.Settings.Save();
 
-                t.Title = topic2.PrivateSettings.Name;
+                bottomBar.Title = topic.PrivateSettings.Name;
 
                 // A new NavigationPage is created because the existing Detail's root page cannot
                 // be swapped.
-                Detail = new NavigationPage(t);
+                Detail = new NavigationPage(bottomBar);
 
                 // Closes the side menu after a topic is chosen.
                 IsPresented = false;

@@ -38,8 +38,8 @@ namespace MobileClient.Views
             {
                 // A null selection throws InvalidCastException? No: a null cast gives null, and
                 // the call then throws NullReferenceException, which is logged.
-                var t = (PaMobileQueryResult)e.SelectedItem;
-                t.NagivateToMessage();
+                var result = (PaMobileQueryResult)e.SelectedItem;
+                result.NagivateToMessage();
                 Navigation.PopModalAsync();
             }
             catch (Exception ex)

@@ -88,8 +88,8 @@ namespace MobileClient.Views
         //
         async void OnMenu(object sender, EventArgs args)
         {
-            var p = new threedotMenuPopup();
-            await this.Navigation.PushPopupAsync(p);
+            var popup = new threedotMenuPopup();
+            await this.Navigation.PushPopupAsync(popup);
         }
 
         //
