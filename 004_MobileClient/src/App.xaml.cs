@@ -207,7 +207,7 @@ namespace MobileClient
                 {
 
                     NewPrivAppFoundEventArgs ea = e as NewPrivAppFoundEventArgs;
-                    PrivAppHost host = ea.Host as PrivAppHost;
+                    PrivAppHost host = ea.Host;
 
                     // Every host found is subscribed, selected or not, so sync and settings events
                     // of all circles reach the screens.
@@ -235,7 +235,7 @@ namespace MobileClient
                             || PrivAppConfig.Settings.LastSelectedCircle.IsNullEmpty()
                             || clientCircle == null)
                         {
-                            App.CurrentHost = ea.Host as PrivAppHost;
+                            App.CurrentHost = ea.Host;
                             var root = new RootCircleMD();
                             root.CircleSelected();
                             Device.BeginInvokeOnMainThread(() =>

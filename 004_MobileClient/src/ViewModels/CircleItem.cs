@@ -136,9 +136,8 @@ namespace MobileClient.ViewModels
                         return 100.0;
                     else
                     {
-                        var result = (double)Host.FileMapManager.SyncInfo.PeerBytesDownloaded /
-                                     (double)Host.FileMapManager.SyncInfo.PeerBytesTotal;
-                        return result;
+                        return (double)Host.FileMapManager.SyncInfo.PeerBytesDownloaded /
+                               (double)Host.FileMapManager.SyncInfo.PeerBytesTotal;
                     }
                 }
                 catch (Exception ex)

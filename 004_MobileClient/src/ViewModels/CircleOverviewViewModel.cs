@@ -48,15 +48,13 @@ namespace MobileClient.ViewModels
 
         public int GetUnreadCountForCircleID(string circleID)
         {
-            string cid = circleID;
-
             int result = 0;
 
             try
             {
-                if (ClientShared.Instance.FendaDors.ContainsKey(cid))
+                if (ClientShared.Instance.FendaDors.ContainsKey(circleID))
                 {
-                    FendaDorHost papp = ClientShared.Instance.FendaDors[cid];
+                    FendaDorHost papp = ClientShared.Instance.FendaDors[circleID];
 
                     result = papp.GetUnreadCountForCircle();
                 }
@@ -64,7 +62,7 @@ namespace MobileClient.ViewModels
             }
             catch (Exception ex)
             {
-                EH.StdLogException(log, ex, ReflectionHelper.PrintNameVal<String>(() => cid));
+                EH.StdLogException(log, ex, ReflectionHelper.PrintNameVal<String>(() => circleID));
             }
 
             return result;

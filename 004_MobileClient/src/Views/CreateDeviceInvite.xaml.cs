@@ -22,7 +22,7 @@ namespace MobileClient.Views
             InitializeComponent();
             // The view model comes from the XAML, so it exists only after InitializeComponent.
             m_model = (CreateDeviceInviteViewModel)BindingContext;
-            ((CreateDeviceInviteViewModel)BindingContext).AppID = appId;
+            m_model.AppID = appId;
         }
 
         protected override void OnAppearing()

@@ -31,7 +31,7 @@ namespace MobileClient.Views
 			// save his typed viewmodel
 			m_model = (ViewModels.CreateInviteViewModel)this.BindingContext;
 			//our model needs the app id
-			((ViewModels.CreateInviteViewModel)this.BindingContext).AppID = m_appID;
+			m_model.AppID = m_appID;
 		}
 
 		private static PAClientShared.IPALog log

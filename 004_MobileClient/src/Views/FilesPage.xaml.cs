@@ -124,7 +124,7 @@ namespace MobileClient.Views
                     // FileSize / 1000 is integer division before scaling, so e.g. 25,000,000 bytes
                     // gives 25000 * 0.001 = 25 parts, and anything under 10,000,000 bytes ends
                     // below 10.
-                    totalParts = (double)(fr.FileSize / 1000 * 0.001);
+                    totalParts = fr.FileSize / 1000 * 0.001;
 
                     // Keeps at least 10 quarter-second passes in the range so the bar does not
                     // fill too fast on small files.

@@ -43,8 +43,7 @@ namespace MobileClient.Views
 
         private void FeedbackType_CheckedChanged(object sender, int e)
         {
-            var v = (GiveFeedbackViewModel)BindingContext;
-            v.SelectedTicketType = e;
+            m_model.SelectedTicketType = e;
             // Focus goes back to the comment box after each feedback type change.
             Comment.Focus();
         }
@@ -77,11 +76,9 @@ namespace MobileClient.Views
 
         public void OnBeforeSendFeedback(object sender, EventArgs args)
         {
-            var v = (GiveFeedbackViewModel)BindingContext;
-
             // Nothing is shown when the ticket cannot be sent; the popup stays up until
             // OnSendFeedbackComplete removes it.
-            if (!v.CanSendTicket(false))
+            if (!m_model.CanSendTicket(false))
             {
                 return;
             }

@@ -155,8 +155,6 @@ namespace MobileClient.Views
         {
             try
             {
-                string SelectedHexColor = "#0072bf";
-
                 bool createTabs = false;
                 // Blocks CurrentPageChanged while tabs are added, so adding the first child does
                 // not overwrite the remembered tab.
