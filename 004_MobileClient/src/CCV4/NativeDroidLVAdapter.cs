@@ -17,6 +17,7 @@ using Android.Content.PM;
 using Android.Webkit;
 using SystemScheduler = System.Threading.Tasks.TaskScheduler;
 using PAClientShared;
+using MessagesPCL;
 using MobileClient.Controls.CCV4;
 using Java.IO;
 using MobileClient;
@@ -101,14 +102,14 @@ namespace MobileClient.CCV4
                 EntryTypeEnum type = _items[position].ClientEntryType;
                 if (_items[position].ClientEntryType == EntryTypeEnum.Basic)
                 {
-                    if (msgType == 100)
+                    if (msgType == MessageTypes.TextMessage)
                     {
                         if (StringExtension.IsNullEmpty(_items[position].avatarPath))
                             rc = (int)LayoutTypeEnum.MarkupOnlyLayout;
                         else
                             rc = (int)LayoutTypeEnum.MarkupLayout;
                     }
-                    else if (msgType == 101)
+                    else if (msgType == MessageTypes.ImagMessageBase64Encoded)
                         rc = (int)LayoutTypeEnum.ImageLayout;
                     else
                     {

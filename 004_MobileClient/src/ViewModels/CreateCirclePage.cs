@@ -2,7 +2,7 @@ namespace MobileClient.ViewModels
 {
     /// <summary>
     /// The panels of the create-circle wizard, sent as Int1 of CircleWizardPageAppearing;
-    /// CreateCircle.OnAppearing sends 5, the circle type panel.
+    /// CreateCircle.OnAppearing sends CircleType, the first panel.
     /// </summary>
     public enum CreateCirclePage
     {

@@ -63,7 +63,7 @@ namespace MobileClient.ViewModels
         void OnNewRegistration_NextPageCmd(object obj)
         {
             HideAll();
-            if (_selectedIsNewCustomerIndex == 0) // existing customer, is trial circle page
+            if (_selectedIsNewCustomerIndex == HASACCOUNT) // existing customer, is trial circle page
             {
                 IsPremiumCircleNameDescriptionPanelVisible = true;
                 SendMessage(CreateCirclePage.PremiumCircleNameDescriptionPanel);
@@ -331,7 +331,7 @@ namespace MobileClient.ViewModels
         {
             get
             {
-                if (_selectedIsNewCustomerIndex == 0)
+                if (_selectedIsNewCustomerIndex == HASACCOUNT)
                     return true;
                 return false;
             }
@@ -341,7 +341,7 @@ namespace MobileClient.ViewModels
         {
             get
             {
-                if (_selectedIsNewCustomerIndex == 1)
+                if (_selectedIsNewCustomerIndex == NOACCOUNT)
                     return true;
                 return false;
             }

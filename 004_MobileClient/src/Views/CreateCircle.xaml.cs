@@ -39,11 +39,11 @@ namespace MobileClient.Views
             MessagingCenter.Subscribe<VVMessages>(this, VVMEvents.FieldValidationError.ToString(), FieldValidationError);
 
             CreateCircleViewModel vm = (CreateCircleViewModel)BindingContext;
-            // Int1 is cast to CreateCirclePage, so 5 must match the member the first panel uses; a
-            // value with no case leaves the header with PREVIOUS/NEXT and no commands set.
+            // Int1 is cast back to CreateCirclePage; a value with no case leaves the header with
+            // PREVIOUS/NEXT and no commands set.
             this.OnCircleWizardPageAppearing(new VVMessages()
             {
-                Int1 = 5,
+                Int1 = (int)CreateCirclePage.CircleType,
             });
         }
 
@@ -107,7 +107,7 @@ namespace MobileClient.Views
             var radio = sender as CustomRadioButton;
             // Index 0 of the type group is the trial option; any other index is treated as
             // premium.
-            if (e == 0)
+            if (e == CreateCircleViewModel.TRIALCIRCLE)
                 this.CircleNameTrial.Focus();
             else
                 this.CircleNamePremium.Focus();
