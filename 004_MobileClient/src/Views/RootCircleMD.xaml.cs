@@ -18,8 +18,7 @@ namespace MobileClient.Views
     public partial class RootCircleMD : MasterDetailPage
     {
         /// <summary>
-        /// Set once tabs are built is not shown anywhere; this field is never read or written after
-        /// construction.
+        /// Never read or written after construction.
         /// </summary>
         bool initialized = false;
         MobileClientTabConstants selectedTab = MobileClientTabConstants.Chat;

@@ -36,8 +36,8 @@ namespace MobileClient.Views
         {
             try
             {
-                // A null selection throws InvalidCastException? No: a null cast gives null, and
-                // the call then throws NullReferenceException, which is logged.
+                // A null selection casts to null, and the call then throws NullReferenceException,
+                // which is logged.
                 var result = (PaMobileQueryResult)e.SelectedItem;
                 result.NagivateToMessage();
                 Navigation.PopModalAsync();
