@@ -77,9 +77,9 @@ namespace MobileClient.Core
 				Directory.Delete(path, true);
 		}
 
-		public virtual string CombinePath(string path, params string[] paths)
+		public virtual string CombinePath(string path, params string[] segments)
 		{
-			return paths.Aggregate(path, Path.Combine);
+			return segments.Aggregate(path, Path.Combine);
 		}
 
 		public virtual void ConsoleWriteLine(string value)

@@ -266,7 +266,7 @@ namespace MobileClient.Android.Managers
             throw new NotSupportedException();
         }
 
-		public override void ShowDocumentForControllerId(Document doc, string controllerId, ViewController viewcontroller)
+		public override void ShowDocumentForControllerId(Document doc, string controllerId, ViewController viewController)
 		{
 			throw new NotSupportedException();
 		}
