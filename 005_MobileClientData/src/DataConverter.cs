@@ -409,7 +409,7 @@ namespace MobileClient.Data
             {
                 // The format uses the invariant culture's calendar and separators, and keeps no
                 // time-zone or Kind information.
-                dataRow[columnName] = value == null ? (string)null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", System.Globalization.CultureInfo.InvariantCulture);
+                dataRow[columnName] = value == null ? null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

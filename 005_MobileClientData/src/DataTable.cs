@@ -45,17 +45,17 @@ namespace MobileClient.Data
         public IExtendedInfoStore ExtendedInfoStore { get; set; }
 
         public DataTable()
-            : this((string)null, (IDataReader)null)
+            : this(null, null)
         {
         }
 
         public DataTable(string tableName)
-            : this(tableName, (IDataReader)null)
+            : this(tableName, null)
         {
         }
 
         public DataTable(IDataReader dataReader)
-            : this((string)null, dataReader)
+            : this(null, dataReader)
         {
         }
 
@@ -112,7 +112,7 @@ namespace MobileClient.Data
 
         public void Load(IDataReader dataReader, bool loadSchema, DataRowState rowState)
         {
-            Load(dataReader, loadSchema, rowState, (Action<DataRow>)null);
+            Load(dataReader, loadSchema, rowState, null);
         }
 
         public void Load(IDataReader dataReader, bool loadSchema, Action<DataRow> rowCallback)
@@ -122,7 +122,7 @@ namespace MobileClient.Data
 
         public void Load(IDataReader dataReader, bool loadSchema, DataRowState rowState, Action<DataRow> rowCallback)
         {
-            Load(dataReader, loadSchema, rowState, (IDataGroupGenerator)null, rowCallback);
+            Load(dataReader, loadSchema, rowState, null, rowCallback);
         }
 
         public void Load(IDataReader dataReader, bool loadSchema, IDataGroupGenerator groupGenerator, Action<DataRow> rowCallback)

@@ -119,15 +119,14 @@ namespace MobileClient.Data.Observable
 
 				VerifyCanAddItem(value);
 
-				var newRow = value;
 				var oldRow = base[index];
 
 				// The old row is read before the slot is overwritten so it can still be marked
 				// removed; the new row always counts as Added.
-				base[index] = newRow;
+				base[index] = value;
 
 				ItemRemoved(oldRow);
-				ItemAdded(newRow, DataRowState.Added);
+				ItemAdded(value, DataRowState.Added);
 			}
 		}
 

@@ -1,4 +1,3 @@
-using MobileClient.Data.Observable;
 using System;
 using System.Collections;
 using System.Collections.Generic;
