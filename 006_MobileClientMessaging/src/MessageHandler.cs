@@ -67,12 +67,12 @@ namespace MobileClient.Messaging
 
             // Marking every member valid here is what lets their key be overwritten later if it
             // changed.
-            foreach (var userViewModel in room.Users)
+            foreach (var roomUserModel in room.Users)
             {
                 // since new messages can be exchanged when new users joined a room (=not android),
                 // it is valid to assume that the user changed his/her public key. It the user hadn't,
                 // the current key will not be overwritten, anyway.
-                userViewModel.User.IsValid = true;
+                roomUserModel.User.IsValid = true;
             }
             
             await UpdateRoomUsersAsync(db, room, usernames).ConfigureAwait(false);
@@ -158,7 +158,7 @@ namespace MobileClient.Messaging
 
         private async Task UpdateRoomUsersAsync(DatabaseContext db, RoomModel roomModel, List<string> usernames)
         {
-            var existingUsers = roomModel.Users.Select(userViewModel => userViewModel.User.Name).ToList();
+            var existingUsers = roomModel.Users.Select(roomUserModel => roomUserModel.User.Name).ToList();
             var addedUsers = usernames.Except(existingUsers).ToList();
             var removedUsers = existingUsers.Except(usernames).ToList();
             // Adds are applied before removals, and listeners are notified after each individual
@@ -269,7 +269,7 @@ namespace MobileClient.Messaging
                 var messagesToAcknowledge = db
                     .Messages
                     .Include(messageModel => messageModel.Room)
-                    .ThenInclude(messageModel => messageModel.Users)
+                    .ThenInclude(roomModel => roomModel.Users)
                     .Where(messageModel =>
                         !messageModel.Originated &&
                         messageModel.Room.Users.Count == 1 &&
@@ -361,8 +361,7 @@ namespace MobileClient.Messaging
             using (var reader = new StreamReader(stream))
             {
                 var results = await reader.ReadToEndAsync().ConfigureAwait(false);
-                var messages = MessageSerializer.DeserializeMessages(results);
-                return messages;
+                return MessageSerializer.DeserializeMessages(results);
             }
         }
 
@@ -400,7 +399,7 @@ namespace MobileClient.Messaging
             var users = messageModel
                 .Room
                 .Users
-                .Select(messageUserModel => messageUserModel.User)
+                .Select(roomUserModel => roomUserModel.User)
                 .ToList();
 
             var usernames = users.Select(userModel => userModel.Name).ToList();
@@ -487,8 +486,8 @@ namespace MobileClient.Messaging
                             progress.Report(relativeCount);
                         });
                 await UploadPhotoAsync(uploadUri, stream, photoProgress).ConfigureAwait(false);
-                var ep = await Crypto.HashThenEncryptAsync(photoName, key).ConfigureAwait(false);
-                var chatPhoto = new ChatPhoto(ep, blobId);
+                var encryptedName = await Crypto.HashThenEncryptAsync(photoName, key).ConfigureAwait(false);
+                var chatPhoto = new ChatPhoto(encryptedName, blobId);
 
                 chatMessage.EncryptedPhotos.Add(chatPhoto);
 
@@ -568,7 +567,7 @@ namespace MobileClient.Messaging
             {
                 if (uri.IsFile)
                 {
-                    return await Task.FromResult<Stream>(new FileStream(uri.LocalPath, FileMode.Open, FileAccess.Read));
+                    return new FileStream(uri.LocalPath, FileMode.Open, FileAccess.Read);
                 }
 
                 return await client.GetAsStreamAsync(uri.ToString(), CancellationToken.None).ConfigureAwait(false);
@@ -597,18 +596,18 @@ namespace MobileClient.Messaging
             int roomId,
             bool originated)
         {
-            var acknowledgedMessages = await db.Messages
+            var referencedMessages = await db.Messages
                 .Include(messageModel => messageModel.Reactions)
                 .Where(
                     messageModel =>
                         messageModel.ServerId == reactionMessage.ReferenceId && messageModel.RoomId == roomId)
                 .ToListAsync()
                 .ConfigureAwait(false);
-            foreach (var acknowledgedMessage in acknowledgedMessages)
+            foreach (var referencedMessage in referencedMessages)
             {
                 // Each sender has at most one reaction per message: a new emoji replaces the old
                 // one and a null reaction removes it.
-                var reaction = acknowledgedMessage.Reactions.FirstOrDefault(model => model.From == reactionMessage.From);
+                var reaction = referencedMessage.Reactions.FirstOrDefault(model => model.From == reactionMessage.From);
                 if (reaction == null)
                 {
                     reaction = new ReactionModel
@@ -617,13 +616,13 @@ namespace MobileClient.Messaging
                         From = reactionMessage.From,
                         Originated = originated
                     };
-                    acknowledgedMessage.Reactions.Add(reaction);
+                    referencedMessage.Reactions.Add(reaction);
                 }
                 else if (reaction.Emoji != reactionMessage.Reaction)
                 {
                     if (reactionMessage.Reaction == null)
                     {
-                        acknowledgedMessage.Reactions.Remove(reaction);
+                        referencedMessage.Reactions.Remove(reaction);
                     }
                     else
                     {
@@ -679,13 +678,13 @@ namespace MobileClient.Messaging
                                 .DecryptThenVerifyAsync(photo.EncryptedName, messageKey)
                                 .ConfigureAwait(false);
                             var name = Encoding.UTF8.GetString(nameBytes);
-                            var newPhotoViewModel = new PhotoModel
+                            var photoModel = new PhotoModel
                             {
                                 Message = messageModel,
                                 Name = name,
                                 Data = photoStream.ToArray()
                             };
-                            messageModel.Photos.Add(newPhotoViewModel);
+                            messageModel.Photos.Add(photoModel);
                         }
                     }
                     catch (FileNotFoundException)
@@ -725,9 +724,7 @@ namespace MobileClient.Messaging
 
             try
             {
-                var to = messageModel.From;
-                var id = messageModel.ServerId;
-                await SendReceiptAsync(to, id).ConfigureAwait(false);
+                await SendReceiptAsync(messageModel.From, messageModel.ServerId).ConfigureAwait(false);
                 // The receipt time is recorded only after a successful send, which is what lets
                 // UploadAsync retry the ones that failed.
                 messageModel.ReceiptedOn = DateTime.UtcNow;
@@ -772,9 +769,9 @@ namespace MobileClient.Messaging
             MessageSent?.Invoke(this, new MessageSentEventArgs(messageId, cryptoStatus));
         }
 
-        private Task OnUserAddedAsync(DatabaseContext db, int roomId, UserModel username)
+        private Task OnUserAddedAsync(DatabaseContext db, int roomId, UserModel user)
         {
-            return UserAdded.InvokeAsync(this, new UserAddedEventArgs(db, roomId, username));
+            return UserAdded.InvokeAsync(this, new UserAddedEventArgs(db, roomId, user));
         }
 
         private Task OnUserRemovedAsync(DatabaseContext db, int roomId, string username)
