@@ -52,6 +52,19 @@ namespace Circles.Tests
             phone.WaitFor("\"Beach pictures from Sunday\"\n    \" in Family / Photos\"");
             Assert.StartsWith("== MessagesPageUC: Photos", phone.Do("tap \"Beach pictures from Sunday\""));
             AssertScrolledTo(phone, "Beach pictures from Sunday");
+
+            // Picked while another topic shows its Files tab, the result opens on the Messages tab.
+            phone.Do("menu");
+            phone.Do("tap General");
+            phone.Do("tab Files");
+            phone.Do("tap threedotswhite.png");
+            phone.Do("tap Search");
+            phone.Do("type #EntryTextToSearchFor beach");
+            phone.Do("enter #EntryTextToSearchFor");
+            phone.WaitFor("\"Beach pictures from Sunday\"\n    \" in Family / Photos\"");
+            var logLength = phone.Log.Length;
+            Assert.StartsWith("== MessagesPageUC: Photos", phone.Do("tap \"Beach pictures from Sunday\""));
+            AssertScrolledTo(phone, "Beach pictures from Sunday", logLength);
         }
 
         [Fact]
@@ -70,12 +83,12 @@ namespace Circles.Tests
             pushed.Do("quit");
         }
 
-        /// <summary>The chat shown handed its control the id of the message with that text to scroll to.</summary>
-        static void AssertScrolledTo(CirclesPhone phone, string text)
+        /// <summary>The chat shown handed its control the id of the message with that text to scroll to (logged after logFrom chars).</summary>
+        static void AssertScrolledTo(CirclesPhone phone, string text, int logFrom = 0)
         {
             var messages = JsonDocument.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(phone.DataFolder, "circles"), "messages.json", SearchOption.AllDirectories).Single()));
             var msgID = messages.RootElement.GetProperty("Messages").EnumerateArray().Single(m => m.GetProperty("MarkupText").GetString() == text).GetProperty("MsgID").GetString();
-            Assert.True(SpinWait.SpinUntil(() => phone.Log.Contains("setting control-prop ScrollToMsgId to " + msgID), 10000));
+            Assert.True(SpinWait.SpinUntil(() => phone.Log.Substring(logFrom).Contains("setting control-prop ScrollToMsgId to " + msgID), 10000));
         }
     }
 }

@@ -323,6 +323,7 @@ namespace MobileClient.Views
         {
             // The side menu lists the message's circle and selects its topic.
             MessagingCenter.Send<RootCircleMD>(this, "CircleSelected");
+            selectedTab = MobileClientTabConstants.Chat;
             this.NavigateToTopic();
 
             MessagingCenter.Send<VVMessages>(obj, VVMEvents.CircleSelectedNoLastTopic.ToString());
