@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
+using System.Threading.Tasks;
 using CircleServer;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -16,9 +17,11 @@ namespace Circles.Tests
         {
             var (phone1, phone2) = InOneCircle();
             phone2.Do("type message Dinner at eight");
-            phone2.Do("enter message");
             phone1.Do("tap threedotswhite.png");
+            // The message comes while the hub opens.
+            var sent = Task.Run(() => phone2.Do("enter message"));
             phone1.Do("tap Notifications");
+            sent.Wait();
             phone1.WaitFor("\"Dinner at eight\"\n    \"Family / General\"");
 
             Assert.StartsWith("== MessagesPageUC: General", phone1.Do("tap \"Dinner at eight\""));

@@ -87,6 +87,8 @@ namespace MobileClient.Views
             base.OnAppearing();
             // The handler is attached to a global instance while this page is shown.
             NotificationHubGlobal.Instance.NotificationsChanged += LoadNewNotifications;
+            // What came since the page listed them, before the handler was attached.
+            LoadNewNotifications(this, EventArgs.Empty);
         }
 
         protected override void OnDisappearing()
