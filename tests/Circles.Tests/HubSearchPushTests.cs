@@ -13,7 +13,7 @@ namespace Circles.Tests
     public class HubSearchPushTests : TwoPhones
     {
         [Fact]
-        public void K25_AMessageFromTheOtherPhoneIsListedAndPickingItOpensItsTopicAtItAndDismissesIt()
+        public async Task K25_AMessageFromTheOtherPhoneIsListedAndPickingItOpensItsTopicAtItAndDismissesIt()
         {
             var (phone1, phone2) = InOneCircle();
             phone2.Do("type message Dinner at eight");
@@ -21,7 +21,7 @@ namespace Circles.Tests
             // The message comes while the hub opens.
             var sent = Task.Run(() => phone2.Do("enter message"));
             phone1.Do("tap Notifications");
-            sent.Wait();
+            await sent;
             phone1.WaitFor("\"Dinner at eight\"\n    \"Family / General\"");
 
             Assert.StartsWith("== MessagesPageUC: General", phone1.Do("tap \"Dinner at eight\""));
